@@ -559,21 +559,20 @@ namespace LorleMex
             Object CertAt = null;
             try
             {
-                // This reads certificates, not BRAMERO_certificates directly.
-                Type objType = certificates.GetType();
+                Type objType = BRAMERO_certificates.GetType();
 
                 // For an array, an index at or past the end returns null. A negative index throws,
                 // is caught, and also returns null.
                 if (objType == typeof(Object[]))
                 {
-                    Object[] packet = (Object[])certificates;
+                    Object[] packet = (Object[])BRAMERO_certificates;
                     if (index < packet.Length)
                         CertAt = packet[index];
                 }
                 else
                 {
                     // A single value that is not an array is returned for any index.
-                    CertAt = certificates;
+                    CertAt = BRAMERO_certificates;
                 }
             }
             catch (BrameroException exp)

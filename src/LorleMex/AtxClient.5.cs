@@ -1,4 +1,5 @@
 using System;
+using JalmeRo;
 using JalmeRo.model;
 using JalmeRo.common;
 using JalmeRo.helper;

@@ -3,6 +3,7 @@ namespace LorleMex
     #region
 
     using System;
+    using System.Runtime.InteropServices;
 
     #endregion
 
@@ -16,16 +17,63 @@ namespace LorleMex
         //健保卡讀取Helper
         private JalmeRo.helper.HealthIDCardHelper Bramero_HealthIDCard = new JalmeRo.helper.HealthIDCardHelper();
 
-        private string errorMessage = "";
-        private string kernelErrorMessage = "";
+        public string errorMessage = "";
+        public string kernelErrorMessage = "";
         private string uPKI_VAR = JalmeRo.helper.InternalHelper.GetVersion();
         private bool waitingDialogFlag = true;
         public int BRAMERO_tokenSlot = -1;
         public int BRAMERO_tokenHandle = -1;
+        public object BRAMERO_content = null;
+        public string BRAMERO_contentToWideChar = "";
+        public object BRAMERO_fileContent = null;
+        public object BRAMERO_envEncodedData = null;
+        public string BRAMERO_envDecodedData = "";
+        public object BRAMERO_envDecodedBinData = null;
+        public object BRAMERO_certificates = null;
+        public object BRAMERO_p7SignedData = null;
+        public object BRAMERO_signature = null;
+        public byte[] BRAMERO_binSignature = null;
+        public object BRAMERO_CardATRs = null;
+        public string BRAMERO_tsRequestB64 = "";
+        public string BRAMERO_tsSignedDataB64 = "";
+        public string BRAMERO_tsSignedTime = "";
+        public string BRAMERO_tsSignerCertB64 = "";
+        public string BRAMERO_tsResponseDataB64 = "";
+
+        private bool initFlag = false;
+        private bool AtxLoginFlag = false;
+        private JalmeRo.model.DriverInfo driverInfo = null;
+        private JalmeRo.helper.BrameroCertHelper Bramero_cert = null;
+
+        //Protect
+        private IntPtr hwCurrWin = IntPtr.Zero;
+        private bool stopRemoveTimer = false;
+        private bool stopInsertTimer = false;
+
+        [DllImport("user32.dll")]
+        private static extern IntPtr GetFocus();
+        [DllImport("user32.dll")]
+        private static extern IntPtr GetAncestor(IntPtr hWnd, uint gaFlags);
+        [DllImport("user32.dll")]
+        private static extern IntPtr SetFocus(IntPtr hWnd);
+        [DllImport("user32.dll")]
+        private static extern bool EnableWindow(IntPtr hWnd, bool bEnable);
+        [DllImport("user32.dll")]
+        private static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
         
         #endregion
 
         public AtxClient()
+        {
+        }
+
+        public void GetInterfaceSafetyOptions(int riid, out int pdwSupportedOptions, out int pdwEnabledOptions)
+        {
+            pdwSupportedOptions = IObjectSafetyEnums.INTERFACESAFE_FOR_UNTRUSTED_CALLER | IObjectSafetyEnums.INTERFACESAFE_FOR_UNTRUSTED_DATA;
+            pdwEnabledOptions = pdwSupportedOptions;
+        }
+
+        public void SetInterfaceSafetyOptions(int riid, int pdwSupportedOptions, int pdwEnabledOptions)
         {
         }
 

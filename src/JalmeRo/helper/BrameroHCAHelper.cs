@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.Security;
-using Bramero.Utility;
 using System.Runtime.InteropServices;
 
 namespace JalmeRo.helper

@@ -100,12 +100,12 @@ namespace JalmeRo.helper
         /// Each field stays empty until a read succeeds, and keeps its previous value if a later
         /// read throws.
         /// </summary>
-        internal string Ares_HealthID_CardInfoSN = "";
-        internal string Ares_HealthID_CardInfoName = "";
-        internal string Ares_HealthID_CardInfoPersonID = "";
-        internal string Ares_HealthID_CardInfoBirthday = "";
-        internal string Ares_HealthID_CardInfoSEX = "";
-        internal string Ares_HealthID_CardInfoIssueDate = "";
+        internal string Bramero_HealthID_CardInfoSN = "";
+        internal string Bramero_HealthID_CardInfoName = "";
+        internal string Bramero_HealthID_CardInfoPersonID = "";
+        internal string Bramero_HealthID_CardInfoBirthday = "";
+        internal string Bramero_HealthID_CardInfoSEX = "";
+        internal string Bramero_HealthID_CardInfoIssueDate = "";
 
         #endregion
 
@@ -223,16 +223,16 @@ namespace JalmeRo.helper
                                         // Fixed layout: SN 0-11, name 12-31, person ID 32-41,
                                         // birthday 42-48, sex 49, issue date 50-56, decoded with
                                         // the system ANSI code page.
-                                        Ares_HealthID_CardInfoSN = System.Text.Encoding.Default.GetString(recvBuff, 0, 12);
-                                        Ares_HealthID_CardInfoName = System.Text.Encoding.Default.GetString(recvBuff, 12, 20);
-                                        Ares_HealthID_CardInfoPersonID = System.Text.Encoding.Default.GetString(recvBuff, 32, 10);
+                                        Bramero_HealthID_CardInfoSN = System.Text.Encoding.Default.GetString(recvBuff, 0, 12);
+                                        Bramero_HealthID_CardInfoName = System.Text.Encoding.Default.GetString(recvBuff, 12, 20);
+                                        Bramero_HealthID_CardInfoPersonID = System.Text.Encoding.Default.GetString(recvBuff, 32, 10);
                                         // Birthday is built as 3+2+2 characters joined with
                                         // slashes, e.g. bytes "0650312" give "065/03/12".
-                                        Ares_HealthID_CardInfoBirthday = System.Text.Encoding.Default.GetString(recvBuff, 42, 3) + "/" +
+                                        Bramero_HealthID_CardInfoBirthday = System.Text.Encoding.Default.GetString(recvBuff, 42, 3) + "/" +
                                                              System.Text.Encoding.Default.GetString(recvBuff, 45, 2) + "/" +
                                                              System.Text.Encoding.Default.GetString(recvBuff, 47, 2);
-                                        Ares_HealthID_CardInfoSEX = System.Text.Encoding.Default.GetString(recvBuff, 49, 1);
-                                        Ares_HealthID_CardInfoIssueDate = System.Text.Encoding.Default.GetString(recvBuff, 50, 3) + "/" +
+                                        Bramero_HealthID_CardInfoSEX = System.Text.Encoding.Default.GetString(recvBuff, 49, 1);
+                                        Bramero_HealthID_CardInfoIssueDate = System.Text.Encoding.Default.GetString(recvBuff, 50, 3) + "/" +
                                                   System.Text.Encoding.Default.GetString(recvBuff, 53, 2) + "/" +
                                                   System.Text.Encoding.Default.GetString(recvBuff, 55, 2);
                                         InitStatus = true;

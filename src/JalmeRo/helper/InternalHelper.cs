@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using LORLEMEXLib;
 using JalmeRo.common;
-using JalmeRo.PKCS11;
 using JalmeRo.model;
 using JalmeRo.view;
 using System.Security.Cryptography.X509Certificates;
@@ -62,7 +61,7 @@ namespace JalmeRo.helper
 				if (slotsCnt == 0)
 				{
 					//沒有任何晶片卡
-					throw new AresException(MessageResource.ERROR_NO_SLOT);
+					throw new BrameroException(MessageResource.ERROR_NO_SLOT);
 				}
 				else if (slotsCnt > 0)
 				{
@@ -86,7 +85,7 @@ namespace JalmeRo.helper
 
 					if (iCount == 0)
 					{
-						throw new AresException(MessageResource.ERROR_NO_SLOT);
+						throw new BrameroException(MessageResource.ERROR_NO_SLOT);
 					}
 					else if (iCount > 1)
 					{
@@ -95,7 +94,7 @@ namespace JalmeRo.helper
 						// list of usable slots.
 						if (tokenSlot.Equals(-1))
 						{
-							throw new AresException(MessageResource.ERROR_MULTI_SLOT);
+							throw new BrameroException(MessageResource.ERROR_MULTI_SLOT);
 						}
 						else
 						{
@@ -136,23 +135,23 @@ namespace JalmeRo.helper
 				// Any message that matches none of these becomes a generic PIN failure.
 				if (e.Message.IndexOf("000000A0") > 0)
 				{
-					throw new AresException(MessageResource.ERROR_PINCODE);
+					throw new BrameroException(MessageResource.ERROR_PINCODE);
 				}
 				else if (e.Message.IndexOf("000000A2") > 0)
 				{
-					throw new AresException(MessageResource.ERROR_PINCODE_LENGTH);
+					throw new BrameroException(MessageResource.ERROR_PINCODE_LENGTH);
 				}
 				else if (e.Message.IndexOf("000000A4") > 0)
 				{
-					throw new AresException(MessageResource.ERROR_PINCODE_LOCKED);
+					throw new BrameroException(MessageResource.ERROR_PINCODE_LOCKED);
 				}
 				else if (e.Message.IndexOf("00000100") > 0)
 				{
-					throw new AresException(MessageResource.ERROR_PINCODE_LOGINED);
+					throw new BrameroException(MessageResource.ERROR_PINCODE_LOGINED);
 				}
 				else
 				{
-					throw new AresException(MessageResource.ERROR_PINCODE_FAIL);
+					throw new BrameroException(MessageResource.ERROR_PINCODE_FAIL);
 				}
 
 			}
@@ -172,7 +171,7 @@ namespace JalmeRo.helper
 			if (lstCert.Count < 1)
 			{
 				//"沒有憑證可資使用"
-				throw new AresException(MessageResource.ERROR_NO_CERTIFICATE);
+				throw new BrameroException(MessageResource.ERROR_NO_CERTIFICATE);
 			}
 
 			//決定憑證
@@ -184,7 +183,7 @@ namespace JalmeRo.helper
 				if (tokenHandle.Equals(-1))
 				{
 					//多張憑證，必須指定HANDLE
-					throw new AresException(MessageResource.ERROR_MULTI_HANDLE);
+					throw new BrameroException(MessageResource.ERROR_MULTI_HANDLE);
 				}
 				else
 				{
@@ -207,7 +206,7 @@ namespace JalmeRo.helper
 		/// </summary>
 		public static object ExtractP7Content(string p7, int p7Format)
 		{
-			object[] p7Object = (object[])AresUtility.ObjectSwitchToObjectArrayByDataFormat(p7Format.ToString(), p7);
+			object[] p7Object = (object[])BrameroUtility.ObjectSwitchToObjectArrayByDataFormat(p7Format.ToString(), p7);
 			return _cmsSig.ExtractContent(p7Object);
 		}
 		#endregion
@@ -221,7 +220,7 @@ namespace JalmeRo.helper
 			// The digest algorithm is set before InitAddSigner, so the added signer uses the same
 			// algorithm code as MakeRSASignature.
 			_cmsSig.DigestAlg = _RSASignAlg;
-			object[] oldP7Object = (object[])AresUtility.ObjectSwitchToObjectArrayByDataFormat(oldP7Format.ToString(), oldP7);
+			object[] oldP7Object = (object[])BrameroUtility.ObjectSwitchToObjectArrayByDataFormat(oldP7Format.ToString(), oldP7);
 			_cmsSig.InitAddSigner(oldP7Object);
 			_cmsSig.AddSigner(binSignature, binCert);
 			return (object[])_cmsSig.FinalAddSigner();
@@ -238,7 +237,7 @@ namespace JalmeRo.helper
 			if (lstCert.Count < 1)
 			{
 				//"沒有憑證可資使用"
-				throw new AresException(MessageResource.ERROR_NO_CERTIFICATE);
+				throw new BrameroException(MessageResource.ERROR_NO_CERTIFICATE);
 			}
 			else if (lstCert.Count == 1)
 			{
@@ -265,7 +264,7 @@ namespace JalmeRo.helper
 			try
 			{
 				object label = _cmsEnv.Encode();
-				return AresUtility.ObjectToByte((object[])label);
+				return BrameroUtility.ObjectToByte((object[])label);
 			}
 			finally
 			{
@@ -286,12 +285,12 @@ namespace JalmeRo.helper
 		public static string[] ServiceGetSlotInfo(string p11Driver)
 		{
 			// A null result means no card is inserted. The driver is not loaded in that case.
-			object[] cards = AresUtility.GetCardsATR();
+			object[] cards = BrameroUtility.GetCardsATR();
 
 			//檢查是否有插卡
 			if (cards == null)
 			{
-				throw new AresException(MessageResource.ERROR_NO_IC_CARD);
+				throw new BrameroException(MessageResource.ERROR_NO_IC_CARD);
 			}
 			_aresTokenMgn.Init(p11Driver);
 			int slotsCnt = _aresTokenMgn.GetSlotsCnt();
@@ -303,7 +302,7 @@ namespace JalmeRo.helper
 				//沒有任何晶片卡
 				if (slotsCnt == 0)
 				{
-					throw new AresException(MessageResource.ERROR_NO_SLOT);
+					throw new BrameroException(MessageResource.ERROR_NO_SLOT);
 				}
 				//讀取所有插卡的憑證
 				string[] slotInfos = new string[slots.Length];
@@ -328,11 +327,11 @@ namespace JalmeRo.helper
 						object[] certBytes = GetCertFromToken("0", false);
 						for (int j = 0; j < certBytes.Length - 1; j++)
 						{
-							All += AresUtility.ByteArraySwitchToObjectByDataFormat("1", (byte[])certBytes[j]) + ",";
+							All += BrameroUtility.ByteArraySwitchToObjectByDataFormat("1", (byte[])certBytes[j]) + ",";
 						}
 						if (certBytes.Length > 0)
 						{
-							All += AresUtility.ByteArraySwitchToObjectByDataFormat("1", (byte[])certBytes[(certBytes.Length - 1)]);
+							All += BrameroUtility.ByteArraySwitchToObjectByDataFormat("1", (byte[])certBytes[(certBytes.Length - 1)]);
 						}
 						slotInfos[i] = All;
 					}
@@ -368,13 +367,13 @@ namespace JalmeRo.helper
 		{
 			if (string.IsNullOrEmpty(p11Driver))
 			{
-				throw new AresException(MessageResource.ERROR_CANCEL_BY_USER);
+				throw new BrameroException(MessageResource.ERROR_CANCEL_BY_USER);
 			}
 			int slot = _chooseSlot(p11Driver);
 			// -1 is treated as a user cancellation, the same as an empty driver path.
 			if (slot == -1)
 			{
-				throw new AresException(MessageResource.ERROR_CANCEL_BY_USER);
+				throw new BrameroException(MessageResource.ERROR_CANCEL_BY_USER);
 			}
 			return slot;
 		}
@@ -401,7 +400,7 @@ namespace JalmeRo.helper
 		{
 
 
-			AresPincode ap = new AresPincode();
+			BrameroPincode ap = new BrameroPincode();
 			try
 			{
 				// GetPinCode may fill in a PIN kept from an earlier entry when the given value is
@@ -466,7 +465,7 @@ namespace JalmeRo.helper
 			if (lstCert.Count < 1)
 			{
 				//"沒有憑證可資使用"
-				throw new AresException(MessageResource.ERROR_NO_CERTIFICATE);
+				throw new BrameroException(MessageResource.ERROR_NO_CERTIFICATE);
 			}
 
 			//決定憑證
@@ -489,7 +488,7 @@ namespace JalmeRo.helper
 
 				if (certSelector.IsCancel)
 				{
-					throw new AresException(MessageResource.ERROR_CANCEL_BY_USER);
+					throw new BrameroException(MessageResource.ERROR_CANCEL_BY_USER);
 				}
 				else
 				{
@@ -500,7 +499,7 @@ namespace JalmeRo.helper
 
 			_aresTokenFuncs.RSASignAlg = _RSASignAlg;
 			object[] object_result = (object[])_aresTokenFuncs.MakeRSASignature("", theData, data);
-			return AresUtility.ObjectToByte(object_result);
+			return BrameroUtility.ObjectToByte(object_result);
 		}
 		#endregion
 
@@ -512,7 +511,7 @@ namespace JalmeRo.helper
 			if (lstCert.Count < 1)
 			{
 				//"沒有憑證可資使用"
-				throw new AresException(MessageResource.ERROR_NO_CERTIFICATE);
+				throw new BrameroException(MessageResource.ERROR_NO_CERTIFICATE);
 			}
 
 			//決定憑證
@@ -532,7 +531,7 @@ namespace JalmeRo.helper
 				certSelector.ShowDialog();
 				if (certSelector.IsCancel)
 				{
-					throw new AresException(MessageResource.ERROR_CANCEL_BY_USER);
+					throw new BrameroException(MessageResource.ERROR_CANCEL_BY_USER);
 				}
 				else
 				{
@@ -545,11 +544,11 @@ namespace JalmeRo.helper
 			object[] ret = _aresTokenFuncs.FindRSAPrivateKeyObjs("", theData);
 			if (ret.Length == 0)
 			{
-				throw new AresException(MessageResource.ERROR_NO_CERTIFICATE);
+				throw new BrameroException(MessageResource.ERROR_NO_CERTIFICATE);
 			}
 			_aresTokenFuncs.RSASignAlg = _RSASignAlg;
 			object[] object_result = (object[])_aresTokenFuncs.RSAPKCSSign((int)(ret[0]), data);
-			return AresUtility.ObjectToByte(object_result);
+			return BrameroUtility.ObjectToByte(object_result);
 		}
 		#endregion
 
@@ -561,7 +560,7 @@ namespace JalmeRo.helper
 			if (lstCert.Count < 1)
 			{
 				//"沒有憑證可資使用"
-				throw new AresException(MessageResource.ERROR_NO_CERTIFICATE);
+				throw new BrameroException(MessageResource.ERROR_NO_CERTIFICATE);
 			}
 
 			//決定憑證
@@ -581,7 +580,7 @@ namespace JalmeRo.helper
 				certSelector.ShowDialog();
 				if (certSelector.IsCancel)
 				{
-					throw new AresException(MessageResource.ERROR_CANCEL_BY_USER);
+					throw new BrameroException(MessageResource.ERROR_CANCEL_BY_USER);
 				}
 				else
 				{
@@ -591,7 +590,7 @@ namespace JalmeRo.helper
 
 			//簽章
 			object[] object_result = (object[])_aresTokenFuncs.MakeFileRSASignature("", theData, filePath);
-			return AresUtility.ObjectToByte(object_result);
+			return BrameroUtility.ObjectToByte(object_result);
 		}
 		#endregion
 
@@ -697,7 +696,7 @@ namespace JalmeRo.helper
 			if (slotsCnt.Equals(0))
 			{
 				//沒有任何晶片卡
-				throw new AresException(MessageResource.ERROR_NO_SLOT);
+				throw new BrameroException(MessageResource.ERROR_NO_SLOT);
 			}
 			else if (slotsCnt.Equals(1))
 			{
@@ -756,7 +755,7 @@ namespace JalmeRo.helper
 					ss.ShowDialog();
 					if (ss.IsCancel) //如果什麼都沒有選擇直接關掉表單傳回取消值
 					{
-						throw new AresException(MessageResource.ERROR_CANCEL_BY_USER);
+						throw new BrameroException(MessageResource.ERROR_CANCEL_BY_USER);
 					}
 					else
 					{  //透过表單選擇出台插口地方
@@ -771,7 +770,7 @@ namespace JalmeRo.helper
 			}
 
 			// Reached only for a negative slot count.
-			throw new AresException(MessageResource.ERROR_NO_SLOT);
+			throw new BrameroException(MessageResource.ERROR_NO_SLOT);
 
 
 
@@ -794,13 +793,13 @@ namespace JalmeRo.helper
 					lstCert = _GetCertInfoListInToken(2, isExcludeRoot, true);
 					break;
 				default:
-					throw new AresException(MessageResource.ERROR_NO_CERTIFICATE);
+					throw new BrameroException(MessageResource.ERROR_NO_CERTIFICATE);
 			}
 
 			object[] retval = new object[lstCert.Count];
 			for (int i = 0; i < lstCert.Count; i++)
 			{
-				retval[i] = AresUtility.ObjectToByte(lstCert[i].Content);
+				retval[i] = BrameroUtility.ObjectToByte(lstCert[i].Content);
 			}
 			return retval;
 		}
@@ -815,7 +814,7 @@ namespace JalmeRo.helper
 
 			//匯出公開金鑰
 			object encodeBase64 = _aresTokenFuncs.GetEncodeRSAPubKey((int)(publicKey[0]));
-			return AresUtility.BSTR_BinToB64(encodeBase64);
+			return BrameroUtility.BSTR_BinToB64(encodeBase64);
 
 		}
 
@@ -831,7 +830,7 @@ namespace JalmeRo.helper
 			if (lstCert.Count < 1)
 			{
 				//"沒有憑證可資使用"
-				throw new AresException(MessageResource.ERROR_NO_CERTIFICATE);
+				throw new BrameroException(MessageResource.ERROR_NO_CERTIFICATE);
 			}
 
 			//決定憑證
@@ -850,7 +849,7 @@ namespace JalmeRo.helper
 				certSelector.ShowDialog();
 				if (certSelector.IsCancel)
 				{
-					throw new AresException(MessageResource.ERROR_CANCEL_BY_USER);
+					throw new BrameroException(MessageResource.ERROR_CANCEL_BY_USER);
 				}
 				else
 				{
@@ -863,7 +862,7 @@ namespace JalmeRo.helper
 			try
 			{
 				object[] ret = (object[])_cmsEnv.Encode();
-				byte[] retByte = AresUtility.ObjectToByte(ret);
+				byte[] retByte = BrameroUtility.ObjectToByte(ret);
 				return retByte;
 			}
 			finally
@@ -880,7 +879,7 @@ namespace JalmeRo.helper
 		/// </summary>
 		public static object DecodeByToken(byte[] envData)
 		{
-			object[] ret = (object[])AresUtility.ByteToObject(envData);
+			object[] ret = (object[])BrameroUtility.ByteToObject(envData);
 			_cmsEnv.InitDecode(ret);
 			try
 			{
@@ -912,7 +911,7 @@ namespace JalmeRo.helper
 			if (lstCert.Count < 1)
 			{
 				//"沒有憑證可資使用"
-				throw new AresException(MessageResource.ERROR_NO_CERTIFICATE);
+				throw new BrameroException(MessageResource.ERROR_NO_CERTIFICATE);
 			}
 
 			//決定憑證
@@ -932,7 +931,7 @@ namespace JalmeRo.helper
 				certSelector.ShowDialog();
 				if (certSelector.IsCancel)
 				{
-					throw new AresException(MessageResource.ERROR_CANCEL_BY_USER);
+					throw new BrameroException(MessageResource.ERROR_CANCEL_BY_USER);
 				}
 				else
 				{
@@ -945,7 +944,7 @@ namespace JalmeRo.helper
 			_aresTokenFuncs.RSASignAlg = _RSASignAlg;
 			// The new signer signs the content extracted from the existing P7, not the P7 itself,
 			// so all signers cover the same data.
-			object[] oldP7Object = AresUtility.ByteToObject(oldByteP7);
+			object[] oldP7Object = BrameroUtility.ByteToObject(oldByteP7);
 
 			//先抓出原內文
 			object label = _cmsSig.ExtractContent(oldP7Object);
@@ -959,7 +958,7 @@ namespace JalmeRo.helper
 			//合併多一個簽章者的P7
 			object[] label3 = (object[])_cmsSig.FinalAddSigner();
 
-			return AresUtility.ObjectToByte(label3);
+			return BrameroUtility.ObjectToByte(label3);
 		}
 		#endregion
 
@@ -967,8 +966,8 @@ namespace JalmeRo.helper
 		public static void ImportCert(string labelString, string idString, string base64Cert)
 		{
 			//參數轉換
-			object[] idByte = (object[])AresUtility.WideCharToMultiByte(idString);
-			object[] certByte = (object[])AresUtility.BSTR_B64ToBin(base64Cert);
+			object[] idByte = (object[])BrameroUtility.WideCharToMultiByte(idString);
+			object[] certByte = (object[])BrameroUtility.BSTR_B64ToBin(base64Cert);
 
 			_aresTokenFuncs.ImportCertificate(labelString, idByte, certByte);
 		}
@@ -978,7 +977,7 @@ namespace JalmeRo.helper
 		public static void GetCertLabelID(string CertSerialNumber, ref string labelString, ref string idString)
 		{
 			object[] label = (object[])_aresTokenFuncs.FindCertificateObjs("", "");
-			int[] intcertificatehandle = AresUtility.ObjectArrayHandleToIntArray(label);
+			int[] intcertificatehandle = BrameroUtility.ObjectArrayHandleToIntArray(label);
 
 
 
@@ -986,7 +985,7 @@ namespace JalmeRo.helper
 			for (int i = 0; i < intArrayCnt; i++)
 			{
 				object[] certificate = (object[])_aresTokenFuncs.ExportCertificate(intcertificatehandle[i]);
-				AresCertHelper ach = new AresCertHelper(certificate);
+				BrameroCertHelper ach = new BrameroCertHelper(certificate);
 				string strCertificateSerial = ach.getSerialNumber();
 
 				// The loop does not stop at a match. If several certificates share the serial
@@ -995,7 +994,7 @@ namespace JalmeRo.helper
 				{
 					labelString = _aresTokenFuncs.GetLabel(intcertificatehandle[i]);
 					object result = _aresTokenFuncs.GetKeyID(intcertificatehandle[i]);
-					idString = AresUtility.MultiByteToWideChar(result);
+					idString = BrameroUtility.MultiByteToWideChar(result);
 				}
 			}
 		}
@@ -1017,7 +1016,7 @@ namespace JalmeRo.helper
 				if (whichObj.Equals("0") || whichObj.Equals("1"))
 				{
 					object[] label = (object[])_aresTokenFuncs.FindCertificateObjs("", "");
-					intcertificatehandle = AresUtility.ObjectArrayHandleToIntArray(label);
+					intcertificatehandle = BrameroUtility.ObjectArrayHandleToIntArray(label);
 
 					int intArrayCnt = intcertificatehandle.Length;
 					for (int i = 0; i < intArrayCnt; i++)
@@ -1031,7 +1030,7 @@ namespace JalmeRo.helper
 				if (whichObj.Equals("0") || whichObj.Equals("2"))
 				{
 					object[] label = (object[])_aresTokenFuncs.FindRSAPublicKeyObjs("", "");
-					intcertificatehandle = AresUtility.ObjectArrayHandleToIntArray(label);
+					intcertificatehandle = BrameroUtility.ObjectArrayHandleToIntArray(label);
 
 					int intArrayCnt = intcertificatehandle.Length;
 					for (int i = 0; i < intArrayCnt; i++)
@@ -1044,7 +1043,7 @@ namespace JalmeRo.helper
 				if (whichObj.Equals("0") || whichObj.Equals("3"))
 				{
 					object[] label = (object[])_aresTokenFuncs.FindRSAPrivateKeyObjs("", "");
-					intcertificatehandle = AresUtility.ObjectArrayHandleToIntArray(label);
+					intcertificatehandle = BrameroUtility.ObjectArrayHandleToIntArray(label);
 
 					int intArrayCnt = intcertificatehandle.Length;
 					for (int i = 0; i < intArrayCnt; i++)
@@ -1057,13 +1056,13 @@ namespace JalmeRo.helper
 			else
 			{
 				object[] label = (object[])_aresTokenFuncs.FindCertificateObjs("", "");
-				intcertificatehandle = AresUtility.ObjectArrayHandleToIntArray(label);
+				intcertificatehandle = BrameroUtility.ObjectArrayHandleToIntArray(label);
 
 				int intArrayCnt = intcertificatehandle.Length;
 				for (int i = 0; i < intArrayCnt; i++)
 				{
 					object[] result = (object[])_aresTokenFuncs.ExportCertificate(intcertificatehandle[i]);
-					AresCertHelper ach = new AresCertHelper(result);
+					BrameroCertHelper ach = new BrameroCertHelper(result);
 					string strCertificateSerial = ach.getSerialNumber();
 					//比對有無符合序號
 					if (strCertificateSerial.Equals(CertSerialNumber))
@@ -1084,7 +1083,7 @@ namespace JalmeRo.helper
 						if (whichObj.Equals("0") || whichObj.Equals("2"))
 						{
 							object[] label1 = (object[])_aresTokenFuncs.FindRSAPublicKeyObjs("", certid);
-							int[] intcertificatehandle1 = AresUtility.ObjectArrayHandleToIntArray(label1);
+							int[] intcertificatehandle1 = BrameroUtility.ObjectArrayHandleToIntArray(label1);
 							// Only the first key found with this ID is deleted.
 							_aresTokenFuncs.DeleteObj(intcertificatehandle1[0]);
 						}
@@ -1093,7 +1092,7 @@ namespace JalmeRo.helper
 						if (whichObj.Equals("0") || whichObj.Equals("3"))
 						{
 							object[] label1 = (object[])_aresTokenFuncs.FindRSAPrivateKeyObjs("", certid);
-							int[] intcertificatehandle1 = AresUtility.ObjectArrayHandleToIntArray(label1);
+							int[] intcertificatehandle1 = BrameroUtility.ObjectArrayHandleToIntArray(label1);
 							_aresTokenFuncs.DeleteObj(intcertificatehandle1[0]);
 						}
 
@@ -1118,13 +1117,13 @@ namespace JalmeRo.helper
 				case "HiCOS":
 					//HiCOS改成直接讀取Token SN
 					_aresToken.GetTokenInfo();
-					return AresUtility.MultiByteToWideChar(_aresToken.SerialNumber);
+					return BrameroUtility.MultiByteToWideChar(_aresToken.SerialNumber);
 				case "HCA-PCSC":
 					return String.Empty;
 				case "USTC_HCC":
-					return AresUtility.MultiByteToWideChar(au.USTC_HCC_ID());
+					return BrameroUtility.MultiByteToWideChar(au.USTC_HCC_ID());
 				case "USTC_FISC":
-					return AresUtility.MultiByteToWideChar(au.USTC_FISC_ID());
+					return BrameroUtility.MultiByteToWideChar(au.USTC_FISC_ID());
 				default:
 					break;
 			}
@@ -1144,7 +1143,7 @@ namespace JalmeRo.helper
 		/// <param name="bSensitive">金鑰敏感型態</param>
 		public static void GenKeyPair(string sLabel, string sID, int bToken, int bPrivateKey, int bPublicKey, int bSensitive)
 		{
-			object bytesID = AresUtility.WideCharToMultiByte(sID);
+			object bytesID = BrameroUtility.WideCharToMultiByte(sID);
 			_aresTokenFuncs.GenerateRSAKeyPair(sLabel, bytesID, bToken, bPrivateKey, bPublicKey, bSensitive);
 		}
 		#endregion
@@ -1167,19 +1166,19 @@ namespace JalmeRo.helper
 			else
 			{
 				//KeyID為Unicode編碼文字轉成ASCII格式
-				AresUtility.WideCharToMultiByte(KeyID);
+				BrameroUtility.WideCharToMultiByte(KeyID);
 				label = (object[])_aresTokenFuncs.FindRSAPrivateKeyObjs("", KeyID);
 			}
 
-			int[] intPrivateHandle = AresUtility.ObjectArrayHandleToIntArray(label);
+			int[] intPrivateHandle = BrameroUtility.ObjectArrayHandleToIntArray(label);
 			if (string.IsNullOrEmpty(hexKeyUsage))
 			{
 				// When no key usage is given, the hex string "3100" is used.
 				hexKeyUsage = "3100";   //預設為10-bit數位簽章、3-bit金鑰加密、12-bit文件簽章
 			}
 			// The CSR is built from the first private key found.
-			object[] label1 = (object[])_aresTokenFuncs.GenCSRFromPrivateKey(intPrivateHandle[0], SubjectDN, AresUtility.BSTR_HexStringToBin(hexKeyUsage));
-			return AresUtility.ObjectToByte(label1);
+			object[] label1 = (object[])_aresTokenFuncs.GenCSRFromPrivateKey(intPrivateHandle[0], SubjectDN, BrameroUtility.BSTR_HexStringToBin(hexKeyUsage));
+			return BrameroUtility.ObjectToByte(label1);
 		}
 		#endregion
 
@@ -1237,12 +1236,12 @@ namespace JalmeRo.helper
 		{
 			if (data == null)
 			{
-				throw new AresException(MessageResource.ERROR_READFILE_FILEPATH_NULL);
+				throw new BrameroException(MessageResource.ERROR_READFILE_FILEPATH_NULL);
 			}
 
 			if (string.IsNullOrEmpty(certlist))
 			{
-				throw new AresException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
+				throw new BrameroException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
 			}
 			string[] certArray = certlist.Split(';');
 			try
@@ -1258,13 +1257,13 @@ namespace JalmeRo.helper
 					if (certMode.Equals(0))
 					{
 						//檔案路徑
-						byte[] tmp = AresUtility.ReadFile(certArray[i]);
-						binCert = AresUtility.ByteToObject(tmp);
+						byte[] tmp = BrameroUtility.ReadFile(certArray[i]);
+						binCert = BrameroUtility.ByteToObject(tmp);
 					}
 					else
 					{
 						//BASE64字串
-						binCert = (object[])AresUtility.BSTR_B64ToBin(certArray[i]);
+						binCert = (object[])BrameroUtility.BSTR_B64ToBin(certArray[i]);
 					}
 
 					ret = null;
@@ -1279,7 +1278,7 @@ namespace JalmeRo.helper
 						ret = (object[])_cmsEnv.Encode();
 					}
 				}
-				return AresUtility.ObjectToByte(ret);
+				return BrameroUtility.ObjectToByte(ret);
 			}
 			finally
 			{
@@ -1297,14 +1296,14 @@ namespace JalmeRo.helper
 		{
 
 			//修改為讀取byte 
-			byte[] dataByte = AresUtility.ReadFile(inputFile);
+			byte[] dataByte = BrameroUtility.ReadFile(inputFile);
 			if (dataByte == null)
 			{
-				throw new AresException(MessageResource.ERROR_READ_DATA_NULL);
+				throw new BrameroException(MessageResource.ERROR_READ_DATA_NULL);
 			}
 			if (string.IsNullOrEmpty(certlist))
 			{
-				throw new AresException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
+				throw new BrameroException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
 			}
 			string[] certArray = certlist.Split(';');
 			// Certificates are added one at a time, and EncodeFile and Final run after each one.
@@ -1312,12 +1311,12 @@ namespace JalmeRo.helper
 			for (int i = certArray.GetLowerBound(0); i < certArray.Length; i++)
 			{
 
-				byte[] tmp = AresUtility.ReadFile(certArray[i]);
+				byte[] tmp = BrameroUtility.ReadFile(certArray[i]);
 				if (tmp == null)
 				{
-					throw new AresException(MessageResource.ERROR_INPUT_CERTIFICATE_NULL);
+					throw new BrameroException(MessageResource.ERROR_INPUT_CERTIFICATE_NULL);
 				}
-				object[] ttt = AresUtility.ByteToObject(tmp);
+				object[] ttt = BrameroUtility.ByteToObject(tmp);
 				_cmsEnv.AddCertificate(ttt);
 				_cmsEnv.EncodeFile(CMS_DATA_TYPE, SECRET_KEY_ALG, inputFile, outputFile);
 				_cmsEnv.Final();
@@ -1337,8 +1336,8 @@ namespace JalmeRo.helper
 				// The serial number is returned as text through ByteArrayToString. Any other
 				// property name gives an empty string.
 				object[] t = (object[])_aresToken.SerialNumber;
-				byte[] snarray = AresUtility.ObjectToByte(t);
-				return AresUtility.ByteArrayToString(snarray);
+				byte[] snarray = BrameroUtility.ObjectToByte(t);
+				return BrameroUtility.ByteArrayToString(snarray);
 			}
 			else
 			{
@@ -1355,15 +1354,15 @@ namespace JalmeRo.helper
 		/// </summary>
 		internal static object[] GetAtrs()
 		{
-			object[] cards = AresUtility.GetCardsATR();
+			object[] cards = BrameroUtility.GetCardsATR();
 			if (cards == null)
-				throw new AresException(MessageResource.ERROR_NO_IC_CARD);
+				throw new BrameroException(MessageResource.ERROR_NO_IC_CARD);
 
 			object[] cardsAtr = new object[cards.Length];
 			for (int i = 0; i < cards.Length; i++)
 			{
 				// Each ATR is returned as upper-case hex.
-				cardsAtr[i] = AresUtility.BSTR_BinToHexString(cards[i]).ToUpper();
+				cardsAtr[i] = BrameroUtility.BSTR_BinToHexString(cards[i]).ToUpper();
 			}
 			return cardsAtr;
 		}
@@ -1384,7 +1383,7 @@ namespace JalmeRo.helper
 
 
 
-			AresDriver ad = new AresDriver();
+			BrameroDriver ad = new BrameroDriver();
 			List<DriverInfo> driverList = ad.GetDistinctDriverListByAtrList(tmpAtrArray, false);
 
 
@@ -1396,7 +1395,7 @@ namespace JalmeRo.helper
 				// A single unrecognised card aborts the whole lookup.
 				if (driver.Name.Equals("Unknown"))
 				{
-					throw new AresException(MessageResource.ERROR_UNKNOWN_CARD_TYPE);
+					throw new BrameroException(MessageResource.ERROR_UNKNOWN_CARD_TYPE);
 				}
 				responseString[i] = driver.Type;
 			}
@@ -1465,7 +1464,7 @@ namespace JalmeRo.helper
 			{
 
 				//"UBKEY已經過期"
-				throw new AresException("解鎖密碼已過期");
+				throw new BrameroException("解鎖密碼已過期");
 			}
 		}
 		#endregion

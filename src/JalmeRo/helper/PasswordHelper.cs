@@ -23,19 +23,19 @@ namespace JalmeRo.helper
         {
             if (data == null)
             {
-                throw new AresException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
+                throw new BrameroException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
             }
 
             if (string.IsNullOrEmpty(pwd))
             {
-                throw new AresException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
+                throw new BrameroException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
             }
 
             // The algorithm is set on the shared instance before each encryption, so calls from
             // several threads can overwrite each other's setting.
             _aresPass.AlgID = alg;
             Object[] envObj = (Object[])_aresPass.EncryptData(data, pwd);
-            return AresUtility.ObjectToByte(envObj);
+            return BrameroUtility.ObjectToByte(envObj);
         }
 
         /// <summary>
@@ -48,15 +48,15 @@ namespace JalmeRo.helper
         {
             if (envData == null)
             {
-                throw new AresException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
+                throw new BrameroException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
             }
 
             if (string.IsNullOrEmpty(pwd))
             {
-                throw new AresException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
+                throw new BrameroException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
             }
 
-            Object[] envObj = AresUtility.ByteToObject(envData);
+            Object[] envObj = BrameroUtility.ByteToObject(envData);
             // Decryption leaves AlgID unchanged, so whatever the last encryption set is still in
             // effect here.
             return (Object[])_aresPass.DecryptData(envObj, pwd);
@@ -67,9 +67,9 @@ namespace JalmeRo.helper
         {
             // The key arrives as Base64, is decrypted with the built-in password, printed as hex,
             // then turned back to bytes and into a wide string.
-            object EnvUbKey = AresUtility.BSTR_B64ToBin(B64UbKey) ;
-            string hexUbKey = AresUtility.PrintVar(_aresPass.DecryptData(EnvUbKey, "YOUR_INTERNAL_KEY_PASSWORD"));
-            return AresUtility.MultiByteToWideChar(AresUtility.BSTR_HexStringToBin(hexUbKey));
+            object EnvUbKey = BrameroUtility.BSTR_B64ToBin(B64UbKey) ;
+            string hexUbKey = BrameroUtility.PrintVar(_aresPass.DecryptData(EnvUbKey, "YOUR_INTERNAL_KEY_PASSWORD"));
+            return BrameroUtility.MultiByteToWideChar(BrameroUtility.BSTR_HexStringToBin(hexUbKey));
         }
     }
 }

@@ -94,15 +94,15 @@ namespace JalmeRo.helper
             {
                 if (String.IsNullOrEmpty(pfxPath))
                 {
-                    throw new AresException(MessageResource.ERROR_READFILE_FILEPATH_NULL);
+                    throw new BrameroException(MessageResource.ERROR_READFILE_FILEPATH_NULL);
                 }
                 if (String.IsNullOrEmpty(pincode))
                 {
-                    throw new AresException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
+                    throw new BrameroException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
                 }
                 if (String.IsNullOrEmpty(data))
                 {
-                    throw new AresException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
+                    throw new BrameroException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
                 }
 
                 //Init pfx file.
@@ -115,7 +115,7 @@ namespace JalmeRo.helper
                 // finalized.
                 if (candidateCerts == null)
                 {
-                    throw new AresException(MessageResource.ERROR_CERTIFICATE_NULL);
+                    throw new BrameroException(MessageResource.ERROR_CERTIFICATE_NULL);
                 }
                 //Init Encode
                 _cmsEnv.InitEncode(data, candidateCerts);
@@ -125,7 +125,7 @@ namespace JalmeRo.helper
                 object[] enData = _cmsEnv.Encode();
 
                 //Convert object (byte form ) to Byte.
-                returnValue = JalmeRo.common.AresUtility.ObjectToByte(enData);
+                returnValue = JalmeRo.common.BrameroUtility.ObjectToByte(enData);
             }
             finally
             {
@@ -149,21 +149,21 @@ namespace JalmeRo.helper
         {
             if (String.IsNullOrEmpty(pfxPath))
             {
-                throw new AresException(MessageResource.ERROR_READFILE_FILEPATH_NULL);
+                throw new BrameroException(MessageResource.ERROR_READFILE_FILEPATH_NULL);
             }
             if (envData == null)
             {
-                throw new AresException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
+                throw new BrameroException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
             }
             if (String.IsNullOrEmpty(pincode))
             {
-                throw new AresException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
+                throw new BrameroException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
             }
 
 
-            byte[] pfxBytes = JalmeRo.common.AresUtility.ReadFile(pfxPath);
-            object[] objpfxBytes = JalmeRo.common.AresUtility.ByteToObject(pfxBytes);
-            object[] objenvData = JalmeRo.common.AresUtility.ByteToObject(envData);
+            byte[] pfxBytes = JalmeRo.common.BrameroUtility.ReadFile(pfxPath);
+            object[] objpfxBytes = JalmeRo.common.BrameroUtility.ByteToObject(pfxBytes);
+            object[] objenvData = JalmeRo.common.BrameroUtility.ByteToObject(envData);
             // InitDecode is outside the try, so if it throws Final is not called.
             _cmsEnv.InitDecode(objenvData);
             try
@@ -180,17 +180,17 @@ namespace JalmeRo.helper
         {
             if (String.IsNullOrEmpty(pfxPath))
             {
-                throw new AresException(MessageResource.ERROR_READFILE_FILEPATH_NULL);
+                throw new BrameroException(MessageResource.ERROR_READFILE_FILEPATH_NULL);
             }
             if (String.IsNullOrEmpty(pincode))
             {
-                throw new AresException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
+                throw new BrameroException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
             }
 
             // An Init result of 0 is treated as a bad path, and Final is not called in that case.
             if (_aresPfx.Init(pfxPath).Equals(0))
             {
-                throw new AresException(MessageResource.ERROR_INPUT_PFXPATH);
+                throw new BrameroException(MessageResource.ERROR_INPUT_PFXPATH);
             }
 
             try
@@ -200,7 +200,7 @@ namespace JalmeRo.helper
                 object[] candidateCerts = _aresPfx.GetCertificates(pincode);
                 if (candidateCerts == null)
                 {
-                    throw new AresException(MessageResource.ERROR_CERTIFICATE_NULL);
+                    throw new BrameroException(MessageResource.ERROR_CERTIFICATE_NULL);
                 }
                 return candidateCerts;
             }
@@ -218,11 +218,11 @@ namespace JalmeRo.helper
         {
             if (String.IsNullOrEmpty(pfxPath))
             {
-                throw new AresException(MessageResource.ERROR_READFILE_FILEPATH_NULL);
+                throw new BrameroException(MessageResource.ERROR_READFILE_FILEPATH_NULL);
             }
             if (String.IsNullOrEmpty(pfxPwd))
             {
-                throw new AresException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
+                throw new BrameroException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
             }
 
             X509Certificate2Collection pfxList = new X509Certificate2Collection();
@@ -250,11 +250,11 @@ namespace JalmeRo.helper
         {
             if (String.IsNullOrEmpty(pfxPath))
             {
-                throw new AresException(MessageResource.ERROR_READFILE_FILEPATH_NULL);
+                throw new BrameroException(MessageResource.ERROR_READFILE_FILEPATH_NULL);
             }
             if (String.IsNullOrEmpty(pincode))
             {
-                throw new AresException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
+                throw new BrameroException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
             }
 
             _aresPfx.RSASignAlg = _RSASignAlg;
@@ -276,11 +276,11 @@ namespace JalmeRo.helper
         {
             if (String.IsNullOrEmpty(pfxPath))
             {
-                throw new AresException(MessageResource.ERROR_READFILE_FILEPATH_NULL);
+                throw new BrameroException(MessageResource.ERROR_READFILE_FILEPATH_NULL);
             }
             if (String.IsNullOrEmpty(pfxPwd))
             {
-                throw new AresException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
+                throw new BrameroException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
             }
 
             byte[] cms = new byte[] { };
@@ -296,7 +296,7 @@ namespace JalmeRo.helper
             signer.IncludeOption = X509IncludeOption.EndCertOnly;
 
             //Set Hash Algorithm
-            signer = JalmeRo.common.AresUtility.SetCmsHashAlg(signer, _RSASignAlg);
+            signer = JalmeRo.common.BrameroUtility.SetCmsHashAlg(signer, _RSASignAlg);
 
             signedCms.ComputeSignature(signer);
             cms = signedCms.Encode();

@@ -4,8 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 
-using BRAMERO.CryptoKit.View;
-using BRAMERO.CryptoKit.View.Resource;
 
 
 using JalmeRo;

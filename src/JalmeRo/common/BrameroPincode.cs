@@ -10,7 +10,7 @@ namespace JalmeRo.common
     /// <summary>
     /// 保留Pincode，CPinCode
     /// </summary>
-    class AresPincode
+    class BrameroPincode
     {
 
         private CPinCode _aresPincode;
@@ -20,7 +20,7 @@ namespace JalmeRo.common
         /// </summary>
         private static string LicenseTitle = "";
 
-        public AresPincode()
+        public BrameroPincode()
         {
             _aresPincode = new CPinCode();
         }
@@ -158,7 +158,7 @@ namespace JalmeRo.common
 
                     if (formPincode.IsCancel)
                     {
-                        throw new AresException(MessageResource.ERROR_CANCEL_BY_USER);
+                        throw new BrameroException(MessageResource.ERROR_CANCEL_BY_USER);
                     }
 
                     finalPinCode = formPincode.GetPincode();

@@ -11,7 +11,7 @@ namespace JalmeRo.common
     /// <summary>
     /// 工具方法類
     /// </summary>
-    class AresUtility
+    class BrameroUtility
     {       
         #region static field
 
@@ -58,7 +58,7 @@ namespace JalmeRo.common
                {
                    if (string.IsNullOrEmpty(filePath))
                    {
-                       throw new AresException(MessageResource.ERROR_READFILE_FILEPATH_NULL);
+                       throw new BrameroException(MessageResource.ERROR_READFILE_FILEPATH_NULL);
                    }
                    // The cast limits files to int.MaxValue bytes.
                    int length = (int)fs.Length;
@@ -83,7 +83,7 @@ namespace JalmeRo.common
            }
            else
            {
-               // A missing file raises a plain Exception, not an AresException, though it carries
+               // A missing file raises a plain Exception, not an BrameroException, though it carries
                // the same message.
                throw new Exception(MessageResource.ERROR_READFILE_FILEPATH_NULL);
            }
@@ -183,7 +183,7 @@ namespace JalmeRo.common
        {
            if (data == null)
            {
-               throw new AresException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
+               throw new BrameroException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
            }
 
            return Convert.ToBase64String(data);
@@ -201,7 +201,7 @@ namespace JalmeRo.common
            // character makes Convert.ToByte throw FormatException.
            if (string.IsNullOrEmpty(hexString))
            {
-               throw new AresException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
+               throw new BrameroException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
            }
 
            int length = hexString.Length;
@@ -224,7 +224,7 @@ namespace JalmeRo.common
        {
            if (string.IsNullOrEmpty(base64String))
            {
-               throw new AresException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
+               throw new BrameroException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
            }
 
            System.Text.UTF8Encoding encoder = new System.Text.UTF8Encoding();
@@ -325,7 +325,7 @@ namespace JalmeRo.common
            // The COM call returns a variant array of bytes, which ObjectToByte requires.
            object[] dataByte = (object[])atxUTL.BSTR_WideCharToMultiByte(dataString);
           
-           return AresUtility.ObjectToByte(dataByte);
+           return BrameroUtility.ObjectToByte(dataByte);
        }
 
       
@@ -378,11 +378,11 @@ namespace JalmeRo.common
            switch (data.GetType().ToString())
            {
                case "System.String":
-                   return AresUtility.StringToByteArray((string)data);
+                   return BrameroUtility.StringToByteArray((string)data);
                case "System.Object[]":
-                   return AresUtility.ObjectToByte((object[])data);
+                   return BrameroUtility.ObjectToByte((object[])data);
                default:
-                   throw new AresException(MessageResource.ERROR_INPUT_DATA_FORMAT);
+                   throw new BrameroException(MessageResource.ERROR_INPUT_DATA_FORMAT);
            }
        }
 
@@ -418,14 +418,14 @@ namespace JalmeRo.common
            switch (dataType)
            {
                case "0":
-                   return AresUtility.DecodeHex((string)objectData);
+                   return BrameroUtility.DecodeHex((string)objectData);
                case "1":
-                   return AresUtility.DecodeBase64((string)objectData);
+                   return BrameroUtility.DecodeBase64((string)objectData);
                case "3":
-                   return AresUtility.WideCharToByteArray((string)objectData);
+                   return BrameroUtility.WideCharToByteArray((string)objectData);
 
                default:
-                   return AresUtility.ObjectToByte((object[])objectData);
+                   return BrameroUtility.ObjectToByte((object[])objectData);
            }
        }
 
@@ -437,8 +437,8 @@ namespace JalmeRo.common
         /// <returns>object[]</returns>
        internal static object[] ObjectSwitchToObjectArrayByDataFormat(string dataType, Object objectData)
        {
-           byte[] byteData = AresUtility.ObjectSwitchToByteArrayByDataFormat(dataType, objectData);
-           return AresUtility.ByteToObject(byteData);
+           byte[] byteData = BrameroUtility.ObjectSwitchToByteArrayByDataFormat(dataType, objectData);
+           return BrameroUtility.ByteToObject(byteData);
        }
 
         /// <summary>
@@ -455,14 +455,14 @@ namespace JalmeRo.common
            switch (dataType)
            {
                case "0":
-                   return AresUtility.EncodeHex(byteData);
+                   return BrameroUtility.EncodeHex(byteData);
                case "1":
-                   return AresUtility.EncodeBase64(byteData);
+                   return BrameroUtility.EncodeBase64(byteData);
                case "3":
-                   bjectData = AresUtility.ByteToObject(byteData);
-                   return AresUtility.MultiByteToWideChar(bjectData);
+                   bjectData = BrameroUtility.ByteToObject(byteData);
+                   return BrameroUtility.MultiByteToWideChar(bjectData);
                default:
-                   return AresUtility.ByteToObject(byteData);
+                   return BrameroUtility.ByteToObject(byteData);
            }
        }
 
@@ -474,8 +474,8 @@ namespace JalmeRo.common
         /// <returns>object</returns>
        internal static object ObjectArraySwitchToObjectByDataFormat(string dataType, object[] objData)
        {
-           byte[] byteData = AresUtility.ObjectToByte( objData);
-           return AresUtility.ByteArraySwitchToObjectByDataFormat(dataType, byteData);
+           byte[] byteData = BrameroUtility.ObjectToByte( objData);
+           return BrameroUtility.ByteArraySwitchToObjectByDataFormat(dataType, byteData);
        }
 
 

@@ -1,0 +1,185 @@
+// Stand-in for AtxUtility of the native crypto toolkit LORLEMEXLib (a COM library this machine
+// lacks): conversions between text, hex, Base64 and COM variant byte arrays, and file helpers.
+using System;
+using System.IO;
+using System.Text;
+
+namespace LORLEMEXLib
+{
+    public class AtxUtility
+    {
+        /// <summary>Windows ANSI code page used when none is set: Big5.</summary>
+        public const int DefaultCodePage = 950;
+
+        public int CodePage { get; set; } = DefaultCodePage;
+
+        public string VARIANTToBSTR(object binData)
+        {
+            return Variant.ToHex(Variant.ToBytes(binData));
+        }
+
+        public object BSTR_WideCharToMultiByte(string data)
+        {
+            return Variant.FromBytes(Encoding.GetEncoding(CodePage).GetBytes(data));
+        }
+
+        /// <summary>Takes bytes, or the hex text of bytes, and decodes them in CodePage.</summary>
+        public string BSTR_MultiByteToWideChar(object data)
+        {
+            byte[] bytes = data is string ? Variant.FromHex((string)data) : Variant.ToBytes(data);
+            return Encoding.GetEncoding(CodePage).GetString(bytes);
+        }
+
+        public string BSTR_BinToHexString(object bin)
+        {
+            return Variant.ToHex(Variant.ToBytes(bin));
+        }
+
+        public object BSTR_HexStringToBin(string hexString)
+        {
+            return Variant.FromBytes(Variant.FromHex(hexString));
+        }
+
+        public object BSTR_B64ToBin(string b64String)
+        {
+            return Variant.FromBytes(Convert.FromBase64String(b64String));
+        }
+
+        public string BSTR_BinToB64(object binString)
+        {
+            return Convert.ToBase64String(Variant.ToBytes(binString));
+        }
+
+        /// <summary>Writes the bytes to the file, replacing it; 1 when written.</summary>
+        public object WriteFile(string filePath, object data)
+        {
+            File.WriteAllBytes(Variant.LocalPath(filePath), Variant.ToBytes(data));
+            return 1;
+        }
+
+        /// <summary>Writes the bytes with an fopen mode: "wb" replaces, "ab" appends.</summary>
+        public object WriteFileEx(string filePath, string mode, object data)
+        {
+            byte[] bytes = Variant.ToBytes(data);
+            using (FileStream fs = new FileStream(Variant.LocalPath(filePath), Variant.Mode(mode), FileAccess.Write))
+            {
+                fs.Write(bytes, 0, bytes.Length);
+            }
+            return 1;
+        }
+
+        /// <summary>Copies length bytes from offset of one file into another (length 0: to the end).</summary>
+        public object WriteFileToFile(string srcFile, string dstFile, string mode, int offset, int length)
+        {
+            byte[] src = File.ReadAllBytes(Variant.LocalPath(srcFile));
+            if (length == 0)
+            {
+                length = src.Length - offset;
+            }
+            byte[] part = new byte[length];
+            Array.Copy(src, offset, part, 0, length);
+            return WriteFileEx(dstFile, mode, Variant.FromBytes(part));
+        }
+
+        /// <summary>Reads length bytes from offset of a file (length 0: to the end).</summary>
+        public object ReadFileEx(string filePath, int offset, int length, int binary)
+        {
+            byte[] all = File.ReadAllBytes(Variant.LocalPath(filePath));
+            if (length == 0)
+            {
+                length = all.Length - offset;
+            }
+            byte[] part = new byte[length];
+            Array.Copy(all, offset, part, 0, length);
+            return Variant.FromBytes(part);
+        }
+
+        public object GetCardsATR()
+        {
+            throw new NotImplementedException(Issues.CardReaders);
+        }
+
+        public int WaitForRemove(ref object ATR, int timeout, string readerName)
+        {
+            throw new NotImplementedException(Issues.CardReaders);
+        }
+
+        public int WaitForInsert(ref object ATR, int timeout, string readerName)
+        {
+            throw new NotImplementedException(Issues.CardReaders);
+        }
+
+        public object USTC_HCC_ID()
+        {
+            throw new NotImplementedException(Issues.CardReaders);
+        }
+
+        public object USTC_FISC_ID()
+        {
+            throw new NotImplementedException(Issues.CardReaders);
+        }
+    }
+
+    /// <summary>COM variant byte arrays (object[] of boxed bytes) and their text forms.</summary>
+    internal static class Variant
+    {
+        internal static byte[] ToBytes(object data)
+        {
+            if (data == null)
+            {
+                throw new ArgumentNullException("data");
+            }
+            if (data is byte[])
+            {
+                return (byte[])data;
+            }
+            if (data is string)
+            {
+                return Encoding.GetEncoding(AtxUtility.DefaultCodePage).GetBytes((string)data);
+            }
+            object[] items = (object[])data;
+            byte[] bytes = new byte[items.Length];
+            for (int i = 0; i < items.Length; i++)
+            {
+                bytes[i] = Convert.ToByte(items[i]);
+            }
+            return bytes;
+        }
+
+        internal static object[] FromBytes(byte[] bytes)
+        {
+            object[] items = new object[bytes.Length];
+            for (int i = 0; i < bytes.Length; i++)
+            {
+                items[i] = bytes[i];
+            }
+            return items;
+        }
+
+        internal static string ToHex(byte[] bytes)
+        {
+            return BitConverter.ToString(bytes).Replace("-", "");
+        }
+
+        internal static byte[] FromHex(string hex)
+        {
+            byte[] bytes = new byte[hex.Length / 2];
+            for (int i = 0; i < bytes.Length; i++)
+            {
+                bytes[i] = Convert.ToByte(hex.Substring(2 * i, 2), 16);
+            }
+            return bytes;
+        }
+
+        /// <summary>Windows callers build paths with backslashes.</summary>
+        internal static string LocalPath(string path)
+        {
+            return path.Replace('\\', Path.DirectorySeparatorChar);
+        }
+
+        internal static FileMode Mode(string mode)
+        {
+            return mode.StartsWith("a") ? FileMode.Append : FileMode.Create;
+        }
+    }
+}
