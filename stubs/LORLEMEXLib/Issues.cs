@@ -3,7 +3,6 @@ namespace LORLEMEXLib
 {
     internal static class Issues
     {
-        internal const string SoftwareCrypto = "[2/7] Software crypto: PFX, certificates, envelopes and PKCS#7 through the LORLEMEXLib stand-in";
         internal const string CardReaders = "[3/7] Card readers: PC/SC stand-in, ATRs, card types, health ID card";
         internal const string CardSession = "[4/7] Card session and signing: PKCS#11 through Pkcs11Interop, SoftHSM2 as the card, Init";
         internal const string CardObjects = "[5/7] Card objects, card encryption and PIN management";
