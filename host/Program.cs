@@ -26,7 +26,7 @@ static class Program
                 continue;
             Console.WriteLine("> " + line.Trim());
             MethodInfo method = typeof(AtxClient).GetMethods()
-                .FirstOrDefault(m => m.Name == words[0] && m.GetParameters().Count(p => !p.IsOptional) <= words.Count - 1
+                .FirstOrDefault(m => m.Name == words[0] && m.GetParameters().Count(p => !p.IsOptional && !p.ParameterType.IsByRef) <= words.Count - 1
                                      && m.GetParameters().Length >= words.Count - 1);
             if (method == null)
             {

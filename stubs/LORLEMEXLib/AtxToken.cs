@@ -53,7 +53,6 @@ namespace LORLEMEXLib
 
         public void Final()
         {
-            throw new NotImplementedException(Issues.CardReaders);
         }
     }
 }

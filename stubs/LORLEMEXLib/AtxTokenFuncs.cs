@@ -15,7 +15,6 @@ namespace LORLEMEXLib
 
         public void Final()
         {
-            throw new NotImplementedException(Issues.CardSession);
         }
 
         public object FindCertificateObjs(string label, object id)

@@ -33,12 +33,10 @@ namespace LORLEMEXLib
 
         public void FreeLibrary()
         {
-            throw new NotImplementedException(Issues.CardReaders);
         }
 
         public void Final()
         {
-            throw new NotImplementedException(Issues.CardReaders);
         }
     }
 }

@@ -1,8 +1,10 @@
 // Stand-in for AtxUtility of the native crypto toolkit LORLEMEXLib (a COM library this machine
 // lacks): conversions between text, hex, Base64 and COM variant byte arrays, and file helpers.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Threading;
 
 namespace LORLEMEXLib
 {
@@ -94,29 +96,53 @@ namespace LORLEMEXLib
             return Variant.FromBytes(part);
         }
 
+        /// <summary>The ATR of each reader holding a card; null when none does.</summary>
         public object GetCardsATR()
         {
-            throw new NotImplementedException(Issues.CardReaders);
+            List<byte[]> atrs = PcSc.Atrs();
+            if (atrs.Count == 0)
+            {
+                return null;
+            }
+            return atrs.ConvertAll(atr => (object)Variant.FromBytes(atr)).ToArray();
         }
 
+        /// <summary>10 while the card whose ATR (hex) begins the given text stays within a short wait, 0 once it is gone.</summary>
         public int WaitForRemove(ref object ATR, int timeout, string readerName)
         {
-            throw new NotImplementedException(Issues.CardReaders);
+            return WaitFor((string)ATR, false);
         }
 
+        /// <summary>10 while no card whose ATR (hex) begins the given text comes within a short wait, 0 once one is in.</summary>
         public int WaitForInsert(ref object ATR, int timeout, string readerName)
         {
-            throw new NotImplementedException(Issues.CardReaders);
+            return WaitFor((string)ATR, true);
         }
 
         public object USTC_HCC_ID()
         {
-            throw new NotImplementedException(Issues.CardReaders);
+            return Variant.FromBytes(PcSc.Transmit(GetCardId));
         }
 
         public object USTC_FISC_ID()
         {
-            throw new NotImplementedException(Issues.CardReaders);
+            return Variant.FromBytes(PcSc.Transmit(GetCardId));
+        }
+
+        /// <summary>GET DATA for the card's serial number.</summary>
+        private static readonly byte[] GetCardId = { 0x00, 0xCA, 0x00, 0x5A, 0x00 };
+
+        private static int WaitFor(string atr, bool present)
+        {
+            for (int i = 0; i < 5; i++)
+            {
+                if (PcSc.Atrs().Exists(a => atr.StartsWith(Variant.ToHex(a))) == present)
+                {
+                    return 0;
+                }
+                Thread.Sleep(100);
+            }
+            return 10;
         }
     }
 
