@@ -158,6 +158,40 @@ namespace LorleMex
         }
 
         /// <summary>
+        /// Finds the card's driver by its ATR, chooses its slot and opens the token, then sets
+        /// initFlag. Returns 0 on success and 1 on any failure, the reason in errorMessage.
+        /// </summary>
+        public int Init()
+        {
+            int RET = 1;
+
+            try
+            {
+                BrameroDriver bramero = new BrameroDriver();
+                driverInfo = bramero.GetDriverInfoByDetectATR();
+
+                int slotID = InternalHelper.chooseSlot(driverInfo.Driver);
+                InternalHelper.InitToken(slotID);
+                this.initFlag = true;
+
+                RET = 0;
+            }
+            catch (JalmeRo.BrameroException e)
+            {
+                this.errorMessage = e.Message;
+                this.kernelErrorMessage = e.Message;
+            }
+            catch (Exception e)
+            {
+                String funcName = new StackTrace().GetFrame(0).GetMethod().Name;
+                this.errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, funcName);
+                this.kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, funcName);
+            }
+
+            return RET;
+        }
+
+        /// <summary>
         /// Logs in and keeps the session open by setting AtxLoginFlag. Returns 0 on success and 1
         /// on any failure; on failure the reason is in errorMessage and kernelErrorMessage. Nothing
         /// is thrown to the caller.

@@ -18,7 +18,11 @@ namespace LorleMex.Tests
         public static void Readers(params string[] lines)
         {
             Directory.CreateDirectory(TestPki.Folder);
-            System.IO.File.WriteAllText(File, string.Join("\n", lines) + "\n");
+            System.IO.File.WriteAllText(File + ".new", string.Join("\n", lines) + "\n");
+            if (System.IO.File.Exists(File))
+                System.IO.File.Replace(File + ".new", File, null);
+            else
+                System.IO.File.Move(File + ".new", File);
             Environment.SetEnvironmentVariable("LORLEMEX_READERS", File);
         }
 

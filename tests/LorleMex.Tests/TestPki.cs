@@ -63,6 +63,11 @@ namespace LorleMex.Tests
             return issued;
         }
 
+        public static byte[] Bytes(object boxed)
+        {
+            return boxed as byte[] ?? Array.ConvertAll((object[])boxed, b => (byte)b);
+        }
+
         public static object[] Boxed(byte[] bytes)
         {
             return Array.ConvertAll(bytes, b => (object)b);
