@@ -3,7 +3,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Net.Pkcs11Interop.Common;
+using Net.Pkcs11Interop.HighLevelAPI;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.Cms;
 using Org.BouncyCastle.Cms;
+using Org.BouncyCastle.Security;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.X509;
 
@@ -70,14 +75,18 @@ namespace LORLEMEXLib
             return Variant.FromBytes(recipient.GetContent(key));
         }
 
+        /// <summary>The content, its key decrypted by the card's private key whose certificate is a recipient.</summary>
         public object Decode(AtxToken token)
         {
-            throw new NotImplementedException(Issues.CardObjects);
+            return Variant.FromBytes(DecodeByToken(token.Session));
         }
 
+        /// <summary>Opens an enveloped file (DER, or its Base64 text) by the card and writes the content.</summary>
         public void DecodeFile(AtxToken token, string inputFile, string outputFile)
         {
-            throw new NotImplementedException(Issues.CardObjects);
+            byte[] env = File.ReadAllBytes(Variant.LocalPath(inputFile));
+            InitDecode(env[0] == 0x30 ? env : Convert.FromBase64String(System.Text.Encoding.ASCII.GetString(env)));
+            File.WriteAllBytes(Variant.LocalPath(outputFile), DecodeByToken(token.Session));
         }
 
         public void Final()
@@ -85,6 +94,32 @@ namespace LORLEMEXLib
             content = null;
             recipients.Clear();
             envelope = null;
+        }
+
+        private byte[] DecodeByToken(ISession session)
+        {
+            EnvelopedData enveloped = EnvelopedData.GetInstance(envelope.ContentInfo.Content);
+            foreach (IObjectHandle handle in AtxTokenFuncs.Find(session, CKO.CKO_CERTIFICATE, null, null))
+            {
+                X509Certificate cert = new X509Certificate(AtxTokenFuncs.Attribute(session, handle, CKA.CKA_VALUE));
+                foreach (Asn1Encodable info in enveloped.RecipientInfos)
+                {
+                    KeyTransRecipientInfo recipient = RecipientInfo.GetInstance(info).Info as KeyTransRecipientInfo;
+                    IssuerAndSerialNumber rid = recipient == null ? null : recipient.RecipientIdentifier.ID as IssuerAndSerialNumber;
+                    if (rid != null && rid.Name.Equivalent(cert.IssuerDN) && rid.SerialNumber.Value.Equals(cert.SerialNumber))
+                    {
+                        IObjectHandle key = AtxTokenFuncs.PrivateKey(session, null, AtxTokenFuncs.Attribute(session, handle, CKA.CKA_ID));
+                        byte[] contentKey = AtxTokenFuncs.Decrypt(session, key, recipient.EncryptedKey.GetOctets());
+                        EncryptedContentInfo content = enveloped.EncryptedContentInfo;
+                        string cipherOid = content.ContentEncryptionAlgorithm.Algorithm.Id;
+                        IBufferedCipher cipher = CipherUtilities.GetCipher(cipherOid);
+                        cipher.Init(false, ParameterUtilities.GetCipherParameters(cipherOid,
+                            ParameterUtilities.CreateKeyParameter(cipherOid, contentKey), content.ContentEncryptionAlgorithm.Parameters.ToAsn1Object()));
+                        return cipher.DoFinal(content.EncryptedContent.GetOctets());
+                    }
+                }
+            }
+            throw new CmsException("No certificate on the card is a recipient");
         }
 
         private byte[] Envelope(byte[] data, int secretKeyAlg)

@@ -38,17 +38,18 @@ namespace LORLEMEXLib
 
         public void LoginSO(string soPin)
         {
-            throw new NotImplementedException(Issues.CardObjects);
+            Call("C_Login", () => Session.Login(CKU.CKU_SO, soPin));
         }
 
+        /// <summary>Sets a new user PIN; needs the security officer logged in.</summary>
         public void UnLockUserPin(string newPin)
         {
-            throw new NotImplementedException(Issues.CardObjects);
+            Call("C_InitPIN", () => Session.InitPin(newPin));
         }
 
         public void ChangeUserPin(string oldPin, string newPin)
         {
-            throw new NotImplementedException(Issues.CardObjects);
+            Call("C_SetPIN", () => Session.SetPin(oldPin, newPin));
         }
 
         public void Logout()

@@ -15,7 +15,7 @@ namespace LorleMex.Tests
         private static readonly string File = Path.Combine(TestPki.Folder, "readers.txt");
 
         /// <summary>Lays out the readers, a line each: "name|ATR|card data".</summary>
-        public static void Readers(params string[] lines)
+        internal static void Readers(params string[] lines)
         {
             Directory.CreateDirectory(TestPki.Folder);
             System.IO.File.WriteAllText(File + ".new", string.Join("\n", lines) + "\n");
