@@ -687,6 +687,33 @@ namespace LorleMex
         }
 
         /// <summary>
+        /// RS232讀卡機 - 由指定的通訊埠讀取HCA卡片資料 - setComPort
+        /// </summary>
+        /// <param name="comPort">通訊埠編號 (COM1 為 1)</param>
+        /// <returns>成功:TRUE 失敗:FALSE</returns>
+        public bool setComPort(int comPort)
+        {
+            bool flag = false;
+            try
+            {
+                Bramero_HCA.SaveHCACardInfoByRS232Reader(comPort);
+                flag = true;
+            }
+            catch (BrameroException e)
+            {
+                errorMessage = e.Message;
+                kernelErrorMessage = e.Message;
+            }
+            catch (Exception e)
+            {
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+            }
+            return flag;
+        }
+
+        /// <summary>
         /// 驅動模式 - 列出目前讀卡機繫結的SLOT編號
         /// </summary>
         /// <param name="driverName">HiCOS</param>
