@@ -142,7 +142,7 @@ namespace LorleMex.Tests
             Dialogs.Answer("SlotSelector", form =>
             {
                 ComboBox slots = Dialogs.Find<ComboBox>(form);
-                slots.SelectedIndex = 1;
+                slots.SelectedItem = slots.Items.Cast<JalmeRo.model.SlotInfo>().First(slot => slot.CertList[0].Subject.Contains("CN=Bob"));
                 Dialogs.Find<Button>(form, "OK").PerformClick();
             });
             Assert.Equal(0, client.Init());

@@ -48,10 +48,7 @@ namespace LorleMex.Tests
 
         internal static string BigFive(string hex)
         {
-            byte[] bytes = new byte[hex.Length / 2];
-            for (int i = 0; i < bytes.Length; i++)
-                bytes[i] = System.Convert.ToByte(hex.Substring(2 * i, 2), 16);
-            return System.Text.Encoding.GetEncoding(950).GetString(bytes);
+            return System.Text.Encoding.GetEncoding(950).GetString(TestPki.Hex(hex));
         }
     }
 }

@@ -68,6 +68,14 @@ namespace LorleMex.Tests
             return boxed as byte[] ?? Array.ConvertAll((object[])boxed, b => (byte)b);
         }
 
+        public static byte[] Hex(string hex)
+        {
+            byte[] bytes = new byte[hex.Length / 2];
+            for (int i = 0; i < bytes.Length; i++)
+                bytes[i] = Convert.ToByte(hex.Substring(2 * i, 2), 16);
+            return bytes;
+        }
+
         public static object[] Boxed(byte[] bytes)
         {
             return Array.ConvertAll(bytes, b => (object)b);
