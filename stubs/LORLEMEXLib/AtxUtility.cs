@@ -73,14 +73,7 @@ namespace LORLEMEXLib
         /// <summary>Copies length bytes from offset of one file into another (length 0: to the end).</summary>
         public object WriteFileToFile(string srcFile, string dstFile, string mode, int offset, int length)
         {
-            byte[] src = File.ReadAllBytes(Variant.LocalPath(srcFile));
-            if (length == 0)
-            {
-                length = src.Length - offset;
-            }
-            byte[] part = new byte[length];
-            Array.Copy(src, offset, part, 0, length);
-            return WriteFileEx(dstFile, mode, Variant.FromBytes(part));
+            return WriteFileEx(dstFile, mode, ReadFileEx(srcFile, offset, length, 1));
         }
 
         /// <summary>Reads length bytes from offset of a file (length 0: to the end).</summary>

@@ -71,7 +71,7 @@ namespace LorleMex.Tests
             Assert.StartsWith("OK", verdict);
 
             byte[] changed = (byte[])p7.Clone();
-            int at = Array.LastIndexOf(changed, (byte)'j');
+            int at = System.Text.Encoding.ASCII.GetString(changed).IndexOf("judged");
             changed[at] = (byte)'J';
             Assert.Equal(0, client.VerifyB64SignedDataByVAServer(Convert.ToBase64String(changed), va, "", ref verdict));
             Assert.StartsWith("FAIL", verdict);
