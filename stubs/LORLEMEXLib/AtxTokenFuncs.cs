@@ -81,8 +81,7 @@ namespace LORLEMEXLib
         /// <summary>Signs the data with the private key whose ID is given, hashed as RSASignAlg says.</summary>
         public object MakeRSASignature(string label, object id, object data)
         {
-            CKM mechanism = RSASignAlg == 208 ? CKM.CKM_SHA256_RSA_PKCS : CKM.CKM_SHA1_RSA_PKCS;
-            return Variant.FromBytes(Sign(mechanism, PrivateKey(session, label, id), Variant.ToBytes(data)));
+            return Variant.FromBytes(Sign(HashedMechanism(), PrivateKey(session, label, id), Variant.ToBytes(data)));
         }
 
         public object MakeFileRSASignature(string label, object id, string filePath)
@@ -141,10 +140,9 @@ namespace LORLEMEXLib
             });
             CertificationRequestInfo info = new CertificationRequestInfo(new X509Name(subjectDN), PublicKeyInfo(key),
                 new DerSet(new AttributePkcs(PkcsObjectIdentifiers.Pkcs9AtExtensionRequest, new DerSet(extensions))));
-            CKM mechanism = RSASignAlg == 208 ? CKM.CKM_SHA256_RSA_PKCS : CKM.CKM_SHA1_RSA_PKCS;
             AlgorithmIdentifier algorithm = new AlgorithmIdentifier(
-                RSASignAlg == 208 ? PkcsObjectIdentifiers.Sha256WithRsaEncryption : PkcsObjectIdentifiers.Sha1WithRsaEncryption, DerNull.Instance);
-            byte[] signature = Sign(mechanism, key, info.GetDerEncoded());
+                Crypto.HashName(RSASignAlg) == "SHA-256" ? PkcsObjectIdentifiers.Sha256WithRsaEncryption : PkcsObjectIdentifiers.Sha1WithRsaEncryption, DerNull.Instance);
+            byte[] signature = Sign(HashedMechanism(), key, info.GetDerEncoded());
             return Variant.FromBytes(new CertificationRequest(info, algorithm, new DerBitString(signature)).GetDerEncoded());
         }
 
@@ -209,6 +207,12 @@ namespace LORLEMEXLib
                 factory.Create(CKA.CKA_SERIAL_NUMBER, new DerInteger(cert.SerialNumber).GetDerEncoded()), factory.Create(CKA.CKA_VALUE, cert.GetEncoded())
             };
             AtxToken.Call("C_CreateObject", () => session.CreateObject(template));
+        }
+
+        /// <summary>RSA PKCS#1 v1.5 with RSASignAlg's hash: 208 SHA-256, any other SHA-1, as Crypto.HashName.</summary>
+        private CKM HashedMechanism()
+        {
+            return Crypto.HashName(RSASignAlg) == "SHA-256" ? CKM.CKM_SHA256_RSA_PKCS : CKM.CKM_SHA1_RSA_PKCS;
         }
 
         private byte[] Sign(CKM mechanism, IObjectHandle key, byte[] data)
