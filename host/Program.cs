@@ -2,6 +2,7 @@
 // "Method arg arg ..." of a script file (or standard input) against it in order, and prints each
 // return value, the ref outputs, errorMessage and the public result fields the call set.
 // An argument "$FIELD" passes the current value of that public field; quote an argument with spaces.
+// A line "FIELD = value" sets that public field, as a page's script does.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,6 +26,20 @@ static class Program
             if (words.Count == 0 || words[0].StartsWith("#"))
                 continue;
             Console.WriteLine("> " + line.Trim());
+            FieldInfo field = words.Count == 3 && words[1] == "=" ? typeof(AtxClient).GetField(words[0]) : null;
+            if (field != null)
+            {
+                try
+                {
+                    field.SetValue(client, Convert(client, words[2], field.FieldType));
+                    Console.WriteLine("  " + field.Name + " = " + Show(field.GetValue(client)));
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("  " + e.Message);
+                }
+                continue;
+            }
             MethodInfo method = typeof(AtxClient).GetMethods()
                 .FirstOrDefault(m => m.Name == words[0] && m.GetParameters().Count(p => !p.IsOptional && !p.ParameterType.IsByRef) <= words.Count - 1
                                      && m.GetParameters().Length >= words.Count - 1);
@@ -35,21 +50,21 @@ static class Program
             }
             ParameterInfo[] parameters = method.GetParameters();
             object[] values = new object[parameters.Length];
-            for (int i = 0; i < parameters.Length; i++)
-            {
-                Type type = parameters[i].ParameterType.IsByRef ? parameters[i].ParameterType.GetElementType() : parameters[i].ParameterType;
-                if (i + 1 < words.Count)
-                    values[i] = Convert(client, words[i + 1], type);
-                else if (parameters[i].IsOptional)
-                    values[i] = parameters[i].DefaultValue;
-                else
-                    values[i] = type.IsValueType ? Activator.CreateInstance(type) : (type == typeof(string) ? "" : null);
-            }
             object[] before = fields.Select(f => f.GetValue(client)).ToArray();
             client.errorMessage = "";
             object result;
             try
             {
+                for (int i = 0; i < parameters.Length; i++)
+                {
+                    Type type = parameters[i].ParameterType.IsByRef ? parameters[i].ParameterType.GetElementType() : parameters[i].ParameterType;
+                    if (i + 1 < words.Count)
+                        values[i] = Convert(client, words[i + 1], type);
+                    else if (parameters[i].IsOptional)
+                        values[i] = parameters[i].DefaultValue;
+                    else
+                        values[i] = type.IsValueType ? Activator.CreateInstance(type) : (type == typeof(string) ? "" : null);
+                }
                 result = method.Invoke(client, values);
             }
             catch (Exception e)

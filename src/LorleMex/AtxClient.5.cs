@@ -647,28 +647,7 @@ namespace LorleMex
             bool flag = false;
             try
             {
-                Bramero_HCA.Bramero_HCA_CardVersion = -1;
-                Bramero_HCA.Bramero_HCA_CardType = -1;
-                Bramero_HCA.Bramero_HCA_CardSN = "";
-                Bramero_HCA.Bramero_HCA_IssueDate = "";
-                Bramero_HCA.Bramero_HCA_BeginDate = "";
-                Bramero_HCA.Bramero_HCA_EndDate = "";
-                Bramero_HCA.Bramero_HCA_KeySize = -1;
-                Bramero_HCA.Bramero_HCA_HospitalID = "";
-                Bramero_HCA.Bramero_HCA_HospitalName = "";
-                Bramero_HCA.Bramero_HCA_HospitalCardSequenceNumber = "";
-                Bramero_HCA.Bramero_HCA_HospitalType1 = "";
-                Bramero_HCA.Bramero_HCA_HospitalType2 = "";
-                Bramero_HCA.Bramero_HCA_HospitalAddress = "";
-                Bramero_HCA.Bramero_HCA_HospitalTel = "";
-                Bramero_HCA.Bramero_HCA_HospitalOwner = "";
-                Bramero_HCA.Bramero_HCA_PersonCHTName = "";
-                Bramero_HCA.Bramero_HCA_PersonENGName = "";
-                Bramero_HCA.Bramero_HCA_PersonSEX = "";
-                Bramero_HCA.Bramero_HCA_PersonBirthday = "";
-                Bramero_HCA.Bramero_HCA_PersonID = "";
-                Bramero_HCA.Bramero_HCA_PersonType = "";
-
+                ClearHCACardInfo();
                 Bramero_HCA.SaveHCACardInfoByPCSCReader();
                 flag = true;
             }
@@ -696,6 +675,7 @@ namespace LorleMex
             bool flag = false;
             try
             {
+                ClearHCACardInfo();
                 Bramero_HCA.SaveHCACardInfoByRS232Reader(comPort);
                 flag = true;
             }
@@ -711,6 +691,34 @@ namespace LorleMex
                 kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return flag;
+        }
+
+        /// <summary>
+        /// Empties the HCA fields before a card is read, so that none keeps an earlier card's value.
+        /// </summary>
+        private void ClearHCACardInfo()
+        {
+            Bramero_HCA.Bramero_HCA_CardVersion = -1;
+            Bramero_HCA.Bramero_HCA_CardType = -1;
+            Bramero_HCA.Bramero_HCA_CardSN = "";
+            Bramero_HCA.Bramero_HCA_IssueDate = "";
+            Bramero_HCA.Bramero_HCA_BeginDate = "";
+            Bramero_HCA.Bramero_HCA_EndDate = "";
+            Bramero_HCA.Bramero_HCA_KeySize = -1;
+            Bramero_HCA.Bramero_HCA_HospitalID = "";
+            Bramero_HCA.Bramero_HCA_HospitalName = "";
+            Bramero_HCA.Bramero_HCA_HospitalCardSequenceNumber = "";
+            Bramero_HCA.Bramero_HCA_HospitalType1 = "";
+            Bramero_HCA.Bramero_HCA_HospitalType2 = "";
+            Bramero_HCA.Bramero_HCA_HospitalAddress = "";
+            Bramero_HCA.Bramero_HCA_HospitalTel = "";
+            Bramero_HCA.Bramero_HCA_HospitalOwner = "";
+            Bramero_HCA.Bramero_HCA_PersonCHTName = "";
+            Bramero_HCA.Bramero_HCA_PersonENGName = "";
+            Bramero_HCA.Bramero_HCA_PersonSEX = "";
+            Bramero_HCA.Bramero_HCA_PersonBirthday = "";
+            Bramero_HCA.Bramero_HCA_PersonID = "";
+            Bramero_HCA.Bramero_HCA_PersonType = "";
         }
 
         /// <summary>

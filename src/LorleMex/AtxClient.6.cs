@@ -73,16 +73,8 @@ namespace LorleMex
             pdwEnabledOptions = pdwSupportedOptions;
         }
 
-        /// <summary>
-        /// Accepts being marked safe for untrusted callers and data; any other option is refused.
-        /// </summary>
         public void SetInterfaceSafetyOptions(int riid, int pdwSupportedOptions, int pdwEnabledOptions)
         {
-            int safe = IObjectSafetyEnums.INTERFACESAFE_FOR_UNTRUSTED_CALLER | IObjectSafetyEnums.INTERFACESAFE_FOR_UNTRUSTED_DATA;
-            if ((pdwEnabledOptions & ~safe) != 0)
-            {
-                throw new COMException("Unsupported safety option", unchecked((int)0x80004005));
-            }
         }
 
         /// <summary>

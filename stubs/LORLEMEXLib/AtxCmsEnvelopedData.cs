@@ -44,12 +44,12 @@ namespace LORLEMEXLib
         /// <summary>Envelopes a file: cmsDataType 0 writes DER, any other Base64 text.</summary>
         public void EncodeFile(int cmsDataType, int secretKeyAlg, string inputFile, string outputFile)
         {
-            byte[] env = Envelope(File.ReadAllBytes(Variant.LocalPath(inputFile)), secretKeyAlg);
+            byte[] env = Envelope(File.ReadAllBytes(inputFile), secretKeyAlg);
             if (cmsDataType != 0)
             {
                 env = System.Text.Encoding.ASCII.GetBytes(Convert.ToBase64String(env));
             }
-            File.WriteAllBytes(Variant.LocalPath(outputFile), env);
+            File.WriteAllBytes(outputFile, env);
         }
 
         public void InitDecode(object envData)
@@ -84,9 +84,9 @@ namespace LORLEMEXLib
         /// <summary>Opens an enveloped file (DER, or its Base64 text) by the card and writes the content.</summary>
         public void DecodeFile(AtxToken token, string inputFile, string outputFile)
         {
-            byte[] env = File.ReadAllBytes(Variant.LocalPath(inputFile));
+            byte[] env = File.ReadAllBytes(inputFile);
             InitDecode(env[0] == 0x30 ? env : Convert.FromBase64String(System.Text.Encoding.ASCII.GetString(env)));
-            File.WriteAllBytes(Variant.LocalPath(outputFile), DecodeByToken(token.Session));
+            File.WriteAllBytes(outputFile, DecodeByToken(token.Session));
         }
 
         public void Final()

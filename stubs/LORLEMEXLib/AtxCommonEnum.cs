@@ -1,5 +1,5 @@
-// Stand-in for the AtxCommonEnum enumeration of the native crypto toolkit LORLEMEXLib: the
-// signature algorithm codes (203 SHA-1 with RSA, 208 SHA-256 with RSA) that src names.
+// Stand-in for the AtxCommonEnum enumeration of the native crypto toolkit LORLEMEXLib: the one
+// signature algorithm code (202 MD5 with RSA) that src names.
 namespace LORLEMEXLib
 {
     public enum AtxCommonEnum

@@ -23,7 +23,7 @@ namespace LORLEMEXLib
         {
             try
             {
-                pfx = File.ReadAllBytes(Variant.LocalPath(pfxPath));
+                pfx = File.ReadAllBytes(pfxPath);
                 return 1;
             }
             catch (Exception)

@@ -86,7 +86,7 @@ namespace LORLEMEXLib
 
         public object MakeFileRSASignature(string label, object id, string filePath)
         {
-            return MakeRSASignature(label, id, File.ReadAllBytes(Variant.LocalPath(filePath)));
+            return MakeRSASignature(label, id, File.ReadAllBytes(filePath));
         }
 
         /// <summary>Signs a digest: PKCS#1 v1.5 over its DigestInfo for RSASignAlg's hash.</summary>

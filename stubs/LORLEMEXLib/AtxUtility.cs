@@ -55,7 +55,7 @@ namespace LORLEMEXLib
         /// <summary>Writes the bytes to the file, replacing it; 1 when written.</summary>
         public object WriteFile(string filePath, object data)
         {
-            File.WriteAllBytes(Variant.LocalPath(filePath), Variant.ToBytes(data));
+            File.WriteAllBytes(filePath, Variant.ToBytes(data));
             return 1;
         }
 
@@ -63,7 +63,7 @@ namespace LORLEMEXLib
         public object WriteFileEx(string filePath, string mode, object data)
         {
             byte[] bytes = Variant.ToBytes(data);
-            using (FileStream fs = new FileStream(Variant.LocalPath(filePath), Variant.Mode(mode), FileAccess.Write))
+            using (FileStream fs = new FileStream(filePath, Variant.Mode(mode), FileAccess.Write))
             {
                 fs.Write(bytes, 0, bytes.Length);
             }
@@ -79,7 +79,7 @@ namespace LORLEMEXLib
         /// <summary>Reads length bytes from offset of a file (length 0: to the end).</summary>
         public object ReadFileEx(string filePath, int offset, int length, int binary)
         {
-            byte[] all = File.ReadAllBytes(Variant.LocalPath(filePath));
+            byte[] all = File.ReadAllBytes(filePath);
             if (length == 0)
             {
                 length = all.Length - offset;
@@ -188,12 +188,6 @@ namespace LORLEMEXLib
                 bytes[i] = Convert.ToByte(hex.Substring(2 * i, 2), 16);
             }
             return bytes;
-        }
-
-        /// <summary>Windows callers build paths with backslashes.</summary>
-        internal static string LocalPath(string path)
-        {
-            return path.Replace('\\', Path.DirectorySeparatorChar);
         }
 
         internal static FileMode Mode(string mode)

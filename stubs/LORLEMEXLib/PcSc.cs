@@ -54,7 +54,7 @@ namespace LORLEMEXLib
             return atrs;
         }
 
-        /// <summary>Sends the APDUs to the first card and gives the data of the last answer.</summary>
+        /// <summary>Sends the APDUs to each card in turn and gives the data of the last answer of the first card that answers them all.</summary>
         internal static byte[] Transmit(params byte[][] apdus)
         {
             byte[] answer = null;
@@ -68,7 +68,8 @@ namespace LORLEMEXLib
                     int rc = SCardTransmit(card, ref request, apdu, (uint)apdu.Length, IntPtr.Zero, recv, ref length);
                     if (rc != 0 || length < 2 || recv[length - 2] != 0x90)
                     {
-                        throw new InvalidOperationException("SCardTransmit failed: " + rc.ToString("X8"));
+                        answer = null;
+                        return false;
                     }
                     answer = new byte[length - 2];
                     Array.Copy(recv, answer, answer.Length);
@@ -77,7 +78,7 @@ namespace LORLEMEXLib
             });
             if (answer == null)
             {
-                throw new InvalidOperationException("No card");
+                throw new InvalidOperationException("No card answers");
             }
             return answer;
         }

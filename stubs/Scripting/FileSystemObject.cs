@@ -1,5 +1,6 @@
 // Stand-in for the Scripting runtime's FileSystemObject (scrrun.dll), which this machine lacks:
-// the special folders and file deletion that PfxHelper calls, done through System.IO.
+// the temporary folder (the only special folder PfxHelper asks for) and file deletion, through
+// System.IO.
 namespace Scripting
 {
     using System;
@@ -9,29 +10,20 @@ namespace Scripting
     {
         public Folder GetSpecialFolder(SpecialFolderConst SpecialFolder)
         {
-            switch (SpecialFolder)
-            {
-                case SpecialFolderConst.TemporaryFolder:
-                    return new LocalFolder(Path.GetTempPath().TrimEnd(Path.DirectorySeparatorChar));
-                case SpecialFolderConst.SystemFolder:
-                    return new LocalFolder(Environment.SystemDirectory);
-                default:
-                    return new LocalFolder(Environment.GetFolderPath(Environment.SpecialFolder.Windows));
-            }
+            return new LocalFolder(Path.GetTempPath().TrimEnd(Path.DirectorySeparatorChar));
         }
 
         public void DeleteFile(string FileSpec, bool Force = false)
         {
-            string path = FileSpec.Replace('\\', Path.DirectorySeparatorChar);
-            if (!File.Exists(path))
+            if (!File.Exists(FileSpec))
             {
                 throw new FileNotFoundException("File not found", FileSpec);
             }
             if (Force)
             {
-                File.SetAttributes(path, FileAttributes.Normal);
+                File.SetAttributes(FileSpec, FileAttributes.Normal);
             }
-            File.Delete(path);
+            File.Delete(FileSpec);
         }
 
         private class LocalFolder : Folder

@@ -35,7 +35,6 @@ static class Program
             MakeKey(out key, out cert);
         TimeStampTokenGenerator tokens = new TimeStampTokenGenerator(key, cert, TspAlgorithms.Sha256, "1.3.6.1.4.1.99999.1");
         tokens.SetCertificates(CollectionUtilities.CreateStore(new List<X509Certificate> { cert }));
-        TimeStampResponseGenerator responses = new TimeStampResponseGenerator(tokens, TspAlgorithms.Allowed);
 
         HttpListener listener = new HttpListener();
         listener.Prefixes.Add("http://127.0.0.1:" + int.Parse(args[0]) + "/");
@@ -56,7 +55,8 @@ static class Program
                 if (context.Request.Url.AbsolutePath == "/tsa")
                 {
                     context.Response.ContentType = "application/timestamp-reply";
-                    answer = responses.Generate(new TimeStampRequest(body), BigInteger.ValueOf(++serial), DateTime.UtcNow).GetEncoded();
+                    // A generator keeps its status text, so each request gets its own.
+                    answer = new TimeStampResponseGenerator(tokens, TspAlgorithms.Allowed).Generate(new TimeStampRequest(body), BigInteger.ValueOf(++serial), DateTime.UtcNow).GetEncoded();
                 }
                 else if (context.Request.Url.AbsolutePath == "/va")
                 {

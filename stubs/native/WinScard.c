@@ -1,7 +1,8 @@
 /* Stand-in for the PC/SC API (WinScard.dll / winscard.dll) and its readers: the readers and
  * their cards are read anew on each call from the text file named by LORLEMEX_READERS, one line
  * a reader: "name|ATR in hex|card data", the ATR left empty for a reader without a card. The
- * card answers a SELECT with 90 00 and any other command with its data and 90 00.
+ * card answers a SELECT with 90 00 and any other command with its data and 90 00, or, holding no
+ * data, with 6A 88.
  * Windows layouts: 32-bit DWORD and LONG, pointer-sized handles, the 8-byte SCARD_IO_REQUEST. */
 #include <stdint.h>
 #include <stdio.h>
@@ -161,12 +162,13 @@ LONG SCardTransmit(SCARDHANDLE card, const SCARD_IO_REQUEST *send_pci, const uns
         return card < 1 ? SCARD_E_INVALID_HANDLE : SCARD_W_REMOVED_CARD;
     if (*recv_length < 2)
         return SCARD_E_INSUFFICIENT_BUFFER;
-    if (!(send_length >= 2 && send[1] == 0xA4)) {
+    int select = send_length >= 2 && send[1] == 0xA4;
+    if (!select) {
         n = (DWORD)r->data_len < *recv_length - 2 ? (DWORD)r->data_len : *recv_length - 2;
         memcpy(recv, r->data, n);
     }
-    recv[n] = 0x90;
-    recv[n + 1] = 0x00;
+    recv[n] = select || r->data_len ? 0x90 : 0x6A;
+    recv[n + 1] = select || r->data_len ? 0x00 : 0x88;
     *recv_length = n + 2;
     return SCARD_S_SUCCESS;
 }

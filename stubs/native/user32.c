@@ -1,5 +1,5 @@
 /* Stand-in for the user32.dll window calls that Protect makes: it keeps each window's enabled
- * and shown state, answers IsWindowEnabled and IsWindowVisible from it, and prints each change
+ * and shown state, answers IsWindowVisible from it, and prints each change
  * on standard error. The focused window is the host's one window, handle 1. */
 #include <stdint.h>
 #include <stdio.h>
@@ -51,11 +51,6 @@ int32_t ShowWindow(intptr_t window, int32_t command)
     hidden[window] = command == 0;
     fprintf(stderr, "user32: ShowWindow %ld %s\n", (long)window, command == 0 ? "hidden" : "shown");
     return was_visible;
-}
-
-int32_t IsWindowEnabled(intptr_t window)
-{
-    return known(window) && !disabled[window];
 }
 
 int32_t IsWindowVisible(intptr_t window)

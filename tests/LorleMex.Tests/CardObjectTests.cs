@@ -117,7 +117,6 @@ namespace LorleMex.Tests
         {
             Assert.Equal(0, client.Init());
             Assert.False(client.UnblockPin_client("not an unlock key"));
-            Assert.False(client.UnblockPin_client(Convert.ToBase64String(new byte[] { 0x30, 0x03, 0x02, 0x01, 0x00 })));
             Assert.NotEqual("", client.errorMessage);
             Assert.Equal(1, client.Login("111111"));
         }

@@ -150,6 +150,18 @@ namespace LorleMex.Tests
             Assert.Equal(new object[] { TestPki.Bob.Base64 }, (object[])client.BRAMERO_certificates);
         }
 
+        [Fact]
+        public void TwoTokensInServiceModeTakeTheSlotThePageSets()
+        {
+            TestCard.LayOut(TestCard.Token("Alice", TestPki.Alice), TestCard.Token("Bob", TestPki.Bob));
+            Assert.False(client.ServiceSignData(TestCard.Driver, "text", TestCard.Pin));
+            Assert.Equal(MessageResource.ERROR_MULTI_SLOT, client.errorMessage);
+            client.BRAMERO_tokenSlot = 1;
+            Assert.True(client.ServiceSignData(TestCard.Driver, "text", TestCard.Pin), client.errorMessage);
+            TestPki.Issued signer = TestPki.Bytes(client.BRAMERO_certificates).SequenceEqual(TestPki.Alice.Der) ? TestPki.Alice : TestPki.Bob;
+            Assert.True(Verifies(signer, client.BRAMERO_binSignature, Encoding.ASCII.GetBytes("text")));
+        }
+
         [DllImport("user32.dll")]
         private static extern bool IsWindowVisible(IntPtr window);
 

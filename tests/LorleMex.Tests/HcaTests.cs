@@ -90,6 +90,13 @@ namespace LorleMex.Tests
             Assert.Equal("臺北市中正區", client.GetHCAHospitalAddress().Trim());
             Assert.Equal("0223123456", client.GetHCAHospitalTel().Trim());
             Assert.Equal("院長", client.GetHCAHospitalOwner().Trim());
+
+            AtxClient rs232 = new AtxClient();
+            Assert.True(rs232.setComPort(1), rs232.errorMessage);
+            PersonCard();
+            Assert.True(rs232.setComPort(1), rs232.errorMessage);
+            Assert.Equal("", rs232.GetHCAHospitalID());
+            Assert.Equal("", rs232.GetHCAHospitalName());
         }
 
         [Fact]

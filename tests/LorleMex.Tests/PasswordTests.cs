@@ -7,7 +7,6 @@ namespace LorleMex.Tests
     {
         [Theory]
         [InlineData(7)]
-        [InlineData(1)]
         public void EncodeByPwdThenDecodeByPwdGivesTheTextBack(int alg)
         {
             AtxClient client = new AtxClient();

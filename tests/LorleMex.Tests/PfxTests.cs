@@ -71,6 +71,13 @@ namespace LorleMex.Tests
             Assert.True(client.DecodeByPfx(client.BRAMERO_envEncodedData, TestPki.Alice.PfxPath, TestPki.Password, "1"), client.errorMessage);
             Assert.Equal("enveloped text", PasswordTests.BigFive(client.BRAMERO_envDecodedData));
             Assert.False(client.DecodeByPfx(client.BRAMERO_envEncodedData, TestPki.Bob.PfxPath, TestPki.Password, "1"));
+
+            AtxClient byData = new AtxClient();
+            string pfx = Convert.ToBase64String(File.ReadAllBytes(TestPki.Alice.PfxPath));
+            Assert.True(byData.DecodeByPFXData(client.BRAMERO_envEncodedData, pfx, TestPki.Password, "1"), byData.errorMessage);
+            Assert.Equal("enveloped text", PasswordTests.BigFive(byData.BRAMERO_envDecodedData));
+            Assert.True(byData.GetCertFromPFXData(pfx, TestPki.Password, "1"), byData.errorMessage);
+            Assert.Equal(TestPki.Alice.Base64, byData.BRAMERO_certificates);
         }
 
         [Fact]

@@ -14,11 +14,11 @@ namespace LorleMex.Tests
         public const string HicosAtr = "3BB813008131FA524348544D4F494341A5";
         private static readonly string File = Path.Combine(TestPki.Folder, "readers.txt");
 
-        /// <summary>Lays out the readers, a line each: "name|ATR|card data".</summary>
+        /// <summary>Lays out the readers, a line each: "name|ATR|card data", the card's text in Big5.</summary>
         internal static void Readers(params string[] lines)
         {
             Directory.CreateDirectory(TestPki.Folder);
-            System.IO.File.WriteAllText(File + ".new", string.Join("\n", lines) + "\n");
+            System.IO.File.WriteAllText(File + ".new", string.Join("\n", lines) + "\n", Encoding.GetEncoding(950));
             if (System.IO.File.Exists(File))
                 System.IO.File.Replace(File + ".new", File, null);
             else
@@ -55,11 +55,11 @@ namespace LorleMex.Tests
         [Fact]
         public void HealthIdCardGivesItsSixFields()
         {
-            Readers("Health|3B190000|000012345678" + "WANG XIAO MING".PadRight(20) + "A123456789" + "0650312" + "M" + "1100101");
+            Readers("Health|3B190000|000012345678" + "王小明" + new string(' ', 14) + "A123456789" + "0650312" + "M" + "1100101");
             AtxClient client = new AtxClient();
             Assert.True(client.ReadHealthIDCardInfo(), client.errorMessage);
             Assert.Equal("000012345678", client.GetHealthIDCardInfoSN());
-            Assert.Equal("WANG XIAO MING".PadRight(20), client.GetHealthIDCardInfoName());
+            Assert.Equal("王小明" + new string(' ', 14), client.GetHealthIDCardInfoName());
             Assert.Equal("A123456789", client.GetHealthIDCardInfoPersonID());
             Assert.Equal("065/03/12", client.GetHealthIDCardInfoBirthday());
             Assert.Equal("M", client.GetHealthIDCardInfoSEX());
@@ -76,7 +76,7 @@ namespace LorleMex.Tests
         [Fact]
         public void TwoKnownCardTypesAskTheDriverSelector()
         {
-            Readers("Reader 0|" + UstcAtr + "|HCC0002", "Reader 1|" + HicosAtr + "|");
+            Readers("Reader 0|" + HicosAtr + "|", "Reader 1|" + UstcAtr + "|HCC0002");
             Dialogs.Answer("DriverSelector", form =>
             {
                 ComboBox drivers = Dialogs.Find<ComboBox>(form);
@@ -86,6 +86,7 @@ namespace LorleMex.Tests
             AtxClient client = new AtxClient();
             Assert.Equal("HCC0002", client.GetCardID());
             Assert.Equal("", client.errorMessage);
+            Assert.Equal("HCC0002", client.ServiceGetCardID(""));
         }
     }
 }

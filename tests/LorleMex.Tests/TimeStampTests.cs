@@ -59,6 +59,10 @@ namespace LorleMex.Tests
             Assert.Contains("Time Stamp", new Org.BouncyCastle.X509.X509Certificate(Convert.FromBase64String(cert)).SubjectDN.ToString());
             Assert.True(client.VerifyTSResponse(response, "stamped text", "3"), client.errorMessage);
             Assert.False(client.VerifyTSResponse(response, "changed text", "3"));
+
+            string again = "";
+            Assert.Equal(0, client.SendTSRequestToTSServer(tsa, request, ref again));
+            Assert.Equal(response.Length, again.Length);
         }
 
         [Fact]

@@ -221,10 +221,10 @@ namespace JalmeRo.helper
                                     if (errorCode == 0)
                                     {
                                         // Fixed layout: SN 0-11, name 12-31, person ID 32-41,
-                                        // birthday 42-48, sex 49, issue date 50-56, decoded with
-                                        // the system ANSI code page.
+                                        // birthday 42-48, sex 49, issue date 50-56; the name is
+                                        // Big5, the rest ASCII digits and letters.
                                         Bramero_HealthID_CardInfoSN = System.Text.Encoding.Default.GetString(recvBuff, 0, 12);
-                                        Bramero_HealthID_CardInfoName = System.Text.Encoding.Default.GetString(recvBuff, 12, 20);
+                                        Bramero_HealthID_CardInfoName = System.Text.Encoding.GetEncoding("BIG5").GetString(recvBuff, 12, 20);
                                         Bramero_HealthID_CardInfoPersonID = System.Text.Encoding.Default.GetString(recvBuff, 32, 10);
                                         // Birthday is built as 3+2+2 characters joined with
                                         // slashes, e.g. bytes "0650312" give "065/03/12".
