@@ -142,7 +142,7 @@ namespace LorleMex
             string HashAlgorithm = "SHA1",
             int Iterations = 2000,
             string InitialVectors = "2A0R8E7S3R3D6102",
-            int KeySize = 256)
+            int KeySize = 192)
         {
             try
             {
@@ -187,7 +187,7 @@ namespace LorleMex
             string HashAlgorithm = "SHA1",
             int Iterations = 2000,
             string InitialVectors = "2A0R8E7S3R3D6102",
-            int KeySize = 256)
+            int KeySize = 192)
         {
             try
             {
@@ -232,7 +232,7 @@ namespace LorleMex
             string HashAlgorithm = "SHA1",
             int Iterations = 2000,
             string InitialVectors = "2A0R8E7S3R3D6102",
-            int KeySize = 256)
+            int KeySize = 64)
         {
             try
             {
@@ -277,7 +277,7 @@ namespace LorleMex
             string HashAlgorithm = "SHA1",
             int Iterations = 2000,
             string InitialVectors = "2A0R8E7S3R3D6102",
-            int KeySize = 256)
+            int KeySize = 64)
         {
             try
             {
@@ -322,7 +322,7 @@ namespace LorleMex
             string HashAlgorithm = "SHA1",
             int Iterations = 2000,
             string InitialVectors = "2A0R8E7S3R3D6102",
-            int KeySize = 256)
+            int KeySize = 128)
         {
             try
             {
@@ -367,7 +367,7 @@ namespace LorleMex
             string HashAlgorithm = "SHA1",
             int Iterations = 2000,
             string InitialVectors = "2A0R8E7S3R3D6102",
-            int KeySize = 256)
+            int KeySize = 128)
         {
             try
             {

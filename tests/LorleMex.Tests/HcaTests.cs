@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using JalmeRo;
 using LorleMex;
@@ -18,10 +19,10 @@ namespace LorleMex.Tests
             client.Finalize();
         }
 
-        /// <summary>Writes the HCA card file; basic data fields are put at their offsets, padded with spaces.</summary>
+        /// <summary>Writes the HCA card file; basic data fields are put at their offsets, padded with spaces, and the data ends with the last field.</summary>
         private static void HcaCard(int version, int type, int keyLength, params Tuple<int, int, byte[]>[] fields)
         {
-            byte[] basic = new byte[300];
+            byte[] basic = new byte[fields.Max(field => field.Item1 + field.Item2)];
             for (int i = 0; i < basic.Length; i++)
                 basic[i] = (byte)' ';
             foreach (var field in fields)
@@ -52,7 +53,7 @@ namespace LorleMex.Tests
             Assert.Equal("3", client.GetHCACardVersion());
             Assert.Equal("1", client.GetHCACardType());
             Assert.Equal("256", client.GetHCACardKeySize());
-            Assert.Equal("000011112222", client.GetHCACardSN().TrimEnd('\0'));
+            Assert.Equal("000011112222", client.GetHCACardSN());
             Assert.Equal("1100101", client.GetHCAIssueDate());
             Assert.Equal("1100102", client.GetHCABeginDate());
             Assert.Equal("1150101", client.GetHCAEndDate());
@@ -67,15 +68,19 @@ namespace LorleMex.Tests
             AtxClient rs232 = new AtxClient();
             Assert.True(rs232.setComPort(1), rs232.errorMessage);
             Assert.Equal("3", rs232.GetHCACardVersion());
+            Assert.Equal("256", rs232.GetHCACardKeySize());
             Assert.Equal("王小明", rs232.GetHCAPersonCHTName().Trim());
-            Assert.Equal("A123456789", rs232.GetHCAPersonID().Split('\0')[0]);
+            Assert.Equal("M", rs232.GetHCAPersonSEX());
+            Assert.Equal("A123456789", rs232.GetHCAPersonID());
             Assert.Equal("1150101", rs232.GetHCAEndDate());
-            Assert.Equal("000011112222", rs232.ServiceGetCardID("HCACSPKCS11.dll").TrimEnd('\0'));
+            Assert.Equal("000011112222", rs232.ServiceGetCardID("HCACSPKCS11.dll"));
         }
 
         [Fact]
-        public void HospitalCardOfVersionOne()
+        public void HospitalCardOfVersionOneAfterAPersonCard()
         {
+            PersonCard();
+            Assert.True(client.ServiceHCAGetCardInfomationByPCSC(), client.errorMessage);
             HcaCard(1, 0, 128, Field(0, 10, "0401180014"), Field(10, 60, "臺大醫院", Big5), Field(70, 2, "01"),
                 Field(72, 2, "11"), Field(74, 2, "22"), Field(76, 89, "臺北市中正區", Big5), Field(165, 24, "0223123456"), Field(189, 60, "院長", Big5));
             Assert.True(client.ServiceHCAGetCardInfomationByPCSC(), client.errorMessage);
@@ -93,6 +98,8 @@ namespace LorleMex.Tests
 
             AtxClient rs232 = new AtxClient();
             Assert.True(rs232.setComPort(1), rs232.errorMessage);
+            Assert.Equal("0401180014", rs232.GetHCAHospitalID());
+            Assert.Equal("01", rs232.GetHCAHospitalCardSequenceNumber());
             PersonCard();
             Assert.True(rs232.setComPort(1), rs232.errorMessage);
             Assert.Equal("", rs232.GetHCAHospitalID());
@@ -119,7 +126,7 @@ namespace LorleMex.Tests
             PersonCard();
             TestCard.LayOut(TestCard.Token("HCA", TestPki.Alice));
             ReaderTests.Readers("HCA Reader|" + HcaAtr + "|");
-            Assert.Equal("000011112222", client.GetCardID().TrimEnd('\0'));
+            Assert.Equal("000011112222", client.GetCardID());
             Assert.Equal(0, client.Init());
             object cert = null;
             Assert.Equal(0, client.HCAGetCertificate1(ref cert, TestCard.Pin, 0, "1"));

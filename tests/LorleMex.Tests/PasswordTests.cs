@@ -32,16 +32,16 @@ namespace LorleMex.Tests
             Assert.True(client.AESDecryptByPwd((string)client.BRAMERO_envEncodedData, "pw", "1"), client.errorMessage);
             Assert.Equal("plain text", client.BRAMERO_envDecodedData);
 
-            Assert.True(client.TripleDESEncryptByPwd("3des text", "pw", "1", KeySize: 192), client.errorMessage);
-            Assert.True(client.TripleDESDecryptByPwd((string)client.BRAMERO_envEncodedData, "pw", "1", KeySize: 192), client.errorMessage);
+            Assert.True(client.TripleDESEncryptByPwd("3des text", "pw", "1"), client.errorMessage);
+            Assert.True(client.TripleDESDecryptByPwd((string)client.BRAMERO_envEncodedData, "pw", "1"), client.errorMessage);
             Assert.Equal("3des text", client.BRAMERO_envDecodedData);
 
-            Assert.True(client.DESEncryptByPwd("des text", "pw", "1", KeySize: 64), client.errorMessage);
-            Assert.True(client.DESDecryptByPwd((string)client.BRAMERO_envEncodedData, "pw", "1", KeySize: 64), client.errorMessage);
+            Assert.True(client.DESEncryptByPwd("des text", "pw", "1"), client.errorMessage);
+            Assert.True(client.DESDecryptByPwd((string)client.BRAMERO_envEncodedData, "pw", "1"), client.errorMessage);
             Assert.Equal("des text", client.BRAMERO_envDecodedData);
 
-            Assert.True(client.RC2EncryptByPwd("rc2 text", "pw", "1", KeySize: 128), client.errorMessage);
-            Assert.True(client.RC2DecryptByPwd((string)client.BRAMERO_envEncodedData, "pw", "1", KeySize: 128), client.errorMessage);
+            Assert.True(client.RC2EncryptByPwd("rc2 text", "pw", "1"), client.errorMessage);
+            Assert.True(client.RC2DecryptByPwd((string)client.BRAMERO_envEncodedData, "pw", "1"), client.errorMessage);
             Assert.Equal("rc2 text", client.BRAMERO_envDecodedData);
         }
 

@@ -202,10 +202,8 @@ namespace JalmeRo.helper
                 getHCABasicDataByRS232Reader();
 
                 Bramero_HCA_CardType = getHCACardTypeByRS232Reader();
-                // On this path the key size only picks the version. Bramero_HCA_KeySize is filled
-                // only by the PC/SC path, so here it stays at -1.
-                int keySize = getHCACardKeySizeByRS232Reader();
-                Bramero_HCA_CardVersion = getHCACardVersionByRS232Reader(keySize);
+                Bramero_HCA_KeySize = getHCACardKeySizeByRS232Reader();
+                Bramero_HCA_CardVersion = getHCACardVersionByRS232Reader(Bramero_HCA_KeySize);
 
                 // Both version 2 codes use the same layout. The key size does not change where the
                 // fields sit in the basic data.
@@ -351,8 +349,7 @@ namespace JalmeRo.helper
 
         private string getHCACardSerialNumberByRS232Reader()
         {
-            // Asks for 12 bytes into a 13-byte buffer. The whole buffer is then decoded, so the
-            // string is 13 characters long and ends in the zero byte.
+            // Asks for 12 bytes into a 13-byte buffer and decodes the 12.
             byte[] p = new byte[13];
             int rc = BrameroHCAHelper.HCA_GNFuncCall(BrameroHCAHelper.HCA_F_GetCardSN, null, ref p[0], 0, 12, 0, 0, 0);
             if (rc != 0)
@@ -361,7 +358,7 @@ namespace JalmeRo.helper
             }
             else
             {
-                return Encoding.ASCII.GetString(p);
+                return Encoding.ASCII.GetString(p, 0, 12);
             }
         }
 
@@ -382,12 +379,9 @@ namespace JalmeRo.helper
         /// </summary>
         private string getHCA1HospitalIDByRS232Reader()
         {
-            // GetString(pbBuffer) decodes the whole buffer and not just the copied bytes. The
-            // string therefore has the buffer's length, with the zero terminator and any bytes
-            // left over after it.
             Array.Copy(byBasicData, pbBuffer, 10);
             pbBuffer[10] = 0;
-            return System.Text.ASCIIEncoding.ASCII.GetString(pbBuffer);
+            return System.Text.ASCIIEncoding.ASCII.GetString(pbBuffer, 0, 10);
         }
 
         private string getHCA1HospitalNameByRS232Reader()
@@ -403,21 +397,21 @@ namespace JalmeRo.helper
         {
             Array.Copy(byBasicData, 70, pbBuffer, 0, 2);
             pbBuffer[2] = 0;
-            return Encoding.ASCII.GetString(pbBuffer);
+            return Encoding.ASCII.GetString(pbBuffer, 0, 2);
         }
 
         private string getHCA1HospitalType1ByRS232Reader()
         {
             Array.Copy(byBasicData, 72, pbBuffer, 0, 2);
             pbBuffer[2] = 0;
-            return Encoding.ASCII.GetString(pbBuffer);
+            return Encoding.ASCII.GetString(pbBuffer, 0, 2);
         }
 
         private string getHCA1HospitalType2ByRS232Reader()
         {
             Array.Copy(byBasicData, 74, pbBuffer, 0, 2);
             pbBuffer[2] = 0;
-            return Encoding.ASCII.GetString(pbBuffer);
+            return Encoding.ASCII.GetString(pbBuffer, 0, 2);
         }
 
         private string getHCA1HospitalAddressByRS232Reader()
@@ -430,7 +424,7 @@ namespace JalmeRo.helper
         {
             Array.Copy(byBasicData, 165, pbBuffer, 0, 24);
             pbBuffer[24] = 0;
-            return Encoding.ASCII.GetString(pbBuffer);
+            return Encoding.ASCII.GetString(pbBuffer, 0, 24);
         }
 
         private string getHCA1HospitalOwnerByRS232Reader()
@@ -446,14 +440,14 @@ namespace JalmeRo.helper
         /// </summary>
         private string getHCA2HospitalIDByRS232Reader()
         {
-            // The shared pbBuffer is replaced here with an 11-byte array, so the decoded ID is the
-            // 10 ID characters plus the zero. The getters after this one depend on the sizes left
+            // The shared pbBuffer is replaced here with an 11-byte array: the 10 ID characters,
+            // which are decoded, and the zero. The getters after this one depend on the sizes left
             // by the one before, so they have to be called in the order shown in
             // SaveHCA2HospitalDataByRS232Reader.
             pbBuffer = new byte[11];
             Array.Copy(byBasicData, pbBuffer, 10);
             pbBuffer[10] = 0;
-            return Encoding.ASCII.GetString(pbBuffer);
+            return Encoding.ASCII.GetString(pbBuffer, 0, 10);
         }
 
         private string getHCA2HospitalNameByRS232Reader()
@@ -470,21 +464,21 @@ namespace JalmeRo.helper
         {
             Array.Copy(byBasicData, 110, pbBuffer, 0, 2);
             pbBuffer[2] = 0;
-            return Encoding.ASCII.GetString(pbBuffer);
+            return Encoding.ASCII.GetString(pbBuffer, 0, 2);
         }
 
         private string getHCA2HospitalType1ByRS232Reader()
         {
             Array.Copy(byBasicData, 112, pbBuffer, 0, 2);
             pbBuffer[2] = 0;
-            return Encoding.ASCII.GetString(pbBuffer);
+            return Encoding.ASCII.GetString(pbBuffer, 0, 2);
         }
 
         private string getHCA2HospitalType2ByRS232Reader()
         {
             Array.Copy(byBasicData, 114, pbBuffer, 0, 2);
             pbBuffer[2] = 0;
-            return Encoding.ASCII.GetString(pbBuffer);
+            return Encoding.ASCII.GetString(pbBuffer, 0, 2);
         }
 
         private string getHCA2HospitalAddressByRS232Reader()
@@ -498,7 +492,7 @@ namespace JalmeRo.helper
         {
             Array.Copy(byBasicData, 205, pbBuffer, 0, 24);
             pbBuffer[24] = 0;
-            return Encoding.ASCII.GetString(pbBuffer);
+            return Encoding.ASCII.GetString(pbBuffer, 0, 24);
         }
 
         private string getHCA2HospitalOwnerByRS232Reader()
@@ -545,35 +539,35 @@ namespace JalmeRo.helper
         {
             Array.Copy(byBasicData, 12, pbBuffer, 0, 30);
             pbBuffer[30] = 0;
-            return Encoding.ASCII.GetString(pbBuffer);
+            return Encoding.ASCII.GetString(pbBuffer, 0, 30);
         }
 
         private string getHCA1PersonSEXByRS232Reader()
         {
             pbBuffer[0] = byBasicData[42];
             pbBuffer[1] = 0;
-            return Encoding.ASCII.GetString(pbBuffer);
+            return Encoding.ASCII.GetString(pbBuffer, 0, 1);
         }
 
         private string getHCA1PersonBirthdayByRS232Reader()
         {
             Array.Copy(byBasicData, 43, pbBuffer, 0, 7);
             pbBuffer[7] = 0;
-            return Encoding.ASCII.GetString(pbBuffer);
+            return Encoding.ASCII.GetString(pbBuffer, 0, 7);
         }
 
         private string getHCA1PersonIDByRS232Reader()
         {
             Array.Copy(byBasicData, 50, pbBuffer, 0, 11);
             pbBuffer[11] = 0;
-            return Encoding.ASCII.GetString(pbBuffer);
+            return Encoding.ASCII.GetString(pbBuffer, 0, 11);
         }
 
         private string getHCA1PersonTypeByRS232Reader()
         {
             pbBuffer[0] = byBasicData[61];
             pbBuffer[1] = 0;
-            return Encoding.ASCII.GetString(pbBuffer);
+            return Encoding.ASCII.GetString(pbBuffer, 0, 1);
         }
 
         /// <summary>
@@ -591,35 +585,35 @@ namespace JalmeRo.helper
             // Writing the terminator at index 100 needs pbBuffer to hold at least 101 bytes.
             Array.Copy(byBasicData, 40, pbBuffer, 0, 100);
             pbBuffer[100] = 0;
-            return Encoding.ASCII.GetString(pbBuffer);
+            return Encoding.ASCII.GetString(pbBuffer, 0, 100);
         }
 
         private string getHCA2PersonSEXByRS232Reader()
         {
             pbBuffer[0] = byBasicData[140];
             pbBuffer[1] = 0;
-            return Encoding.ASCII.GetString(pbBuffer);
+            return Encoding.ASCII.GetString(pbBuffer, 0, 1);
         }
 
         private string getHCA2PersonBirthdayByRS232Reader()
         {
             Array.Copy(byBasicData, 141, pbBuffer, 0, 7);
             pbBuffer[7] = 0;
-            return Encoding.ASCII.GetString(pbBuffer);
+            return Encoding.ASCII.GetString(pbBuffer, 0, 7);
         }
 
         private string getHCA2PersonIDByRS232Reader()
         {
             Array.Copy(byBasicData, 148, pbBuffer, 0, 10);
             pbBuffer[10] = 0;
-            return Encoding.ASCII.GetString(pbBuffer);
+            return Encoding.ASCII.GetString(pbBuffer, 0, 10);
         }
 
         private string getHCA2PersonTypeByRS232Reader()
         {
             pbBuffer[0] = byBasicData[158];
             pbBuffer[1] = 0;
-            return Encoding.ASCII.GetString(pbBuffer);
+            return Encoding.ASCII.GetString(pbBuffer, 0, 1);
         }
 
         private void SaveHCA1PersonDataByRS232Reader()
@@ -648,8 +642,7 @@ namespace JalmeRo.helper
         #region PCSCReader
 
         /// <summary>
-        /// Same sequence as the RS232 path, but through the PC/SC module library. Here the key size
-        /// is also stored in Bramero_HCA_KeySize.
+        /// Same sequence as the RS232 path, but through the PC/SC module library.
         /// </summary>
         internal void SaveHCACardInfoByPCSCReader()
         {
@@ -748,8 +741,9 @@ namespace JalmeRo.helper
 
         private void getHCABasicDataByPCSCReader()
         {
-            // cbBasicData is passed by ref, so the library can change it. It is a field, so
-            // whatever value it ends with carries over into the next read on this instance.
+            // cbBasicData is passed by ref and the library sets it to the length read, so each
+            // read starts again from the buffer's whole length.
+            cbBasicData = (uint)pbBasicData.Length;
             UInt32 rc = GetHCABasicData(hICModule, ref pbBasicData[0], ref cbBasicData);
 
             if (rc != 0)
@@ -834,15 +828,14 @@ namespace JalmeRo.helper
 
         private string getHCACardSerialNumberByPCSCReader()
         {
-            // The whole 20-byte buffer is decoded, whatever length comes back in cbCardSN. Any
-            // unused bytes become trailing characters in the string.
+            // Only the cbCardSN bytes the library reports are decoded.
             byte[] cardSN = new byte[20];
             int cbCardSN = 20;
             UInt32 rc = GetHCACardSN(hICModule, ref cardSN[0], ref cbCardSN);
 
             if (rc == 0)
             {
-                return Encoding.ASCII.GetString(cardSN);
+                return Encoding.ASCII.GetString(cardSN, 0, cbCardSN);
             }
             else
             {
