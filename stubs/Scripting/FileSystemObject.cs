@@ -3,7 +3,6 @@
 // System.IO.
 namespace Scripting
 {
-    using System;
     using System.IO;
 
     public class FileSystemObject : IFileSystem3
