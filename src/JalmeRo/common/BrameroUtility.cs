@@ -145,6 +145,7 @@ namespace JalmeRo.common
                try
                {
                    fs.Write(byteData, 0, byteData.Length);
+                   fs.Flush();
 
                    // The saved file is opened with its associated program through the shell.
                    if (openit)

@@ -330,6 +330,8 @@ namespace JalmeRo.helper
                             encryptor = SymmetricKey_3DES.CreateEncryptor(keyContent, keyContent);
                             break;
                         case _SYMMETRIC_ALGORITHM_DES:
+                            // DES takes an 8-byte key, the first half of the MD5 hash.
+                            Array.Resize(ref keyContent, 8);
                             encryptor = SymmetricKey_DES.CreateEncryptor(keyContent, keyContent);
                             break;
                         case _SYMMETRIC_ALGORITHM_RC2:
@@ -341,7 +343,10 @@ namespace JalmeRo.helper
                     }
                 }
 
-                resultContent = encryptor.TransformFinalBlock(inputContent, 0, inputContent.Length);
+                using (encryptor)
+                {
+                    resultContent = encryptor.TransformFinalBlock(inputContent, 0, inputContent.Length);
+                }
             }
             finally
             {
@@ -394,6 +399,8 @@ namespace JalmeRo.helper
                             decryptor = SymmetricKey_3DES.CreateDecryptor(keyContent, keyContent);
                             break;
                         case _SYMMETRIC_ALGORITHM_DES:
+                            // DES takes an 8-byte key, the first half of the MD5 hash.
+                            Array.Resize(ref keyContent, 8);
                             decryptor = SymmetricKey_DES.CreateDecryptor(keyContent, keyContent);
                             break;
                         case _SYMMETRIC_ALGORITHM_RC2:
@@ -405,7 +412,10 @@ namespace JalmeRo.helper
                     }
                 }
 
-                detext = decryptor.TransformFinalBlock(byte_ciphertext, 0, byte_ciphertext.Length);
+                using (decryptor)
+                {
+                    detext = decryptor.TransformFinalBlock(byte_ciphertext, 0, byte_ciphertext.Length);
+                }
                 resultContent = Encoding.UTF8.GetString(detext);
             }
             finally

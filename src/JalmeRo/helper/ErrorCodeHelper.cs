@@ -205,10 +205,8 @@ namespace JalmeRo.helper
                 case "EncodeRSAPublicKey":
                     name = "取得RAO公鑰時發生錯誤, " + exMessage + " (" + callerFunctionName + ")";
                     break;
-                // Unlike the other cases, this one leaves a trailing ", " after the closing
-                // parenthesis. Code that compares or trims these strings has to allow for it.
                 case "AESEncryptByPwd":
-                    name = "使用密碼加密時發生錯誤, " + exMessage + " (" + callerFunctionName + "), ";
+                    name = "使用密碼加密時發生錯誤, " + exMessage + " (" + callerFunctionName + ")";
                     break;
                 case "AESDecryptByPwd":
                     name = "使用密碼解密時發生錯誤, " + exMessage + " (" + callerFunctionName + ")";

@@ -33,12 +33,16 @@ namespace JalmeRo.helper
             requestStream.Close();
 
             // Get response
-            WebResponse response = req.GetResponse();
-            // Returns the response body with surrounding whitespace trimmed.
-            if (response == null) return null;
+            using (WebResponse response = req.GetResponse())
+            {
+                // Returns the response body with surrounding whitespace trimmed.
+                if (response == null) return null;
 
-            StreamReader sr = new StreamReader(response.GetResponseStream());
-            return sr.ReadToEnd().Trim();
+                using (StreamReader sr = new StreamReader(response.GetResponseStream()))
+                {
+                    return sr.ReadToEnd().Trim();
+                }
+            }
         }
 
         /// <summary>
