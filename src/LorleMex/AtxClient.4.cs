@@ -1034,7 +1034,7 @@ namespace LorleMex
             // is set, so the COM call stays blocked for as long as protection is on.
             // DisableProtect can only take effect if the host reaches it through the message
             // pumping done by Application.DoEvents below.
-            if (!stopRemoveTimer)
+            while (!stopRemoveTimer)
             {
                 // A return value of 10 from BrameroUtility.WaitForRemove means "keep waiting". Any
                 // other value is treated as the card having been removed, so an error code also
@@ -1048,12 +1048,8 @@ namespace LorleMex
                     insertTimer.Interval = 1000;
                     // Pumping pending window messages here keeps the host responsive between
                     // polls. It also lets a DisableProtect call set the stop flags while this loop
-                    // is running.
+                    // is running. Each poll that ends with "keep waiting" goes round the loop again.
                     Application.DoEvents();
-                    // Each poll that ends with "keep waiting" adds one stack frame, because this
-                    // is a recursive call rather than a loop. The stack therefore grows for as
-                    // long as the card stays in the reader.
-                    WaitForRemove(ATR, protectMode, protectID);
                 }
                 else
                 {
@@ -1076,6 +1072,7 @@ namespace LorleMex
                     // Removal leads into waiting for insertion. The two methods call each other in
                     // turn, and both check their own stop flag first.
                     WaitForInsert(ATR, protectMode, protectID);
+                    return;
                 }
             }
         }
@@ -1091,7 +1088,7 @@ namespace LorleMex
 
             // The insert stop flag is checked separately from the remove flag. DisableProtect sets
             // both, so the chain stops on whichever side it is currently waiting.
-            if (!stopInsertTimer)
+            while (!stopInsertTimer)
             {
                 System.Timers.Timer removeTimer = new System.Timers.Timer();
                 // As with removal, 10 means "keep waiting". Any other result is taken as a card
@@ -1100,7 +1097,6 @@ namespace LorleMex
                 {
                     removeTimer.Interval = 1000;
                     Application.DoEvents();
-                    WaitForInsert(ATR, protectMode, protectID);
                 }
                 else
                 {
@@ -1124,13 +1120,14 @@ namespace LorleMex
                                 break;
                         }
                         WaitForRemove(ATR, protectMode, protectID);
+                        return;
                     }
                     else
                     {
-                        // A card that does not match sends the chain back to waiting for
-                        // insertion, not for removal. The mismatched card can stay in the reader
-                        // while this polling repeats.
-                        WaitForInsert(ATR, protectMode, protectID);
+                        // A card that does not match is waited out: the window stays hidden or
+                        // disabled until it is removed, then insertion is awaited again.
+                        WaitForRemove(ATR, protectMode, protectID);
+                        return;
                     }
                 }
             }

@@ -73,6 +73,10 @@ namespace LorleMex.Tests
             label = id = "";
             Assert.True(client.GetCertLabelID(serial, ref label, ref id), client.errorMessage);
             Assert.Equal("", label);
+            Assert.True(client.ImportCert("BobCertOnly", "05", TestPki.Bob.Base64), client.errorMessage);
+            Assert.True(client.DelTokenObj("0", serial), client.errorMessage);
+            Assert.True(client.GetCertLabelID(serial, ref label, ref id), client.errorMessage);
+            Assert.Equal("", label);
             client.Finalize();
 
             string pfx = Convert.ToBase64String(File.ReadAllBytes(TestPki.Bob.PfxPath));

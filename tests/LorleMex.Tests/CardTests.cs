@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
@@ -124,14 +125,20 @@ namespace LorleMex.Tests
         {
             TestCard.LayOut(TestCard.Token("Alice", TestPki.Alice), TestCard.Token("Alice", TestPki.Bob, "02"));
             Assert.Equal(0, client.Init());
+            bool openAfterEnter = false;
             Dialogs.Answer("CertSelector", form =>
             {
                 ListBox certs = Dialogs.Find<ListBox>(form);
+                // Enter with no certificate selected, as the list box raises it (SendKeys reaches no
+                // window under Xvfb), leaves the dialog open for the choice.
+                typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(certs, new object[] { new KeyEventArgs(Keys.Enter) });
+                openAfterEnter = form.Visible;
                 certs.SelectedIndex = certs.Items.Cast<object>().ToList().FindIndex(c => c.ToString().Contains("Bob"));
                 Dialogs.Find<Button>(form, "OK").PerformClick();
             });
             object signature = null;
             Assert.Equal(0, client.SignData("chosen", ref signature, TestCard.Pin, "1"));
+            Assert.True(openAfterEnter);
             Assert.True(Verifies(TestPki.Bob, Convert.FromBase64String((string)signature), Encoding.ASCII.GetBytes("chosen")));
         }
 

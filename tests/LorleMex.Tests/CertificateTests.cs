@@ -77,12 +77,19 @@ namespace LorleMex.Tests
             Assert.True(client.DecodeByPfx(envelope, TestPki.Bob.PfxPath, TestPki.Password, "1"), client.errorMessage);
 
             string input = Path.Combine(TestPki.Folder, "plain.txt"), output = Path.Combine(TestPki.Folder, "plain.p7e");
-            string certFile = Path.Combine(TestPki.Folder, "bob.cer");
+            string certFile = Path.Combine(TestPki.Folder, "bob.cer"), aliceFile = Path.Combine(TestPki.Folder, "alice.cer");
             File.WriteAllText(input, "file content");
             File.WriteAllBytes(certFile, TestPki.Bob.Der);
-            Assert.True(client.EncodeFileByCert(input, certFile, output), client.errorMessage);
+            File.WriteAllBytes(aliceFile, TestPki.Alice.Der);
+            Assert.True(client.EncodeFileByCert(input, aliceFile + ";" + certFile, output), client.errorMessage);
+            Assert.True(client.DecodeByPfx(TestPki.Boxed(File.ReadAllBytes(output)), TestPki.Alice.PfxPath, TestPki.Password), client.errorMessage);
             Assert.True(client.DecodeByPfx(TestPki.Boxed(File.ReadAllBytes(output)), TestPki.Bob.PfxPath, TestPki.Password), client.errorMessage);
             Assert.Equal("file content", PasswordTests.BigFive(client.BRAMERO_envDecodedData));
+
+            // A list that fails on a missing file leaves no recipient behind for the next file.
+            Assert.False(client.EncodeFileByCert(input, aliceFile + ";" + Path.Combine(TestPki.Folder, "none.cer"), output));
+            Assert.True(client.EncodeFileByCert(input, certFile, output), client.errorMessage);
+            Assert.False(client.DecodeByPfx(TestPki.Boxed(File.ReadAllBytes(output)), TestPki.Alice.PfxPath, TestPki.Password));
         }
     }
 }

@@ -55,8 +55,10 @@ namespace LorleMex.Tests
         [Fact]
         public void HealthIdCardGivesItsSixFields()
         {
-            Readers("Health|3B190000|000012345678" + "王小明" + new string(' ', 14) + "A123456789" + "0650312" + "M" + "1100101");
             AtxClient client = new AtxClient();
+            Readers("Reader 0|" + HicosAtr + "|");
+            Assert.False(client.ReadHealthIDCardInfo());
+            Readers("Reader 0|" + HicosAtr + "|", "Health|3B190000|000012345678" + "王小明" + new string(' ', 14) + "A123456789" + "0650312" + "M" + "1100101");
             Assert.True(client.ReadHealthIDCardInfo(), client.errorMessage);
             Assert.Equal("000012345678", client.GetHealthIDCardInfoSN());
             Assert.Equal("王小明" + new string(' ', 14), client.GetHealthIDCardInfoName());

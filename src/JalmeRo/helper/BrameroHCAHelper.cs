@@ -367,7 +367,11 @@ namespace JalmeRo.helper
             // The card info comes back as three 7-character ASCII dates placed end to end: issue
             // at 0–6, begin at 7–13 and end at 14–20. 3 × 7 = 21 bytes.
             byte[] p = new byte[21];
-            BrameroHCAHelper.HCA_GNFuncCall(BrameroHCAHelper.HCA_F_GetCardInfo, null, ref p[0], 0, 21, 0, 0, 0);
+            int rc = BrameroHCAHelper.HCA_GNFuncCall(BrameroHCAHelper.HCA_F_GetCardInfo, null, ref p[0], 0, 21, 0, 0, 0);
+            if (rc != 0)
+            {
+                throw new BrameroException("getCardInfo error");
+            }
             Bramero_HCA_IssueDate = System.Text.ASCIIEncoding.ASCII.GetString(p, 0, 7);
             Bramero_HCA_BeginDate = System.Text.ASCIIEncoding.ASCII.GetString(p, 7, 7);
             Bramero_HCA_EndDate = System.Text.ASCIIEncoding.ASCII.GetString(p, 14, 7);

@@ -205,9 +205,11 @@ namespace JalmeRo.helper
                                 sendbuff = new byte[] { 0x00, 0xA4, 0x04, 0x00, 0x10, 0xD1, 0x58, //AID RID
                                         0x00, 0x00, 0x01, 0x00, 0x00, 0x00, 0x00, //AID PIX
                                         0x00, 0x00, 0x00, 0x00, 0x11, 0x00 }; //KRCID
-                                // Only the transport result is checked; the card status word in
-                                // recvBuff is not inspected.
+                                // A card that does not answer with status 90 00 is no health card,
+                                // so the next reader is tried.
                                 errorCode = SCardTransmit(phCard, ref ioRequest, ref sendbuff[0], (uint)sendbuff.Length, ref ioRequest, out recvBuff[0], ref recvBuffLen);
+                                if (errorCode == 0 && (recvBuff[recvBuffLen - 2] != 0x90 || recvBuff[recvBuffLen - 1] != 0x00))
+                                    continue;
                                 if (errorCode == 0)
                                 {
                                     recvBuff = null;
@@ -218,6 +220,8 @@ namespace JalmeRo.helper
                                     sendbuff = null;
                                     sendbuff = new byte[] { 0x00, 0xca, 0x11, 0x00, 0x02, 0x00, 0x00 };
                                     errorCode = SCardTransmit(phCard, ref ioRequest, ref sendbuff[0], (uint)sendbuff.Length, ref ioRequest, out recvBuff[0], ref recvBuffLen);
+                                    if (errorCode == 0 && (recvBuff[recvBuffLen - 2] != 0x90 || recvBuff[recvBuffLen - 1] != 0x00))
+                                        continue;
                                     if (errorCode == 0)
                                     {
                                         // Fixed layout: SN 0-11, name 12-31, person ID 32-41,

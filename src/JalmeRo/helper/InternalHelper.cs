@@ -589,6 +589,7 @@ namespace JalmeRo.helper
 			}
 
 			//簽章
+			_aresTokenFuncs.RSASignAlg = _RSASignAlg;
 			object[] object_result = (object[])_aresTokenFuncs.MakeFileRSASignature("", theData, filePath);
 			return BrameroUtility.ObjectToByte(object_result);
 		}
@@ -742,6 +743,10 @@ namespace JalmeRo.helper
 				}
 
 				//依結果來判斷
+				if (lstSlot.Count == 0)
+				{
+					throw new BrameroException(MessageResource.ERROR_NO_SLOT);
+				}
 				if (lstSlot.Count == 1) //只有一個TOKEN
 				{
 					return lstSlot[0].SlotId;
@@ -898,8 +903,14 @@ namespace JalmeRo.helper
 		#region DecodeFileByToken 檔案類型解密
 		public static void DecodeFileByToken(string inputFile, string outputFile)
 		{
-			_cmsEnv.DecodeFile(_aresToken, inputFile, outputFile);
-			_cmsEnv.Final();
+			try
+			{
+				_cmsEnv.DecodeFile(_aresToken, inputFile, outputFile);
+			}
+			finally
+			{
+				_cmsEnv.Final();
+			}
 		}
 		#endregion
 
@@ -1084,8 +1095,9 @@ namespace JalmeRo.helper
 						{
 							object[] label1 = (object[])_aresTokenFuncs.FindRSAPublicKeyObjs("", certid);
 							int[] intcertificatehandle1 = BrameroUtility.ObjectArrayHandleToIntArray(label1);
-							// Only the first key found with this ID is deleted.
-							_aresTokenFuncs.DeleteObj(intcertificatehandle1[0]);
+							// Only the first key found with this ID is deleted, if there is one.
+							if (intcertificatehandle1.Length > 0)
+								_aresTokenFuncs.DeleteObj(intcertificatehandle1[0]);
 						}
 
 						//刪除私密金鑰
@@ -1093,7 +1105,8 @@ namespace JalmeRo.helper
 						{
 							object[] label1 = (object[])_aresTokenFuncs.FindRSAPrivateKeyObjs("", certid);
 							int[] intcertificatehandle1 = BrameroUtility.ObjectArrayHandleToIntArray(label1);
-							_aresTokenFuncs.DeleteObj(intcertificatehandle1[0]);
+							if (intcertificatehandle1.Length > 0)
+								_aresTokenFuncs.DeleteObj(intcertificatehandle1[0]);
 						}
 
 					}
@@ -1166,8 +1179,8 @@ namespace JalmeRo.helper
 			else
 			{
 				//KeyID為Unicode編碼文字轉成ASCII格式
-				BrameroUtility.WideCharToMultiByte(KeyID);
-				label = (object[])_aresTokenFuncs.FindRSAPrivateKeyObjs("", KeyID);
+				object bytesID = BrameroUtility.WideCharToMultiByte(KeyID);
+				label = (object[])_aresTokenFuncs.FindRSAPrivateKeyObjs("", bytesID);
 			}
 
 			int[] intPrivateHandle = BrameroUtility.ObjectArrayHandleToIntArray(label);
@@ -1306,19 +1319,25 @@ namespace JalmeRo.helper
 				throw new BrameroException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
 			}
 			string[] certArray = certlist.Split(';');
-			// Certificates are added one at a time, and EncodeFile and Final run after each one.
-			// Each pass writes to the same output file.
-			for (int i = certArray.GetLowerBound(0); i < certArray.Length; i++)
+			// Certificates are added one at a time; EncodeFile then writes the file once for all of
+			// them, and Final clears them even when a certificate cannot be read.
+			try
 			{
-
-				byte[] tmp = BrameroUtility.ReadFile(certArray[i]);
-				if (tmp == null)
+				for (int i = certArray.GetLowerBound(0); i < certArray.Length; i++)
 				{
-					throw new BrameroException(MessageResource.ERROR_INPUT_CERTIFICATE_NULL);
+
+					byte[] tmp = BrameroUtility.ReadFile(certArray[i]);
+					if (tmp == null)
+					{
+						throw new BrameroException(MessageResource.ERROR_INPUT_CERTIFICATE_NULL);
+					}
+					object[] ttt = BrameroUtility.ByteToObject(tmp);
+					_cmsEnv.AddCertificate(ttt);
 				}
-				object[] ttt = BrameroUtility.ByteToObject(tmp);
-				_cmsEnv.AddCertificate(ttt);
 				_cmsEnv.EncodeFile(CMS_DATA_TYPE, SECRET_KEY_ALG, inputFile, outputFile);
+			}
+			finally
+			{
 				_cmsEnv.Final();
 			}
 		}

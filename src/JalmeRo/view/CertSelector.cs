@@ -17,7 +17,7 @@ namespace JalmeRo.view
 		private System.Windows.Forms.Button buttonCancel;
 		/// <summary>
 		/// Starts true, so closing by the title bar or Cancel reports a cancel; only OK with a
-		/// selection, or Enter, clears it.
+		/// selection, or Enter with one, clears it.
 		/// </summary>
 		private Boolean _isCancel = true;
 
@@ -144,9 +144,8 @@ namespace JalmeRo.view
 		private void listBoxCert_KeyDown(object sender, KeyEventArgs e)
 		{
 			
-			// Unlike OK, Enter does not check for a selection, so GetSelectedCertInfo can then
-			// return null.
-			if (e.KeyCode == Keys.Enter)
+			// Like OK, Enter closes only with a certificate selected.
+			if (e.KeyCode == Keys.Enter && listBoxCert.SelectedIndex > -1)
 			{
 				this._isCancel = false;
 				this.Close();
