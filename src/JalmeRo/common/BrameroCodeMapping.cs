@@ -5,7 +5,7 @@ namespace JalmeRo.common
     /// <summary>
     /// 錯誤訊息代碼對照=>對應正式3.0元件
     /// </summary>
-    class AresCodeMapping
+    class BrameroCodeMapping
     {
         /// <summary>
         /// Codes are fixed four-digit strings. CodeMapping returns exactly one of these constants,
