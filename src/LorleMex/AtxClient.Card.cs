@@ -630,7 +630,7 @@ namespace LorleMex
                 object[] Cert = InternalHelper.GetCertFromToken("1", false);
                 for (int i = 0; i < Cert.Length; i++)
                 {
-                    Cert[i] = BrameroUtility.ByteArraySwitchToObjectByDataFormat("0", (byte[])Cert[i]);
+                    Cert[i] = BrameroUtility.ByteArraySwitchToObjectByDataFormat(BrameroUtility._DATA_FORMAT_HEX, (byte[])Cert[i]);
                 }
 
                 if (certNo == -1)
@@ -678,7 +678,7 @@ namespace LorleMex
                 JalmeRo.common.BrameroPincode pincodeInfo = new JalmeRo.common.BrameroPincode();
                 // driverInfo must be set before this point. Otherwise the Name check throws and
                 // the call returns false.
-                if ( pincodeInfo.getPeriod() > 0 || driverInfo.Name.Equals("HCA-PCSC") || driverInfo.Name.Equals("HCA-RS232"))
+                if ( pincodeInfo.getPeriod() > 0 || driverInfo.Name.Equals(BrameroDriver.DRIVER_NAME_HCA_PCSC) || driverInfo.Name.Equals(BrameroDriver.DRIVER_NAME_HCA_RS232))
                 {
                     // The existing-session check avoids a second Login, but finally still logs
                     // out, so a session opened by an earlier Login ends here.
@@ -744,7 +744,7 @@ namespace LorleMex
                     throw new JalmeRo.BrameroException(MessageResource.ERROR_CARD_NO_INITIALIZE);
                 }
 
-                if (driverInfo.Name.Equals("HCA-PCSC") || driverInfo.Name.Equals("HCA-RS232"))
+                if (driverInfo.Name.Equals(BrameroDriver.DRIVER_NAME_HCA_PCSC) || driverInfo.Name.Equals(BrameroDriver.DRIVER_NAME_HCA_RS232))
                 {
                     if (this.AtxLoginFlag == false)
                     {

@@ -137,13 +137,13 @@ namespace LorleMex
                 BRAMERO_binSignature = BrameroUtility.ObjectToByte(Signature);
                 // The hex format "0" is fixed here. It does not follow any caller-supplied
                 // encoding.
-                BRAMERO_signature = BrameroUtility.ObjectArraySwitchToObjectByDataFormat("0", Signature);
+                BRAMERO_signature = BrameroUtility.ObjectArraySwitchToObjectByDataFormat(BrameroUtility._DATA_FORMAT_HEX, Signature);
 
                 //將Signer增加到Signer區段內
                 Object[] P7 = InternalHelper.AddP7Signer(oldHexP7, 0, Signature, Certs);
                 // With format "0" the result is a String, which is why the cast holds. newHexP7 is
                 // assigned only after every earlier step succeeds.
-                newHexP7 = (String)BrameroUtility.ObjectArraySwitchToObjectByDataFormat("0", P7);
+                newHexP7 = (String)BrameroUtility.ObjectArraySwitchToObjectByDataFormat(BrameroUtility._DATA_FORMAT_HEX, P7);
                 BRAMERO_p7SignedData = newHexP7;
 
                 flag = true;
@@ -206,11 +206,11 @@ namespace LorleMex
                     BRAMERO_certificates = Certs;
 
                     BRAMERO_binSignature = BrameroUtility.ObjectToByte(Signature);
-                    BRAMERO_signature = BrameroUtility.ObjectArraySwitchToObjectByDataFormat("0", Signature);
+                    BRAMERO_signature = BrameroUtility.ObjectArraySwitchToObjectByDataFormat(BrameroUtility._DATA_FORMAT_HEX, Signature);
 
                     //將Signer增加到Signer區段內
                     Object[] P7 = InternalHelper.AddP7Signer(oldHexP7, 0, Signature, Certs);
-                    newHexP7 = (String)BrameroUtility.ObjectArraySwitchToObjectByDataFormat("0", P7);
+                    newHexP7 = (String)BrameroUtility.ObjectArraySwitchToObjectByDataFormat(BrameroUtility._DATA_FORMAT_HEX, P7);
                     BRAMERO_p7SignedData = newHexP7;
                 }
                 finally
@@ -260,7 +260,7 @@ namespace LorleMex
                 // including the default "0", is treated as hex.
                 switch (envDataType)
                 {
-                    case "2":
+                    case BrameroUtility._DATA_FORMAT_BINARY:
                         // A byte[] is first converted into the object form the helper expects. Any
                         // other type is cast to Object[], and a wrong type throws and lands in the
                         // general catch.
@@ -269,7 +269,7 @@ namespace LorleMex
                         else
                             Bramero_cert = new BrameroCertHelper((Object[])cert);
                         break;
-                    case "1":
+                    case BrameroUtility._DATA_FORMAT_B64:
                         // cert must be a String here. Any other type makes the cast throw, and the
                         // method then returns 1.
                         Bramero_cert = new BrameroCertHelper(BrameroCertHelper._CERT_FORMAT_BASE64, (String)cert);
@@ -934,7 +934,7 @@ namespace LorleMex
 
 
                         //for HiCOS
-                        if (driverInfo.Name.Equals("HiCOS"))
+                        if (driverInfo.Name.Equals(BrameroDriver.DRIVER_NAME_HICOS))
                         {
                             //如果使用者取消,需顯示使用者CANCEL訊息
                             if (String.IsNullOrEmpty(driverInfo.Driver))
@@ -954,13 +954,13 @@ namespace LorleMex
                         }
 
                         //for HCA
-                        if (driverInfo.Name.Equals("HCA-PCSC"))
+                        if (driverInfo.Name.Equals(BrameroDriver.DRIVER_NAME_HCA_PCSC))
                         {
                             // HCA over PC/SC reads the serial directly from the reader. RS232 uses
                             // the serial cached on Bramero_HCA.
                             cardID = Bramero_HCA.AtxGetHCACardSNByPCSCReader();
                         }
-                        else if (driverInfo.Name.Equals("HCA-RS232"))
+                        else if (driverInfo.Name.Equals(BrameroDriver.DRIVER_NAME_HCA_RS232))
                         {
                             cardID = Bramero_HCA.Bramero_HCA_CardSN;
                         }
@@ -995,7 +995,7 @@ namespace LorleMex
                 {
                     // On the initialized path there is no catch, so exceptions reach the caller
                     // after the form is disposed. A null driverInfo would throw here.
-                    if (driverInfo.Name.Equals("HCA-RS232"))
+                    if (driverInfo.Name.Equals(BrameroDriver.DRIVER_NAME_HCA_RS232))
                         cardID = Bramero_HCA.Bramero_HCA_CardSN;
                     else
                         cardID = InternalHelper.GetCardIDWithoutHCA(driverInfo.Name);

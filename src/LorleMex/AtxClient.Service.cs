@@ -909,17 +909,17 @@ namespace LorleMex
                 this.driverInfo = bramero.GetDriverInfoByP11Driver(driverName);
 
                 //0.ServiceInitSlot
-                if (!initFlag && driverInfo.Name.Equals("HiCOS"))
+                if (!initFlag && driverInfo.Name.Equals(BrameroDriver.DRIVER_NAME_HICOS))
                 {
                     InternalHelper.ServiceInitSlot(driverName, this.BRAMERO_tokenSlot);
                     closeHandle = true;
                 }
                 //2.FET-HCA中會使用HiCOS的Lib, GetCardID會失敗
-                if (driverInfo.Name.Equals("HCA-PCSC"))
+                if (driverInfo.Name.Equals(BrameroDriver.DRIVER_NAME_HCA_PCSC))
                 {
                     cardId = Bramero_HCA.AtxGetHCACardSNByPCSCReader();
                 }
-                else if(driverInfo.Name.Equals("HCA-RS232"))
+                else if(driverInfo.Name.Equals(BrameroDriver.DRIVER_NAME_HCA_RS232))
                 {
                     cardId = Bramero_HCA.Bramero_HCA_CardSN;
                 }

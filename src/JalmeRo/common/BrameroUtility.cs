@@ -16,8 +16,8 @@ namespace JalmeRo.common
         #region static field
 
         /// <summary>
-        /// Data-format codes shared by the conversion methods below. The switches there compare
-        /// against the literal digits, so these values must not change.
+        /// Data-format codes shared by the conversion methods below. Callers pass these digits, so
+        /// these values must not change.
         /// </summary>
         internal const string _DATA_FORMAT_HEX = "0";
         internal const string _DATA_FORMAT_B64 = "1";
@@ -418,11 +418,11 @@ namespace JalmeRo.common
            // surfaces as an InvalidCastException.
            switch (dataType)
            {
-               case "0":
+               case _DATA_FORMAT_HEX:
                    return BrameroUtility.DecodeHex((string)objectData);
-               case "1":
+               case _DATA_FORMAT_B64:
                    return BrameroUtility.DecodeBase64((string)objectData);
-               case "3":
+               case _DATA_FORMAT_WIDECHAR:
                    return BrameroUtility.WideCharToByteArray((string)objectData);
 
                default:
@@ -455,11 +455,11 @@ namespace JalmeRo.common
            // directions. For "3", the bytes are decoded with ARES_codePage.
            switch (dataType)
            {
-               case "0":
+               case _DATA_FORMAT_HEX:
                    return BrameroUtility.EncodeHex(byteData);
-               case "1":
+               case _DATA_FORMAT_B64:
                    return BrameroUtility.EncodeBase64(byteData);
-               case "3":
+               case _DATA_FORMAT_WIDECHAR:
                    bjectData = BrameroUtility.ByteToObject(byteData);
                    return BrameroUtility.MultiByteToWideChar(bjectData);
                default:

@@ -166,7 +166,7 @@ namespace JalmeRo.helper
 		{
 
 			//讀取卡片內憑證
-			List<CertInfo> lstCert = _GetCertInfoListInToken(1, true, true);
+			List<CertInfo> lstCert = _GetCertInfoListInToken(CertInfo.KEY_USAGE_SIGN, true, true);
 
 			if (lstCert.Count < 1)
 			{
@@ -233,7 +233,7 @@ namespace JalmeRo.helper
 		/// </summary>
 		public static byte[] ServiceEncodeByToken(string data, int tokenHandle, ref object[] binCert)
 		{
-			List<CertInfo> lstCert = _GetCertInfoListInToken(2, true, true);
+			List<CertInfo> lstCert = _GetCertInfoListInToken(CertInfo.KEY_USAGE_ENCRYPT, true, true);
 			if (lstCert.Count < 1)
 			{
 				//"沒有憑證可資使用"
@@ -327,11 +327,11 @@ namespace JalmeRo.helper
 						object[] certBytes = GetCertFromToken("0", false);
 						for (int j = 0; j < certBytes.Length - 1; j++)
 						{
-							All += BrameroUtility.ByteArraySwitchToObjectByDataFormat("1", (byte[])certBytes[j]) + ",";
+							All += BrameroUtility.ByteArraySwitchToObjectByDataFormat(BrameroUtility._DATA_FORMAT_B64, (byte[])certBytes[j]) + ",";
 						}
 						if (certBytes.Length > 0)
 						{
-							All += BrameroUtility.ByteArraySwitchToObjectByDataFormat("1", (byte[])certBytes[(certBytes.Length - 1)]);
+							All += BrameroUtility.ByteArraySwitchToObjectByDataFormat(BrameroUtility._DATA_FORMAT_B64, (byte[])certBytes[(certBytes.Length - 1)]);
 						}
 						slotInfos[i] = All;
 					}
@@ -458,7 +458,7 @@ namespace JalmeRo.helper
 		{
 
 			//讀取卡片內憑證
-			List<CertInfo> lstCert = _GetCertInfoListInToken(1, true, true);
+			List<CertInfo> lstCert = _GetCertInfoListInToken(CertInfo.KEY_USAGE_SIGN, true, true);
 
 
 
@@ -507,7 +507,7 @@ namespace JalmeRo.helper
 		public static byte[] SignDigest(byte[] data, ref object[] binCert)
 		{
 			//讀取卡片內憑證
-			List<CertInfo> lstCert = _GetCertInfoListInToken(1, true, true);
+			List<CertInfo> lstCert = _GetCertInfoListInToken(CertInfo.KEY_USAGE_SIGN, true, true);
 			if (lstCert.Count < 1)
 			{
 				//"沒有憑證可資使用"
@@ -556,7 +556,7 @@ namespace JalmeRo.helper
 		public static byte[] SignFile(string filePath)
 		{
 			//讀取卡片內憑證
-			List<CertInfo> lstCert = _GetCertInfoListInToken(1, true, true);
+			List<CertInfo> lstCert = _GetCertInfoListInToken(CertInfo.KEY_USAGE_SIGN, true, true);
 			if (lstCert.Count < 1)
 			{
 				//"沒有憑證可資使用"
@@ -628,11 +628,11 @@ namespace JalmeRo.helper
 			switch (keyUsage)
 			{
 				//簽章憑證用
-				case 1:
+				case CertInfo.KEY_USAGE_SIGN:
 					label = (object[])_aresTokenFuncs.FindSignCertificateObjs("", "");
 					break;
 				//加解密憑證用
-				case 2:
+				case CertInfo.KEY_USAGE_ENCRYPT:
 					label = (object[])_aresTokenFuncs.FindDecCertificateObjs("", "");
 					break;
 				//全部憑證都找
@@ -729,7 +729,7 @@ namespace JalmeRo.helper
 					_aresTokenFuncs.Init(_aresToken);
 
 					//讀取卡片內憑證
-					List<CertInfo> lstCert = _GetCertInfoListInToken(0, true, false);
+					List<CertInfo> lstCert = _GetCertInfoListInToken(CertInfo.KEY_USAGE_ALL, true, false);
 
 					//將此SLOT的資料放到表內
 					SlotInfo up = new SlotInfo();
@@ -788,14 +788,14 @@ namespace JalmeRo.helper
 			// certificate.
 			switch (Convert.ToInt32(CertType))
 			{
-				case 0://所有憑證
-					lstCert = _GetCertInfoListInToken(0, isExcludeRoot, true);
+				case CertInfo.KEY_USAGE_ALL://所有憑證
+					lstCert = _GetCertInfoListInToken(CertInfo.KEY_USAGE_ALL, isExcludeRoot, true);
 					break;
-				case 1://簽章憑證
-					lstCert = _GetCertInfoListInToken(1, isExcludeRoot, true);
+				case CertInfo.KEY_USAGE_SIGN://簽章憑證
+					lstCert = _GetCertInfoListInToken(CertInfo.KEY_USAGE_SIGN, isExcludeRoot, true);
 					break;
-				case 2://加密憑證
-					lstCert = _GetCertInfoListInToken(2, isExcludeRoot, true);
+				case CertInfo.KEY_USAGE_ENCRYPT://加密憑證
+					lstCert = _GetCertInfoListInToken(CertInfo.KEY_USAGE_ENCRYPT, isExcludeRoot, true);
 					break;
 				default:
 					throw new BrameroException(MessageResource.ERROR_NO_CERTIFICATE);
@@ -831,7 +831,7 @@ namespace JalmeRo.helper
 		{
 
 			//T先讀取卡片內憑證
-			List<CertInfo> lstCert = _GetCertInfoListInToken(2, true, true);
+			List<CertInfo> lstCert = _GetCertInfoListInToken(CertInfo.KEY_USAGE_ENCRYPT, true, true);
 			if (lstCert.Count < 1)
 			{
 				//"沒有憑證可資使用"
@@ -918,7 +918,7 @@ namespace JalmeRo.helper
 		public static byte[] AddP7SignedData(byte[] oldByteP7, ref object[] binCert)
 		{
 			//讀取卡片內憑證
-			List<CertInfo> lstCert = _GetCertInfoListInToken(1, true, true);
+			List<CertInfo> lstCert = _GetCertInfoListInToken(CertInfo.KEY_USAGE_SIGN, true, true);
 			if (lstCert.Count < 1)
 			{
 				//"沒有憑證可資使用"
@@ -1127,15 +1127,15 @@ namespace JalmeRo.helper
 			// return an empty string.
 			switch (DriverName)
 			{
-				case "HiCOS":
+				case BrameroDriver.DRIVER_NAME_HICOS:
 					//HiCOS改成直接讀取Token SN
 					_aresToken.GetTokenInfo();
 					return BrameroUtility.MultiByteToWideChar(_aresToken.SerialNumber);
-				case "HCA-PCSC":
+				case BrameroDriver.DRIVER_NAME_HCA_PCSC:
 					return String.Empty;
-				case "USTC_HCC":
+				case BrameroDriver.DRIVER_NAME_USTC_HCC:
 					return BrameroUtility.MultiByteToWideChar(au.USTC_HCC_ID());
-				case "USTC_FISC":
+				case BrameroDriver.DRIVER_NAME_USTC_FISC:
 					return BrameroUtility.MultiByteToWideChar(au.USTC_FISC_ID());
 				default:
 					break;
@@ -1412,7 +1412,7 @@ namespace JalmeRo.helper
 			{
 				DriverInfo driver = driverList[i];
 				// A single unrecognised card aborts the whole lookup.
-				if (driver.Name.Equals("Unknown"))
+				if (driver.Name.Equals(BrameroDriver.DRIVER_NAME_UNKNOWN))
 				{
 					throw new BrameroException(MessageResource.ERROR_UNKNOWN_CARD_TYPE);
 				}
