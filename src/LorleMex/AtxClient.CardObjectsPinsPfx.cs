@@ -835,7 +835,7 @@ namespace LorleMex
 
 				BrameroPincode bramero_keypin = new BrameroPincode();
 				pfxPwd = bramero_keypin.GetPinCode(pfxPwd);
-                object[] bramero_Signature = PfxHelper.SignDataByPFX((object)aa, pfxPath, pfxPwd);
+                object[] bramero_Signature = PfxHelper.SignDataByPFX(aa, pfxPath, pfxPwd);
 
 				bramero_keypin.renewPassword(pfxPwd);
 
@@ -897,7 +897,7 @@ namespace LorleMex
 				string tempPfxPath = PfxHelper.SaveTempPFX(pfx);
 				try
 				{
-					object[] bramero_Signature = PfxHelper.SignDataByPFX((object)aa, tempPfxPath, pfxPwd);
+					object[] bramero_Signature = PfxHelper.SignDataByPFX(aa, tempPfxPath, pfxPwd);
 
 					bramero_keypin.renewPassword(pfxPwd);
 
@@ -1044,7 +1044,7 @@ namespace LorleMex
 				pfxPwd = bramero_keypin.GetPinCode(pfxPwd);
 				// Only the signature is formatted by envDataType. The certificates are always
 				// stored as raw bytes in BRAMERO_certificates.
-				object[] bramero_Signature = PfxHelper.SignDataByPFX((object)dataString, pfxPath, pfxPwd);
+				object[] bramero_Signature = PfxHelper.SignDataByPFX(dataString, pfxPath, pfxPwd);
 
 				bramero_keypin.renewPassword(pfxPwd);
 				object[] bramero_Certificates = PfxHelper.GetCertFromPFX(pfxPath, pfxPwd);

@@ -338,7 +338,7 @@ namespace LorleMex
             bool flag = false;
             try
             {
-                Object[] sigs = PfxHelper.SignDataByPFX((Object)ticket, pfxPath, pfxPwd);
+                Object[] sigs = PfxHelper.SignDataByPFX(ticket, pfxPath, pfxPwd);
                 Object[] certs = PfxHelper.GetCertFromPFX(pfxPath, pfxPwd);
 
                 this.BRAMERO_certificates = certs;
@@ -379,7 +379,7 @@ namespace LorleMex
                 string pfxPath = PfxHelper.SaveTempPFX(pfx);
                 try
                 {
-                    Object[] sigs = PfxHelper.SignDataByPFX((Object)ticket, pfxPath, pfxPwd);
+                    Object[] sigs = PfxHelper.SignDataByPFX(ticket, pfxPath, pfxPwd);
                     Object[] certs = PfxHelper.GetCertFromPFX(pfxPath, pfxPwd);
 
                     this.BRAMERO_certificates = certs;
@@ -423,7 +423,7 @@ namespace LorleMex
                 //1.Data之型別(String轉Object格式)
                 Object[] input = BrameroUtility.ByteToObject(sourceData);
                 //2.Sign
-                Object[] sigs = PfxHelper.SignDataByPFX((Object)input, pfxPath, pfxPwd);
+                Object[] sigs = PfxHelper.SignDataByPFX(input, pfxPath, pfxPwd);
                 Object[] certs = PfxHelper.GetCertFromPFX(pfxPath, pfxPwd);
 
                 this.BRAMERO_certificates = certs;
@@ -470,7 +470,7 @@ namespace LorleMex
                 try
                 {                            
                     //2.Sign
-                    Object[] sigs = PfxHelper.SignDataByPFX((Object)input, pfxPath, pfxPwd);
+                    Object[] sigs = PfxHelper.SignDataByPFX(input, pfxPath, pfxPwd);
                     Object[] certs = PfxHelper.GetCertFromPFX(pfxPath, pfxPwd);
 
                     this.BRAMERO_certificates = certs;

@@ -64,7 +64,7 @@ namespace JalmeRo.helper
         /// <summary>
         /// RS232讀卡機輸出的詳細卡種
         /// </summary>
-        private int dwCardVersion = (int)BrameroHCAHelper._HCA1_CARD_VERSION_1024;
+        private int dwCardVersion = BrameroHCAHelper._HCA1_CARD_VERSION_1024;
 
         /// <summary>
         /// PCSCReader輸出BasicData緩衝
@@ -209,30 +209,30 @@ namespace JalmeRo.helper
                 // fields sit in the basic data.
                 switch (Bramero_HCA_CardType)
                 {
-                    case (int)BrameroHCAHelper._HCA_CARD_TYPE_HOSPITAL:
+                    case BrameroHCAHelper._HCA_CARD_TYPE_HOSPITAL:
                         switch (Bramero_HCA_CardVersion)
                         {
-                            case (int)BrameroHCAHelper._HCA1_CARD_VERSION_1024:
+                            case BrameroHCAHelper._HCA1_CARD_VERSION_1024:
                                 SaveHCA1HospitalDataByRS232Reader();
                                 break;
-                            case (int)BrameroHCAHelper._HCA2_CARD_VERSION_1024:
+                            case BrameroHCAHelper._HCA2_CARD_VERSION_1024:
                                 SaveHCA2HospitalDataByRS232Reader();
                                 break;
-                            case (int)BrameroHCAHelper._HCA2_CARD_VERSION_2048:
+                            case BrameroHCAHelper._HCA2_CARD_VERSION_2048:
                                 SaveHCA2HospitalDataByRS232Reader();
                                 break;
                         }
                         break;
-                    case (int)BrameroHCAHelper._HCA_CARD_TYPE_PERSON:
+                    case BrameroHCAHelper._HCA_CARD_TYPE_PERSON:
                         switch (Bramero_HCA_CardVersion)
                         {
-                            case (int)BrameroHCAHelper._HCA1_CARD_VERSION_1024:
+                            case BrameroHCAHelper._HCA1_CARD_VERSION_1024:
                                 SaveHCA1PersonDataByRS232Reader();
                                 break;
-                            case (int)BrameroHCAHelper._HCA2_CARD_VERSION_1024:
+                            case BrameroHCAHelper._HCA2_CARD_VERSION_1024:
                                 SaveHCA2PersonDataByRS232Reader();
                                 break;
-                            case (int)BrameroHCAHelper._HCA2_CARD_VERSION_2048:
+                            case BrameroHCAHelper._HCA2_CARD_VERSION_2048:
                                 SaveHCA2PersonDataByRS232Reader();
                                 break;
                         }
@@ -674,30 +674,30 @@ namespace JalmeRo.helper
 
                 switch (Bramero_HCA_CardType)
                 {
-                    case (int)BrameroHCAHelper._HCA_CARD_TYPE_HOSPITAL:
+                    case BrameroHCAHelper._HCA_CARD_TYPE_HOSPITAL:
                         switch (Bramero_HCA_CardVersion)
                         {
-                            case (int)BrameroHCAHelper._HCA1_CARD_VERSION_1024:
+                            case BrameroHCAHelper._HCA1_CARD_VERSION_1024:
                                 SaveHCA1HospitalDataByPCSCReader();
                                 break;
-                            case (int)BrameroHCAHelper._HCA2_CARD_VERSION_1024:
+                            case BrameroHCAHelper._HCA2_CARD_VERSION_1024:
                                 SaveHCA2HospitalDataByPCSCReader();
                                 break;
-                            case (int)BrameroHCAHelper._HCA2_CARD_VERSION_2048:
+                            case BrameroHCAHelper._HCA2_CARD_VERSION_2048:
                                 SaveHCA2HospitalDataByPCSCReader();
                                 break;
                         }
                         break;
-                    case (int)BrameroHCAHelper._HCA_CARD_TYPE_PERSON:
+                    case BrameroHCAHelper._HCA_CARD_TYPE_PERSON:
                         switch (Bramero_HCA_CardVersion)
                         {
-                            case (int)BrameroHCAHelper._HCA1_CARD_VERSION_1024:
+                            case BrameroHCAHelper._HCA1_CARD_VERSION_1024:
                                 SaveHCA1PersonDataByPCSCReader();
                                 break;
-                            case (int)BrameroHCAHelper._HCA2_CARD_VERSION_1024:
+                            case BrameroHCAHelper._HCA2_CARD_VERSION_1024:
                                 SaveHCA2PersonDataByPCSCReader();
                                 break;
-                            case (int)BrameroHCAHelper._HCA2_CARD_VERSION_2048:
+                            case BrameroHCAHelper._HCA2_CARD_VERSION_2048:
                                 SaveHCA2PersonDataByPCSCReader();
                                 break;
                         }

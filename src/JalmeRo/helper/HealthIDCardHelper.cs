@@ -117,7 +117,7 @@ namespace JalmeRo.helper
         /// </summary>
         internal void ReadHealthIDCardInfo()
         {
-            int returnCode = 0; ;
+            int returnCode = 0;
             IntPtr phContext = new IntPtr();
 
             // Scope 2 is passed as the resource manager scope; a non-zero result skips everything
@@ -194,8 +194,8 @@ namespace JalmeRo.helper
                                 ioRequest = new SCARD_IO_REQUEST();
                                 // The request always declares T1 regardless of the protocol
                                 // SCardConnect returned in ActiveProtocol.
-                                ioRequest.dwProtocol = (uint)0x0002; //SCARD_PROTOCOL_T1
-                                ioRequest.cbPciLength = ((uint)8);
+                                ioRequest.dwProtocol = 0x0002; //SCARD_PROTOCOL_T1
+                                ioRequest.cbPciLength = 8;
                                 recvBuff = null;
                                 // Two bytes is room for the status word of the select response.
                                 recvBuff = new byte[2];

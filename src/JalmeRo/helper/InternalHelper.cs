@@ -206,7 +206,7 @@ namespace JalmeRo.helper
 		/// </summary>
 		public static object ExtractP7Content(string p7, int p7Format)
 		{
-			object[] p7Object = (object[])BrameroUtility.ObjectSwitchToObjectArrayByDataFormat(p7Format.ToString(), p7);
+			object[] p7Object = BrameroUtility.ObjectSwitchToObjectArrayByDataFormat(p7Format.ToString(), p7);
 			return _cmsSig.ExtractContent(p7Object);
 		}
 		#endregion
@@ -220,7 +220,7 @@ namespace JalmeRo.helper
 			// The digest algorithm is set before InitAddSigner, so the added signer uses the same
 			// algorithm code as MakeRSASignature.
 			_cmsSig.DigestAlg = _RSASignAlg;
-			object[] oldP7Object = (object[])BrameroUtility.ObjectSwitchToObjectArrayByDataFormat(oldP7Format.ToString(), oldP7);
+			object[] oldP7Object = BrameroUtility.ObjectSwitchToObjectArrayByDataFormat(oldP7Format.ToString(), oldP7);
 			_cmsSig.InitAddSigner(oldP7Object);
 			_cmsSig.AddSigner(binSignature, binCert);
 			return (object[])_cmsSig.FinalAddSigner();
@@ -884,7 +884,7 @@ namespace JalmeRo.helper
 		/// </summary>
 		public static object DecodeByToken(byte[] envData)
 		{
-			object[] ret = (object[])BrameroUtility.ByteToObject(envData);
+			object[] ret = BrameroUtility.ByteToObject(envData);
 			_cmsEnv.InitDecode(ret);
 			try
 			{
