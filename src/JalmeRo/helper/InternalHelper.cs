@@ -191,12 +191,12 @@ namespace JalmeRo.helper
 				}
 			}
 
-			object theData = lstCert[idx].CertId;
+			object certId = lstCert[idx].CertId;
 			binCert = lstCert[idx].Content;
 			_aresTokenFuncs.RSASignAlg = _RSASignAlg;
 			// The empty first argument and the certificate ID select the private key that pairs
 			// with the chosen certificate.
-			return (object[])_aresTokenFuncs.MakeRSASignature("", theData, data);
+			return (object[])_aresTokenFuncs.MakeRSASignature("", certId, data);
 		}
 		#endregion
 
@@ -263,8 +263,8 @@ namespace JalmeRo.helper
 			_cmsEnv.InitEncode(data, binCert);
 			try
 			{
-				object label = _cmsEnv.Encode();
-				return BrameroUtility.ObjectToByte((object[])label);
+				object envelope = _cmsEnv.Encode();
+				return BrameroUtility.ObjectToByte((object[])envelope);
 			}
 			finally
 			{
@@ -320,20 +320,20 @@ namespace JalmeRo.helper
 					_aresTokenFuncs.Init(_aresToken);
 					try
 					{
-						string All = "";
+						string slotCerts = "";
 						// Passing false keeps CA certificates in the list. Each certificate is
 						// converted with format "1" and the results are joined with commas, with
 						// no trailing comma. An empty token gives an empty string.
 						object[] certBytes = GetCertFromToken("0", false);
 						for (int j = 0; j < certBytes.Length - 1; j++)
 						{
-							All += BrameroUtility.ByteArraySwitchToObjectByDataFormat(BrameroUtility._DATA_FORMAT_B64, (byte[])certBytes[j]) + ",";
+							slotCerts += BrameroUtility.ByteArraySwitchToObjectByDataFormat(BrameroUtility._DATA_FORMAT_B64, (byte[])certBytes[j]) + ",";
 						}
 						if (certBytes.Length > 0)
 						{
-							All += BrameroUtility.ByteArraySwitchToObjectByDataFormat(BrameroUtility._DATA_FORMAT_B64, (byte[])certBytes[(certBytes.Length - 1)]);
+							slotCerts += BrameroUtility.ByteArraySwitchToObjectByDataFormat(BrameroUtility._DATA_FORMAT_B64, (byte[])certBytes[(certBytes.Length - 1)]);
 						}
-						slotInfos[i] = All;
+						slotInfos[i] = slotCerts;
 					}
 					finally
 					{
@@ -359,7 +359,7 @@ namespace JalmeRo.helper
 		}
 		#endregion
 
-		#region _choseSlot 決定使用的SLOT
+		#region chooseSlot 決定使用的SLOT
 		/// <summary>
 		/// 決定使用的SLOT
 		/// </summary>
@@ -400,12 +400,12 @@ namespace JalmeRo.helper
 		{
 
 
-			BrameroPincode ap = new BrameroPincode();
+			BrameroPincode bramero_keypin = new BrameroPincode();
 			try
 			{
 				// GetPinCode may fill in a PIN kept from an earlier entry when the given value is
 				// empty.
-				pincode = ap.GetPinCode(pincode);
+				pincode = bramero_keypin.GetPinCode(pincode);
 				try
 				{
 					_aresToken.Login(pincode);
@@ -427,12 +427,12 @@ namespace JalmeRo.helper
 					
 				}
 				// The PIN is kept only after a successful or already-active login.
-				ap.renewPassword(pincode);
+				bramero_keypin.renewPassword(pincode);
 			}
 			catch (Exception e)
 			{
 				//有發生錯誤的密碼將搜尋紀錄刪除 留著也沒義意
-				ap.keepPassword(0);
+				bramero_keypin.keepPassword(0);
 				throw e;
 			}
 
@@ -469,13 +469,13 @@ namespace JalmeRo.helper
 			}
 
 			//決定憑證
-			object theData = null;
+			object certId = null;
 			// A single certificate is used without prompting. With more than one, a dialog asks
 			// the user, and closing it without a choice raises a cancellation error.
 			if (lstCert.Count.Equals(1))
 			{
 				//只有1張憑證
-				theData = lstCert[0].CertId;
+				certId = lstCert[0].CertId;
 				binCert = lstCert[0].Content;
 			}
 			else
@@ -492,14 +492,14 @@ namespace JalmeRo.helper
 				}
 				else
 				{
-					theData = certSelector.GetSelectedCertInfo().CertId;
+					certId = certSelector.GetSelectedCertInfo().CertId;
 					binCert = certSelector.GetSelectedCertInfo().Content;
 				}
 			}
 
 			_aresTokenFuncs.RSASignAlg = _RSASignAlg;
-			object[] object_result = (object[])_aresTokenFuncs.MakeRSASignature("", theData, data);
-			return BrameroUtility.ObjectToByte(object_result);
+			object[] signature = (object[])_aresTokenFuncs.MakeRSASignature("", certId, data);
+			return BrameroUtility.ObjectToByte(signature);
 		}
 		#endregion
 
@@ -515,11 +515,11 @@ namespace JalmeRo.helper
 			}
 
 			//決定憑證
-			object theData = null;
+			object certId = null;
 			if (lstCert.Count.Equals(1))
 			{
 				//只有1張憑證
-				theData = lstCert[0].CertId;
+				certId = lstCert[0].CertId;
 				binCert = lstCert[0].Content;
 			}
 			else
@@ -535,20 +535,20 @@ namespace JalmeRo.helper
 				}
 				else
 				{
-					theData = certSelector.GetSelectedCertInfo().CertId;
+					certId = certSelector.GetSelectedCertInfo().CertId;
 					binCert = certSelector.GetSelectedCertInfo().Content;
 				}
 			}
 
 			//簽章
-			object[] ret = _aresTokenFuncs.FindRSAPrivateKeyObjs("", theData);
-			if (ret.Length == 0)
+			object[] privateKeys = _aresTokenFuncs.FindRSAPrivateKeyObjs("", certId);
+			if (privateKeys.Length == 0)
 			{
 				throw new BrameroException(MessageResource.ERROR_NO_CERTIFICATE);
 			}
 			_aresTokenFuncs.RSASignAlg = _RSASignAlg;
-			object[] object_result = (object[])_aresTokenFuncs.RSAPKCSSign((int)(ret[0]), data);
-			return BrameroUtility.ObjectToByte(object_result);
+			object[] signature = (object[])_aresTokenFuncs.RSAPKCSSign((int)(privateKeys[0]), data);
+			return BrameroUtility.ObjectToByte(signature);
 		}
 		#endregion
 
@@ -564,12 +564,12 @@ namespace JalmeRo.helper
 			}
 
 			//決定憑證
-			object theData = null;
+			object certId = null;
 			// binCert is not returned here, so only the signature bytes come back.
 			if (lstCert.Count.Equals(1))
 			{
 				//只有1張憑證
-				theData = lstCert[0].CertId;
+				certId = lstCert[0].CertId;
 			}
 			else
 			{
@@ -584,14 +584,14 @@ namespace JalmeRo.helper
 				}
 				else
 				{
-					theData = certSelector.GetSelectedCertInfo().CertId;
+					certId = certSelector.GetSelectedCertInfo().CertId;
 				}
 			}
 
 			//簽章
 			_aresTokenFuncs.RSASignAlg = _RSASignAlg;
-			object[] object_result = (object[])_aresTokenFuncs.MakeFileRSASignature("", theData, filePath);
-			return BrameroUtility.ObjectToByte(object_result);
+			object[] signature = (object[])_aresTokenFuncs.MakeFileRSASignature("", certId, filePath);
+			return BrameroUtility.ObjectToByte(signature);
 		}
 		#endregion
 
@@ -622,22 +622,22 @@ namespace JalmeRo.helper
 
 			List<CertInfo> lstCert = new List<CertInfo>();
 
-			object[] label = null;
+			object[] certHandles = null;
 
 
 			switch (keyUsage)
 			{
 				//簽章憑證用
 				case CertInfo.KEY_USAGE_SIGN:
-					label = (object[])_aresTokenFuncs.FindSignCertificateObjs("", "");
+					certHandles = (object[])_aresTokenFuncs.FindSignCertificateObjs("", "");
 					break;
 				//加解密憑證用
 				case CertInfo.KEY_USAGE_ENCRYPT:
-					label = (object[])_aresTokenFuncs.FindDecCertificateObjs("", "");
+					certHandles = (object[])_aresTokenFuncs.FindDecCertificateObjs("", "");
 					break;
 				//全部憑證都找
 				default:
-					label = (object[])_aresTokenFuncs.FindCertificateObjs("", "");
+					certHandles = (object[])_aresTokenFuncs.FindCertificateObjs("", "");
 					break;
 			}
 
@@ -646,41 +646,41 @@ namespace JalmeRo.helper
            
 	    
 
-			foreach (int i in label)
+			foreach (int i in certHandles)
 			{
 				
-				object[] ttt = (object[])_aresTokenFuncs.ExportCertificate(i);
+				object[] certContent = (object[])_aresTokenFuncs.ExportCertificate(i);
 				object idString = _aresTokenFuncs.GetCertificateID(i);
 				// The COM call returns each byte boxed in an object. They are unboxed one by one
 				// so X509Certificate2 can parse them.
-				byte[] binCert = new byte[ttt.Length];
+				byte[] binCert = new byte[certContent.Length];
 				int k = 0;
-				foreach (object t in ttt)
+				foreach (object certByte in certContent)
 				{
-					binCert[k++] = (byte)t;
+					binCert[k++] = (byte)certByte;
 				}
 
 				X509Certificate2 cert = new X509Certificate2(binCert);
 
-				X509CertHelper ach = new X509CertHelper();
-				ach.DecodeExtension(cert);
+				X509CertHelper certHelper = new X509CertHelper();
+				certHelper.DecodeExtension(cert);
 
 				//"明確指出排除CA憑證，且本憑證是CA憑證"
-				if (isExcludeCA && ach.IsCaCert)
+				if (isExcludeCA && certHelper.IsCaCert)
 				{
 					continue;
 				}
-				CertInfo up = new CertInfo();
-				up.CertId = idString;
-				up.Subject = cert.Subject;
-				up.KeyUsage = ach.KeyUsage;
+				CertInfo certInfo = new CertInfo();
+				certInfo.CertId = idString;
+				certInfo.Subject = cert.Subject;
+				certInfo.KeyUsage = certHelper.KeyUsage;
 				if (isGetCertContent)
 				{
 					// Content is left null when isGetCertContent is false. Callers that read
 					// Content must request it.
-					up.Content = ttt;
+					certInfo.Content = certContent;
 				}
-				lstCert.Add(up);
+				lstCert.Add(certInfo);
 
 			}
 			return lstCert;
@@ -732,10 +732,10 @@ namespace JalmeRo.helper
 					List<CertInfo> lstCert = _GetCertInfoListInToken(CertInfo.KEY_USAGE_ALL, true, false);
 
 					//將此SLOT的資料放到表內
-					SlotInfo up = new SlotInfo();
-					up.SlotId = i;
-					up.CertList = lstCert;
-					lstSlot.Add(up);
+					SlotInfo slotInfo = new SlotInfo();
+					slotInfo.SlotId = i;
+					slotInfo.CertList = lstCert;
+					lstSlot.Add(slotInfo);
 
 					//finalize
 					_aresTokenFuncs.Final();
@@ -754,18 +754,18 @@ namespace JalmeRo.helper
 				else //且有兩個以上的TOKEN裝置 需要進行選擇
 				{
 					//选择合适的插口资料夹
-					SlotSelector ss;
-					ss = new SlotSelector(lstSlot);
-					ss.TopLevel = true;
-					ss.ShowDialog();
-					if (ss.IsCancel) //如果什麼都沒有選擇直接關掉表單傳回取消值
+					SlotSelector slotSelector;
+					slotSelector = new SlotSelector(lstSlot);
+					slotSelector.TopLevel = true;
+					slotSelector.ShowDialog();
+					if (slotSelector.IsCancel) //如果什麼都沒有選擇直接關掉表單傳回取消值
 					{
 						throw new BrameroException(MessageResource.ERROR_CANCEL_BY_USER);
 					}
 					else
 					{  //透过表單選擇出台插口地方
-						SlotInfo CC = ss.GetSelectedSlot();
-						return CC.SlotId;
+						SlotInfo selectedSlot = slotSelector.GetSelectedSlot();
+						return selectedSlot.SlotId;
 					}
 
 
@@ -884,8 +884,8 @@ namespace JalmeRo.helper
 		/// </summary>
 		public static object DecodeByToken(byte[] envData)
 		{
-			object[] ret = BrameroUtility.ByteToObject(envData);
-			_cmsEnv.InitDecode(ret);
+			object[] envObject = BrameroUtility.ByteToObject(envData);
+			_cmsEnv.InitDecode(envObject);
 			try
 			{
 				// Decryption uses the private key of the token that is currently initialised and
@@ -926,11 +926,11 @@ namespace JalmeRo.helper
 			}
 
 			//決定憑證
-			object theData = null;
+			object certId = null;
 			if (lstCert.Count.Equals(1))
 			{
 				//僅剩一張憑證
-				theData = lstCert[0].CertId;
+				certId = lstCert[0].CertId;
 				binCert = lstCert[0].Content;
 			}
 			else
@@ -946,7 +946,7 @@ namespace JalmeRo.helper
 				}
 				else
 				{
-					theData = certSelector.GetSelectedCertInfo().CertId;
+					certId = certSelector.GetSelectedCertInfo().CertId;
 					binCert = certSelector.GetSelectedCertInfo().Content;
 				}
 			}
@@ -958,18 +958,18 @@ namespace JalmeRo.helper
 			object[] oldP7Object = BrameroUtility.ByteToObject(oldByteP7);
 
 			//先抓出原內文
-			object label = _cmsSig.ExtractContent(oldP7Object);
+			object content = _cmsSig.ExtractContent(oldP7Object);
 
 			//對原文加簽
-			object[] label2 = (object[])_aresTokenFuncs.MakeRSASignature("", theData, label);
+			object[] signature = (object[])_aresTokenFuncs.MakeRSASignature("", certId, content);
 			//加簽者
 			_cmsSig.DigestAlg = _RSASignAlg;
 			_cmsSig.InitAddSigner(oldP7Object);
-			_cmsSig.AddSigner(label2, binCert);
+			_cmsSig.AddSigner(signature, binCert);
 			//合併多一個簽章者的P7
-			object[] label3 = (object[])_cmsSig.FinalAddSigner();
+			object[] newP7 = (object[])_cmsSig.FinalAddSigner();
 
-			return BrameroUtility.ObjectToByte(label3);
+			return BrameroUtility.ObjectToByte(newP7);
 		}
 		#endregion
 
@@ -987,8 +987,8 @@ namespace JalmeRo.helper
 		#region GetCertLabelID 取得憑證 Lable和ID
 		public static void GetCertLabelID(string CertSerialNumber, ref string labelString, ref string idString)
 		{
-			object[] label = (object[])_aresTokenFuncs.FindCertificateObjs("", "");
-			int[] intcertificatehandle = BrameroUtility.ObjectArrayHandleToIntArray(label);
+			object[] certHandles = (object[])_aresTokenFuncs.FindCertificateObjs("", "");
+			int[] intcertificatehandle = BrameroUtility.ObjectArrayHandleToIntArray(certHandles);
 
 
 
@@ -996,8 +996,8 @@ namespace JalmeRo.helper
 			for (int i = 0; i < intArrayCnt; i++)
 			{
 				object[] certificate = (object[])_aresTokenFuncs.ExportCertificate(intcertificatehandle[i]);
-				BrameroCertHelper ach = new BrameroCertHelper(certificate);
-				string strCertificateSerial = ach.getSerialNumber();
+				BrameroCertHelper certHelper = new BrameroCertHelper(certificate);
+				string strCertificateSerial = certHelper.getSerialNumber();
 
 				// The loop does not stop at a match. If several certificates share the serial
 				// number, the last one wins. When none match, the ref values are left unchanged.
@@ -1026,8 +1026,8 @@ namespace JalmeRo.helper
 				//刪除憑證
 				if (whichObj.Equals("0") || whichObj.Equals("1"))
 				{
-					object[] label = (object[])_aresTokenFuncs.FindCertificateObjs("", "");
-					intcertificatehandle = BrameroUtility.ObjectArrayHandleToIntArray(label);
+					object[] handles = (object[])_aresTokenFuncs.FindCertificateObjs("", "");
+					intcertificatehandle = BrameroUtility.ObjectArrayHandleToIntArray(handles);
 
 					int intArrayCnt = intcertificatehandle.Length;
 					for (int i = 0; i < intArrayCnt; i++)
@@ -1040,8 +1040,8 @@ namespace JalmeRo.helper
 				//刪除公開金鑰
 				if (whichObj.Equals("0") || whichObj.Equals("2"))
 				{
-					object[] label = (object[])_aresTokenFuncs.FindRSAPublicKeyObjs("", "");
-					intcertificatehandle = BrameroUtility.ObjectArrayHandleToIntArray(label);
+					object[] handles = (object[])_aresTokenFuncs.FindRSAPublicKeyObjs("", "");
+					intcertificatehandle = BrameroUtility.ObjectArrayHandleToIntArray(handles);
 
 					int intArrayCnt = intcertificatehandle.Length;
 					for (int i = 0; i < intArrayCnt; i++)
@@ -1053,8 +1053,8 @@ namespace JalmeRo.helper
 				//刪除私密金鑰
 				if (whichObj.Equals("0") || whichObj.Equals("3"))
 				{
-					object[] label = (object[])_aresTokenFuncs.FindRSAPrivateKeyObjs("", "");
-					intcertificatehandle = BrameroUtility.ObjectArrayHandleToIntArray(label);
+					object[] handles = (object[])_aresTokenFuncs.FindRSAPrivateKeyObjs("", "");
+					intcertificatehandle = BrameroUtility.ObjectArrayHandleToIntArray(handles);
 
 					int intArrayCnt = intcertificatehandle.Length;
 					for (int i = 0; i < intArrayCnt; i++)
@@ -1066,15 +1066,15 @@ namespace JalmeRo.helper
 			}//找電子憑證條件刪除
 			else
 			{
-				object[] label = (object[])_aresTokenFuncs.FindCertificateObjs("", "");
-				intcertificatehandle = BrameroUtility.ObjectArrayHandleToIntArray(label);
+				object[] handles = (object[])_aresTokenFuncs.FindCertificateObjs("", "");
+				intcertificatehandle = BrameroUtility.ObjectArrayHandleToIntArray(handles);
 
 				int intArrayCnt = intcertificatehandle.Length;
 				for (int i = 0; i < intArrayCnt; i++)
 				{
 					object[] result = (object[])_aresTokenFuncs.ExportCertificate(intcertificatehandle[i]);
-					BrameroCertHelper ach = new BrameroCertHelper(result);
-					string strCertificateSerial = ach.getSerialNumber();
+					BrameroCertHelper certHelper = new BrameroCertHelper(result);
+					string strCertificateSerial = certHelper.getSerialNumber();
 					//比對有無符合序號
 					if (strCertificateSerial.Equals(CertSerialNumber))
 					{
@@ -1093,8 +1093,8 @@ namespace JalmeRo.helper
 						//刪除公開金鑰
 						if (whichObj.Equals("0") || whichObj.Equals("2"))
 						{
-							object[] label1 = (object[])_aresTokenFuncs.FindRSAPublicKeyObjs("", certid);
-							int[] intcertificatehandle1 = BrameroUtility.ObjectArrayHandleToIntArray(label1);
+							object[] keyHandles = (object[])_aresTokenFuncs.FindRSAPublicKeyObjs("", certid);
+							int[] intcertificatehandle1 = BrameroUtility.ObjectArrayHandleToIntArray(keyHandles);
 							// Only the first key found with this ID is deleted, if there is one.
 							if (intcertificatehandle1.Length > 0)
 								_aresTokenFuncs.DeleteObj(intcertificatehandle1[0]);
@@ -1103,8 +1103,8 @@ namespace JalmeRo.helper
 						//刪除私密金鑰
 						if (whichObj.Equals("0") || whichObj.Equals("3"))
 						{
-							object[] label1 = (object[])_aresTokenFuncs.FindRSAPrivateKeyObjs("", certid);
-							int[] intcertificatehandle1 = BrameroUtility.ObjectArrayHandleToIntArray(label1);
+							object[] keyHandles = (object[])_aresTokenFuncs.FindRSAPrivateKeyObjs("", certid);
+							int[] intcertificatehandle1 = BrameroUtility.ObjectArrayHandleToIntArray(keyHandles);
 							if (intcertificatehandle1.Length > 0)
 								_aresTokenFuncs.DeleteObj(intcertificatehandle1[0]);
 						}
@@ -1121,7 +1121,7 @@ namespace JalmeRo.helper
 		/// </summary>
 		public static string GetCardIDWithoutHCA(string DriverName)
 		{
-			AtxUtility au = new AtxUtility();
+			AtxUtility atxUTL = new AtxUtility();
 
 			// The card number source depends on the driver name. Unlisted drivers and "HCA-PCSC"
 			// return an empty string.
@@ -1134,9 +1134,9 @@ namespace JalmeRo.helper
 				case BrameroDriver.DRIVER_NAME_HCA_PCSC:
 					return String.Empty;
 				case BrameroDriver.DRIVER_NAME_USTC_HCC:
-					return BrameroUtility.MultiByteToWideChar(au.USTC_HCC_ID());
+					return BrameroUtility.MultiByteToWideChar(atxUTL.USTC_HCC_ID());
 				case BrameroDriver.DRIVER_NAME_USTC_FISC:
-					return BrameroUtility.MultiByteToWideChar(au.USTC_FISC_ID());
+					return BrameroUtility.MultiByteToWideChar(atxUTL.USTC_FISC_ID());
 				default:
 					break;
 			}
@@ -1161,7 +1161,7 @@ namespace JalmeRo.helper
 		}
 		#endregion
 
-		#region GenKeyPair 產生CSR
+		#region GenCSR 產生CSR
 		/// <summary>
 		/// 產生CSR
 		/// </summary>
@@ -1171,27 +1171,27 @@ namespace JalmeRo.helper
 		/// <returns></returns>
 		public static byte[] GenCSR(string SubjectDN, string hexKeyUsage, string KeyID)
 		{
-			object[] label;
+			object[] privateKeys;
 			if (string.IsNullOrEmpty(KeyID))
 			{
-				label = (object[])_aresTokenFuncs.FindRSAPrivateKeyObjs("", "");    //該函數可能會回傳私密金鑰的handle（-1代表找不到）
+				privateKeys = (object[])_aresTokenFuncs.FindRSAPrivateKeyObjs("", "");    //該函數可能會回傳私密金鑰的handle（-1代表找不到）
 			}
 			else
 			{
 				//KeyID為Unicode編碼文字轉成ASCII格式
 				object bytesID = BrameroUtility.WideCharToMultiByte(KeyID);
-				label = (object[])_aresTokenFuncs.FindRSAPrivateKeyObjs("", bytesID);
+				privateKeys = (object[])_aresTokenFuncs.FindRSAPrivateKeyObjs("", bytesID);
 			}
 
-			int[] intPrivateHandle = BrameroUtility.ObjectArrayHandleToIntArray(label);
+			int[] intPrivateHandle = BrameroUtility.ObjectArrayHandleToIntArray(privateKeys);
 			if (string.IsNullOrEmpty(hexKeyUsage))
 			{
 				// When no key usage is given, the hex string "3100" is used.
 				hexKeyUsage = "3100";   //預設為10-bit數位簽章、3-bit金鑰加密、12-bit文件簽章
 			}
 			// The CSR is built from the first private key found.
-			object[] label1 = (object[])_aresTokenFuncs.GenCSRFromPrivateKey(intPrivateHandle[0], SubjectDN, BrameroUtility.BSTR_HexStringToBin(hexKeyUsage));
-			return BrameroUtility.ObjectToByte(label1);
+			object[] csr = (object[])_aresTokenFuncs.GenCSRFromPrivateKey(intPrivateHandle[0], SubjectDN, BrameroUtility.BSTR_HexStringToBin(hexKeyUsage));
+			return BrameroUtility.ObjectToByte(csr);
 		}
 		#endregion
 
@@ -1270,8 +1270,8 @@ namespace JalmeRo.helper
 					if (certMode.Equals(0))
 					{
 						//檔案路徑
-						byte[] tmp = BrameroUtility.ReadFile(certArray[i]);
-						binCert = BrameroUtility.ByteToObject(tmp);
+						byte[] certFile = BrameroUtility.ReadFile(certArray[i]);
+						binCert = BrameroUtility.ByteToObject(certFile);
 					}
 					else
 					{
@@ -1326,13 +1326,13 @@ namespace JalmeRo.helper
 				for (int i = certArray.GetLowerBound(0); i < certArray.Length; i++)
 				{
 
-					byte[] tmp = BrameroUtility.ReadFile(certArray[i]);
-					if (tmp == null)
+					byte[] certFile = BrameroUtility.ReadFile(certArray[i]);
+					if (certFile == null)
 					{
 						throw new BrameroException(MessageResource.ERROR_INPUT_CERTIFICATE_NULL);
 					}
-					object[] ttt = BrameroUtility.ByteToObject(tmp);
-					_cmsEnv.AddCertificate(ttt);
+					object[] binCert = BrameroUtility.ByteToObject(certFile);
+					_cmsEnv.AddCertificate(binCert);
 				}
 				_cmsEnv.EncodeFile(CMS_DATA_TYPE, SECRET_KEY_ALG, inputFile, outputFile);
 			}
@@ -1354,8 +1354,8 @@ namespace JalmeRo.helper
 			{
 				// The serial number is returned as text through ByteArrayToString. Any other
 				// property name gives an empty string.
-				object[] t = (object[])_aresToken.SerialNumber;
-				byte[] snarray = BrameroUtility.ObjectToByte(t);
+				object[] serialNumber = (object[])_aresToken.SerialNumber;
+				byte[] snarray = BrameroUtility.ObjectToByte(serialNumber);
 				return BrameroUtility.ByteArrayToString(snarray);
 			}
 			else
@@ -1402,8 +1402,8 @@ namespace JalmeRo.helper
 
 
 
-			BrameroDriver ad = new BrameroDriver();
-			List<DriverInfo> driverList = ad.GetDistinctDriverListByAtrList(tmpAtrArray, false);
+			BrameroDriver bramero = new BrameroDriver();
+			List<DriverInfo> driverList = bramero.GetDistinctDriverListByAtrList(tmpAtrArray, false);
 
 
 			object[] responseString = new object[driverList.Count];
@@ -1429,17 +1429,17 @@ namespace JalmeRo.helper
 		internal static void ImportPFXToToken(string pfxPath, string labelString, string idString, string pincode)
 		{
 			
-			AtxPfx tmp = new AtxPfx();
-			tmp.Init(pfxPath);
+			AtxPfx pfx = new AtxPfx();
+			pfx.Init(pfxPath);
 			try
 			{
-				tmp.ImportToken(_aresToken, labelString, idString, pincode);
+				pfx.ImportToken(_aresToken, labelString, idString, pincode);
 			}
 			finally
 			{
 				// The PFX object is always finalised, even when the import fails.
-				tmp.Final();
-				tmp = null;
+				pfx.Final();
+				pfx = null;
 			}
 		}
 		#endregion
