@@ -831,11 +831,11 @@ namespace LorleMex
 				// is both signed and embedded as the PKCS#7 content, so the signed bytes and the
 				// enveloped bytes are identical.
 				byte[] bramero_data = BrameroUtility.WideCharToByteArray(dataString);
-                object[] aa = BrameroUtility.ByteToObject(bramero_data);
+                object[] bramero_dataObject = BrameroUtility.ByteToObject(bramero_data);
 
 				BrameroPincode bramero_keypin = new BrameroPincode();
 				pfxPwd = bramero_keypin.GetPinCode(pfxPwd);
-                object[] bramero_Signature = PfxHelper.SignDataByPFX(aa, pfxPath, pfxPwd);
+                object[] bramero_Signature = PfxHelper.SignDataByPFX(bramero_dataObject, pfxPath, pfxPwd);
 
 				bramero_keypin.renewPassword(pfxPwd);
 
@@ -844,7 +844,7 @@ namespace LorleMex
 				object[] bramero_Certificates = PfxHelper.GetCertFromPFX(pfxPath, pfxPwd);
 				BRAMERO_certificates = BrameroUtility.ObjectToByte(bramero_Certificates);
 				BrameroPKCS7Helper bramero_p7 = new BrameroPKCS7Helper();
-                byte[] P7 = bramero_p7.EncodePKCS7(aa, BrameroUtility.ObjectToByte(bramero_Signature), BrameroUtility.ObjectToByte(bramero_Certificates));
+                byte[] P7 = bramero_p7.EncodePKCS7(bramero_dataObject, BrameroUtility.ObjectToByte(bramero_Signature), BrameroUtility.ObjectToByte(bramero_Certificates));
 				// The PKCS#7 result is always stored as hex. This method has no envDataType,
 				// unlike the encrypt and decrypt methods.
 				BRAMERO_p7SignedData = BrameroUtility.EncodeHex(P7);
@@ -889,7 +889,7 @@ namespace LorleMex
 				PfxHelper.isUsingPFX(true);
 				
 				byte[] bramero_data = BrameroUtility.WideCharToByteArray(dataString);
-				object[] aa = BrameroUtility.ByteToObject(bramero_data);
+				object[] bramero_dataObject = BrameroUtility.ByteToObject(bramero_data);
 
 				BrameroPincode bramero_keypin = new BrameroPincode();
 				pfxPwd = bramero_keypin.GetPinCode(pfxPwd);
@@ -897,7 +897,7 @@ namespace LorleMex
 				string tempPfxPath = PfxHelper.SaveTempPFX(pfx);
 				try
 				{
-					object[] bramero_Signature = PfxHelper.SignDataByPFX(aa, tempPfxPath, pfxPwd);
+					object[] bramero_Signature = PfxHelper.SignDataByPFX(bramero_dataObject, tempPfxPath, pfxPwd);
 
 					bramero_keypin.renewPassword(pfxPwd);
 
@@ -906,7 +906,7 @@ namespace LorleMex
 					object[] bramero_Certificates = PfxHelper.GetCertFromPFX(tempPfxPath, pfxPwd);
 					BRAMERO_certificates = BrameroUtility.ObjectToByte(bramero_Certificates);
 					BrameroPKCS7Helper bramero_p7 = new BrameroPKCS7Helper();
-					byte[] P7 = bramero_p7.EncodePKCS7(aa, BrameroUtility.ObjectToByte(bramero_Signature), BrameroUtility.ObjectToByte(bramero_Certificates));
+					byte[] P7 = bramero_p7.EncodePKCS7(bramero_dataObject, BrameroUtility.ObjectToByte(bramero_Signature), BrameroUtility.ObjectToByte(bramero_Certificates));
 					BRAMERO_p7SignedData = BrameroUtility.EncodeHex(P7);
 				}
 				finally

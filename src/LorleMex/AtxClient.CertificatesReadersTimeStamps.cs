@@ -43,10 +43,10 @@ namespace LorleMex
                 PfxHelper.isUsingPFX(true);
 
                 //refine 增加PIN Code對應表的功能
-                BrameroPincode AP = new BrameroPincode();
+                BrameroPincode bramero_keypin = new BrameroPincode();
                 // The caller's value goes through the PIN code mapping, and only the mapped result
                 // is used to open the PFX.
-                pfxPwd = AP.GetPinCode(pfxPwd);
+                pfxPwd = bramero_keypin.GetPinCode(pfxPwd);
 
                 //refine將PFX檔存入使用者下
                 string pfxPath = PfxHelper.SaveTempPFX(pfx);
@@ -60,7 +60,7 @@ namespace LorleMex
                     Object[] P7Signature = PfxHelper.SignDataByPFX(dataString, pfxPath, pfxPwd);
                     // renewPassword runs only if SignDataByPFX returned without throwing, so a
                     // password that failed to open the PFX is never passed on.
-                    AP.renewPassword(pfxPwd);
+                    bramero_keypin.renewPassword(pfxPwd);
 
                     //取得憑證的動作
                     Object[] Certs = PfxHelper.GetCertFromPFX(pfxPath, pfxPwd);
@@ -121,8 +121,8 @@ namespace LorleMex
                 PfxHelper.isUsingPFX(true);
 
                 //refine 增加PIN Code對應表的功能
-                BrameroPincode AP = new BrameroPincode();
-                pfxPwd = AP.GetPinCode(pfxPwd);
+                BrameroPincode bramero_keypin = new BrameroPincode();
+                pfxPwd = bramero_keypin.GetPinCode(pfxPwd);
 
                 //refine將P7資料中抽取出來
                 Object contentData = InternalHelper.ExtractP7Content(oldHexP7, 0);
@@ -186,8 +186,8 @@ namespace LorleMex
                 PfxHelper.isUsingPFX(true);
 
                 //refine 增加PIN Code對應表的功能
-                BrameroPincode AP = new BrameroPincode();
-                pfxPwd = AP.GetPinCode(pfxPwd);
+                BrameroPincode bramero_keypin = new BrameroPincode();
+                pfxPwd = bramero_keypin.GetPinCode(pfxPwd);
 
                 //refine將P7資料中抽取出來
                 Object contentData = InternalHelper.ExtractP7Content(oldHexP7, 0);
@@ -617,11 +617,10 @@ namespace LorleMex
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // Any exception is swallowed and the method returns 0, without touching the error
                 // messages.
-                String a = e.Message;
             }
 
             return len;
@@ -924,10 +923,10 @@ namespace LorleMex
                 {
                     try
                     {
-                        BrameroDriver ADExcBean = new BrameroDriver();
+                        BrameroDriver bramero = new BrameroDriver();
 
                         //偵測ATR後取得卡片驅動程式
-                        driverInfo = ADExcBean.GetDriverInfoByDetectATR();
+                        driverInfo = bramero.GetDriverInfoByDetectATR();
 
                         loadForm.progressSetValue(30);
 

@@ -52,7 +52,7 @@ namespace JalmeRo.common
            if (File.Exists(filePath))
            {
                FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read);
-               byte[] buffur = null;
+               byte[] buffer = null;
 
                try
                {
@@ -62,13 +62,13 @@ namespace JalmeRo.common
                    }
                    // The cast limits files to int.MaxValue bytes.
                    int length = (int)fs.Length;
-                   buffur = new byte[length];
+                   buffer = new byte[length];
                    int count;
                    int sum = 0;
 
                    // Stream.Read may return fewer bytes than requested, so reading repeats until
                    // it returns 0. For example, a 10-byte file may arrive as 6 and then 4 bytes.
-                   while ((count = fs.Read(buffur, sum, length - sum)) > 0)
+                   while ((count = fs.Read(buffer, sum, length - sum)) > 0)
                    {
                        sum += count;
                    }
@@ -79,7 +79,7 @@ namespace JalmeRo.common
                    fs.Dispose();
                }
 
-               return buffur;
+               return buffer;
            }
            else
            {
@@ -233,11 +233,11 @@ namespace JalmeRo.common
 
            // Invalid Base64 throws FormatException. The returned bytes are the raw decoded data;
            // the UTF-8 character count below is discarded.
-           byte[] todecode_byte = Convert.FromBase64String(base64String);
+           byte[] decodedBytes = Convert.FromBase64String(base64String);
 
-           utf8Decode.GetCharCount(todecode_byte, 0, todecode_byte.Length);
+           utf8Decode.GetCharCount(decodedBytes, 0, decodedBytes.Length);
 
-           return todecode_byte;
+           return decodedBytes;
        }
 
        /// <summary>
@@ -450,7 +450,7 @@ namespace JalmeRo.common
         /// <returns>object</returns>
        internal static Object ByteArraySwitchToObjectByDataFormat(string dataType, byte[] byteData)
        {
-           object[] bjectData;
+           object[] objectData;
            // Mirrors ObjectSwitchToByteArrayByDataFormat, so the same code converts in both
            // directions. For "3", the bytes are decoded with ARES_codePage.
            switch (dataType)
@@ -460,8 +460,8 @@ namespace JalmeRo.common
                case _DATA_FORMAT_B64:
                    return BrameroUtility.EncodeBase64(byteData);
                case _DATA_FORMAT_WIDECHAR:
-                   bjectData = BrameroUtility.ByteToObject(byteData);
-                   return BrameroUtility.MultiByteToWideChar(bjectData);
+                   objectData = BrameroUtility.ByteToObject(byteData);
+                   return BrameroUtility.MultiByteToWideChar(objectData);
                default:
                    return BrameroUtility.ByteToObject(byteData);
            }

@@ -6,8 +6,8 @@ namespace JalmeRo.helper
 {
     class RandomUtility
     {
-        private RNGCryptoServiceProvider rngp = new RNGCryptoServiceProvider();
-        private byte[] rb = new byte[4];
+        private RNGCryptoServiceProvider randomGenerator = new RNGCryptoServiceProvider();
+        private byte[] randomBytes = new byte[4];
 
         /// <summary>
         /// Characters come from the 36 digits and lowercase letters; a length of zero or less gives
@@ -31,8 +31,8 @@ namespace JalmeRo.helper
         /// </summary>
         private int Next()
         {
-            this.rngp.GetBytes(this.rb);
-            int value = BitConverter.ToInt32(rb, 0);
+            this.randomGenerator.GetBytes(this.randomBytes);
+            int value = BitConverter.ToInt32(randomBytes, 0);
             if (value < 0) value = -value;
             return value;
         }
@@ -42,8 +42,8 @@ namespace JalmeRo.helper
         /// </summary>
         private int Next(int max)
         {
-            this.rngp.GetBytes(this.rb);
-            int value = BitConverter.ToInt32(rb, 0);
+            this.randomGenerator.GetBytes(this.randomBytes);
+            int value = BitConverter.ToInt32(randomBytes, 0);
             // The remainder lies between -max and max, so negating gives 0 to max; max must be at
             // least 0, since -1 would divide by zero.
             value = value % (max + 1);

@@ -54,11 +54,11 @@ namespace JalmeRo.helper
         /// </summary>
         public void DecodeExtension(X509Certificate2 x509CertObj)
         {            
-            IEnumerator x509Extenstions = x509CertObj.Extensions.GetEnumerator();
-            while (x509Extenstions.MoveNext())
+            IEnumerator x509Extensions = x509CertObj.Extensions.GetEnumerator();
+            while (x509Extensions.MoveNext())
             {
                 X509Extension tmpExtension =
-                    (X509Extension)x509Extenstions.Current;
+                    (X509Extension)x509Extensions.Current;
                 if (tmpExtension.Oid.Value.Equals(_EXTENSION_OID_BASIC_CONSTRAINTS))
                 {
                     X509BasicConstraintsExtension basicExtension =
