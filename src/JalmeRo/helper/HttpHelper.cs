@@ -143,46 +143,46 @@ namespace JalmeRo.helper
                 return null;
             }
 
-            // num counts spaces (one byte each as '+') and num2 other unsafe bytes (three bytes
-            // each as %xx), so the output is count + 2*num2, e.g. "a b&" gives 4 + 2 = 6 bytes,
-            // "a+b%26".
-            int num = 0;
-            int num2 = 0;
+            // spaceCount counts spaces (one byte each as '+') and unsafeCount other unsafe bytes
+            // (three bytes each as %xx), so the output is count + 2*unsafeCount, e.g. "a b&" gives
+            // 4 + 2 = 6 bytes, "a+b%26".
+            int spaceCount = 0;
+            int unsafeCount = 0;
             for (int i = 0; i < count; i++)
             {
                 char ch = (char)bytes[offset + i];
                 if (ch == ' ')
                 {
-                    num++;
+                    spaceCount++;
                 }
                 else if (!IsUrlSafeChar(ch))
                 {
-                    num2++;
+                    unsafeCount++;
                 }
             }
-            if ((num == 0) && (num2 == 0))
+            if ((spaceCount == 0) && (unsafeCount == 0))
             {
                 return bytes;
             }
-            byte[] buffer = new byte[count + (num2 * 2)];
-            int num4 = 0;
+            byte[] buffer = new byte[count + (unsafeCount * 2)];
+            int position = 0;
             for (int j = 0; j < count; j++)
             {
-                byte num6 = bytes[offset + j];
-                char ch2 = (char)num6;
-                if (IsUrlSafeChar(ch2))
+                byte value = bytes[offset + j];
+                char ch = (char)value;
+                if (IsUrlSafeChar(ch))
                 {
-                    buffer[num4++] = num6;
+                    buffer[position++] = value;
                 }
-                else if (ch2 == ' ')
+                else if (ch == ' ')
                 {
-                    buffer[num4++] = 0x2b;
+                    buffer[position++] = 0x2b;
                 }
                 else
                 {
-                    buffer[num4++] = 0x25;
-                    buffer[num4++] = (byte)IntToHex((num6 >> 4) & 15);
-                    buffer[num4++] = (byte)IntToHex(num6 & 15);
+                    buffer[position++] = 0x25;
+                    buffer[position++] = (byte)IntToHex((value >> 4) & 15);
+                    buffer[position++] = (byte)IntToHex(value & 15);
                 }
             }
             return buffer;
