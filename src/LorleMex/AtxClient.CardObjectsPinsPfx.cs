@@ -137,8 +137,8 @@ namespace LorleMex
                 }
                 // keyID is optional per the header. The CSR bytes are returned to the caller as
                 // base64 through the ref parameter, which is left unchanged on failure.
-                byte[] GenCSR = InternalHelper.GenCSR(SubjectDN, hexKeyUsage, keyID);
-				base64CSR = BrameroUtility.EncodeBase64(GenCSR);
+                byte[] csr = InternalHelper.GenCSR(SubjectDN, hexKeyUsage, keyID);
+				base64CSR = BrameroUtility.EncodeBase64(csr);
 				ret = true;
 			}
 			catch (BrameroException e)

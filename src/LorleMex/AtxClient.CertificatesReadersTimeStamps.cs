@@ -1030,11 +1030,11 @@ namespace LorleMex
             {
                 // envDataType states how data is encoded, and it is converted to raw bytes before
                 // the request is built.
-                byte[] sdata = BrameroUtility.ObjectSwitchToByteArrayByDataFormat(envDataType, data);
+                byte[] sourceData = BrameroUtility.ObjectSwitchToByteArrayByDataFormat(envDataType, data);
 
                 //取得預計的時戳請求
-                BrameroTimeStampHelper TSExcBean = new BrameroTimeStampHelper();
-                B64TSRequest = TSExcBean.EncodeTSRequest(sdata);
+                BrameroTimeStampHelper tsHelper = new BrameroTimeStampHelper();
+                B64TSRequest = tsHelper.EncodeTSRequest(sourceData);
                 BRAMERO_tsRequestB64 = B64TSRequest;
                 flag = 0;
             }
@@ -1069,9 +1069,9 @@ namespace LorleMex
             {
                 // The Base64 request is decoded so the raw DER bytes are posted. The raw reply is
                 // re-encoded to Base64 for the caller.
-                byte[] precvTSByte = BrameroUtility.DecodeBase64(B64TSRequest);
-                byte[] rtnPkt2 = HttpHelper.PostByteArrayToServer(tsServerURL, precvTSByte);
-                tsResponseDataB64 = BrameroUtility.EncodeBase64(rtnPkt2);
+                byte[] tsRequest = BrameroUtility.DecodeBase64(B64TSRequest);
+                byte[] tsResponse = HttpHelper.PostByteArrayToServer(tsServerURL, tsRequest);
+                tsResponseDataB64 = BrameroUtility.EncodeBase64(tsResponse);
                 BRAMERO_tsResponseDataB64 = tsResponseDataB64;
                 flag = 0;
             }
@@ -1111,20 +1111,20 @@ namespace LorleMex
             try
             {
                 //Output the content of the response.
-                BrameroTimeStampHelper TSExcBean = new BrameroTimeStampHelper();
+                BrameroTimeStampHelper tsHelper = new BrameroTimeStampHelper();
                 // The response must decode before any of the getters below are called. A decode
                 // failure throws, and the out parameters and fields are left unchanged.
-                TSExcBean.DecodeTSRespDataB64(tsResponseDataB64);
+                tsHelper.DecodeTSRespDataB64(tsResponseDataB64);
 
                 // Fields are assigned one by one, so a throw partway through leaves the earlier
                 // ones updated.
-                SignedDataB64 = TSExcBean.GetTSTDataB64();
+                SignedDataB64 = tsHelper.GetTSTDataB64();
                 BRAMERO_tsSignedDataB64 = SignedDataB64;
 
-                SignedTime = TSExcBean.GetSignedDataTime();
+                SignedTime = tsHelper.GetSignedDataTime();
                 BRAMERO_tsSignedTime = SignedTime;
 
-                SignerCertB64 = TSExcBean.GetSignerCertB64();
+                SignerCertB64 = tsHelper.GetSignerCertB64();
                 BRAMERO_tsSignerCertB64 = SignerCertB64;
 
                 flag = 0;
@@ -1204,18 +1204,18 @@ namespace LorleMex
                 //wideChar to Byte will get the same result like system.text
                 byte[] srcData = BrameroUtility.WideCharToByteArray(data);
 
-                BrameroTimeStampHelper recvTSBean = new BrameroTimeStampHelper();
-                String timeStampRequestB64OUT = recvTSBean.EncodeTSRequest(srcData);
+                BrameroTimeStampHelper tsHelper = new BrameroTimeStampHelper();
+                String tsRequestB64 = tsHelper.EncodeTSRequest(srcData);
 
                 // The request is Base64-decoded before posting, and the reply is re-encoded
                 // because DecodeTSRespDataB64 takes Base64.
-                byte[] precvTSByte = BrameroUtility.DecodeBase64(timeStampRequestB64OUT);
-                byte[] rtnPkt2 = HttpHelper.PostByteArrayToServer(tsServerURL, precvTSByte);
-                String outTSReposeDataB64 = BrameroUtility.EncodeBase64(rtnPkt2);
+                byte[] tsRequest = BrameroUtility.DecodeBase64(tsRequestB64);
+                byte[] tsResponse = HttpHelper.PostByteArrayToServer(tsServerURL, tsRequest);
+                String tsResponseB64 = BrameroUtility.EncodeBase64(tsResponse);
 
-                recvTSBean.DecodeTSRespDataB64(outTSReposeDataB64);
+                tsHelper.DecodeTSRespDataB64(tsResponseB64);
                 // The timestamp token from the response is what gets sent to the VA server.
-                String base64P7File = recvTSBean.GetTSTDataB64();
+                String base64P7File = tsHelper.GetTSTDataB64();
 
                 String parameterStr = "base64P7File=" + HttpHelper.UrlEncode(base64P7File) + "&comment=" + HttpHelper.UrlEncode(Comment);
 
@@ -1254,14 +1254,14 @@ namespace LorleMex
             {
                 byte[] srcData = BrameroUtility.ObjectSwitchToByteArrayByDataFormat(envDataType, tsContentData);
 
-                BrameroTimeStampHelper recvTSBean = new BrameroTimeStampHelper();
+                BrameroTimeStampHelper tsHelper = new BrameroTimeStampHelper();
                 // The content is set before decoding, so the decode can check the token against
                 // these bytes.
-                recvTSBean.SetContentData(srcData);
+                tsHelper.SetContentData(srcData);
 
                 // The result is true only when the decode returns 0. Any other code, or a throw,
                 // leaves it false.
-                if (recvTSBean.DecodeTSRespDataB64(tsResponseDataB64).Equals(0))
+                if (tsHelper.DecodeTSRespDataB64(tsResponseDataB64).Equals(0))
                     flag = true;
 
             }

@@ -970,7 +970,7 @@ namespace LorleMex
             {
                 //0 編碼
                 CSharpEncryptHelper helper = new CSharpEncryptHelper();
-                byte[] encByte = helper.EncryptByCSharp(data, pwd, Salt, HashAlgorithm, Iterations, InitialVectors, KeySize, 0);
+                byte[] encByte = helper.EncryptByCSharp(data, pwd, Salt, HashAlgorithm, Iterations, InitialVectors, KeySize, CSharpEncryptHelper._SYMMETRIC_ALGORITHM_AES);
                 //1.電文格式
                 this.BRAMERO_envEncodedData = BrameroUtility.ByteArraySwitchToObjectByDataFormat(envDataType, encByte);
 

@@ -102,8 +102,8 @@ namespace LorleMex
             try
             {
                 var _envByteData = JalmeRo.common.BrameroUtility.ObjectSwitchToByteArrayByDataFormat(envDataType, env_data);
-                var _eh = new JalmeRo.helper.CSharpEncryptHelper();
-                this.BRAMERO_envDecodedData = _eh.DecryptByCSharp(_envByteData, pwd, Salt, HashAlgorithm, Iterations, InitialVectors, KeySize, 0);
+                var encryptHelper = new JalmeRo.helper.CSharpEncryptHelper();
+                this.BRAMERO_envDecodedData = encryptHelper.DecryptByCSharp(_envByteData, pwd, Salt, HashAlgorithm, Iterations, InitialVectors, KeySize, JalmeRo.helper.CSharpEncryptHelper._SYMMETRIC_ALGORITHM_AES);
 
                 return true;
             }
@@ -146,8 +146,8 @@ namespace LorleMex
         {
             try
             {
-                var _eh = new JalmeRo.helper.CSharpEncryptHelper();
-                var _envByteData = _eh.EncryptByCSharp(data, pwd, Salt, HashAlgorithm, Iterations, InitialVectors, KeySize, 1);
+                var encryptHelper = new JalmeRo.helper.CSharpEncryptHelper();
+                var _envByteData = encryptHelper.EncryptByCSharp(data, pwd, Salt, HashAlgorithm, Iterations, InitialVectors, KeySize, JalmeRo.helper.CSharpEncryptHelper._SYMMETRIC_ALGORITHM_3DES);
                 this.BRAMERO_envEncodedData = JalmeRo.common.BrameroUtility.ByteArraySwitchToObjectByDataFormat(envDataType, _envByteData);
 
                 return true;
@@ -192,8 +192,8 @@ namespace LorleMex
             try
             {
                 var _envByteData = JalmeRo.common.BrameroUtility.ObjectSwitchToByteArrayByDataFormat(envDataType, env_data);
-                var _eh = new JalmeRo.helper.CSharpEncryptHelper();
-                this.BRAMERO_envDecodedData = _eh.DecryptByCSharp(_envByteData, pwd, Salt, HashAlgorithm, Iterations, InitialVectors, KeySize, 1);
+                var encryptHelper = new JalmeRo.helper.CSharpEncryptHelper();
+                this.BRAMERO_envDecodedData = encryptHelper.DecryptByCSharp(_envByteData, pwd, Salt, HashAlgorithm, Iterations, InitialVectors, KeySize, JalmeRo.helper.CSharpEncryptHelper._SYMMETRIC_ALGORITHM_3DES);
 
                 return true;
             }
@@ -236,8 +236,8 @@ namespace LorleMex
         {
             try
             {
-                var _eh = new JalmeRo.helper.CSharpEncryptHelper();
-                var _envByteData = _eh.EncryptByCSharp(data, pwd, Salt, HashAlgorithm, Iterations, InitialVectors, KeySize, 2);
+                var encryptHelper = new JalmeRo.helper.CSharpEncryptHelper();
+                var _envByteData = encryptHelper.EncryptByCSharp(data, pwd, Salt, HashAlgorithm, Iterations, InitialVectors, KeySize, JalmeRo.helper.CSharpEncryptHelper._SYMMETRIC_ALGORITHM_DES);
                 this.BRAMERO_envEncodedData = JalmeRo.common.BrameroUtility.ByteArraySwitchToObjectByDataFormat(envDataType, _envByteData);
 
                 return true;
@@ -282,8 +282,8 @@ namespace LorleMex
             try
             {
                 var _envByteData = JalmeRo.common.BrameroUtility.ObjectSwitchToByteArrayByDataFormat(envDataType, env_data);
-                var _eh = new JalmeRo.helper.CSharpEncryptHelper();
-                this.BRAMERO_envDecodedData = _eh.DecryptByCSharp(_envByteData, pwd, Salt, HashAlgorithm, Iterations, InitialVectors, KeySize, 2);
+                var encryptHelper = new JalmeRo.helper.CSharpEncryptHelper();
+                this.BRAMERO_envDecodedData = encryptHelper.DecryptByCSharp(_envByteData, pwd, Salt, HashAlgorithm, Iterations, InitialVectors, KeySize, JalmeRo.helper.CSharpEncryptHelper._SYMMETRIC_ALGORITHM_DES);
 
                 return true;
             }
@@ -326,8 +326,8 @@ namespace LorleMex
         {
             try
             {
-                var _eh = new JalmeRo.helper.CSharpEncryptHelper();
-                var _envByteData = _eh.EncryptByCSharp(data, pwd, Salt, HashAlgorithm, Iterations, InitialVectors, KeySize, 3);
+                var encryptHelper = new JalmeRo.helper.CSharpEncryptHelper();
+                var _envByteData = encryptHelper.EncryptByCSharp(data, pwd, Salt, HashAlgorithm, Iterations, InitialVectors, KeySize, JalmeRo.helper.CSharpEncryptHelper._SYMMETRIC_ALGORITHM_RC2);
                 this.BRAMERO_envEncodedData = JalmeRo.common.BrameroUtility.ByteArraySwitchToObjectByDataFormat(envDataType, _envByteData);
 
                 return true;
@@ -372,8 +372,8 @@ namespace LorleMex
             try
             {
                 var _envByteData = JalmeRo.common.BrameroUtility.ObjectSwitchToByteArrayByDataFormat(envDataType, env_data);
-                var _eh = new JalmeRo.helper.CSharpEncryptHelper();
-                this.BRAMERO_envDecodedData = _eh.DecryptByCSharp(_envByteData, pwd, Salt, HashAlgorithm, Iterations, InitialVectors, KeySize, 3);
+                var encryptHelper = new JalmeRo.helper.CSharpEncryptHelper();
+                this.BRAMERO_envDecodedData = encryptHelper.DecryptByCSharp(_envByteData, pwd, Salt, HashAlgorithm, Iterations, InitialVectors, KeySize, JalmeRo.helper.CSharpEncryptHelper._SYMMETRIC_ALGORITHM_RC2);
 
                 return true;
             }
