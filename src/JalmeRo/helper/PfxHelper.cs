@@ -35,7 +35,7 @@ namespace JalmeRo.helper
         /// </summary>
         internal static string SaveTempPFX(string pfx)
         {
-            AtxUtility factory = new AtxUtility();
+            AtxUtility atxUTL = new AtxUtility();
             //get temp path
             FileSystemObject fso = new FileSystemObject();
 
@@ -44,20 +44,20 @@ namespace JalmeRo.helper
 
             //call random function.
             String filename = "";
-            RandomUtility ranObj = new RandomUtility();
+            RandomUtility randomUtility = new RandomUtility();
             try
             {
-                filename = ranObj.GenRandom(8);
+                filename = randomUtility.GenRandom(8);
             }
             finally
             {
-                ranObj = null;
+                randomUtility = null;
             }
             String path = tempFolder.Path + @"\" + filename;
 
             dynamic result;
 
-            result = factory.WriteFile(path, factory.BSTR_B64ToBin(pfx));
+            result = atxUTL.WriteFile(path, atxUTL.BSTR_B64ToBin(pfx));
 
             // WriteFile reports success as 1; any other value throws.
             if (!result.Equals(1))
