@@ -130,8 +130,7 @@ namespace JalmeRo.common
         /// <returns>保留Period</returns>
         public int getPeriod()
         {
-            int period = _aresPincode.GetPeriod();
-            return period;
+            return _aresPincode.GetPeriod();
         }
 
         /// <summary>
@@ -145,9 +144,9 @@ namespace JalmeRo.common
             // dialog is shown only when neither is available. Cancelling the dialog throws
             // ERROR_CANCEL_BY_USER.
             string finalPinCode = "";
-            string keepedPin = getSavedPassword();
+            string keptPin = getSavedPassword();
 
-            if (string.IsNullOrEmpty(keepedPin))
+            if (string.IsNullOrEmpty(keptPin))
             {
                 if (string.IsNullOrEmpty(pinCode))
                 {
@@ -170,7 +169,7 @@ namespace JalmeRo.common
             }
             else
             {
-                finalPinCode = keepedPin;
+                finalPinCode = keptPin;
             }
 
             return finalPinCode;

@@ -343,9 +343,7 @@ namespace JalmeRo.common
            {
                atxUTL.CodePage = ARES_codePage;
            }
-           object dataObject = atxUTL.BSTR_WideCharToMultiByte(data);
-
-           return dataObject;
+           return atxUTL.BSTR_WideCharToMultiByte(data);
        }
 
        /// <summary>
@@ -361,9 +359,7 @@ namespace JalmeRo.common
            {
                atxUTL.CodePage = ARES_codePage;
            }
-           string strData = atxUTL.BSTR_MultiByteToWideChar(data);
-
-           return strData;
+           return atxUTL.BSTR_MultiByteToWideChar(data);
        }
 
         /// <summary>
@@ -651,18 +647,14 @@ namespace JalmeRo.common
        {
            AtxUtility atxUTL = new AtxUtility();
 
-           int result = atxUTL.WaitForRemove(ref ATR, 0, "");
-
-           return result;
+           return atxUTL.WaitForRemove(ref ATR, 0, "");
        }
 
        internal static int WaitForInsert(object ATR)
        {
            AtxUtility atxUTL = new AtxUtility();
 
-           int result = atxUTL.WaitForInsert(ref ATR, 0, "");
-
-           return result;
+           return atxUTL.WaitForInsert(ref ATR, 0, "");
        }
 
        /// <summary>

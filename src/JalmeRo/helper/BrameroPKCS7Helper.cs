@@ -29,28 +29,28 @@ using JalmeRo.common;
 
 		internal void DecodePKCS7(byte[] byteP7)
 		{
-            System.Security.Cryptography.Pkcs.SignedCms _cms = new System.Security.Cryptography.Pkcs.SignedCms();
-            _cms.Decode(byteP7);
+            System.Security.Cryptography.Pkcs.SignedCms signedCms = new System.Security.Cryptography.Pkcs.SignedCms();
+            signedCms.Decode(byteP7);
 
-            byte[] _content = _cms.ContentInfo.Content;
-            PKCS7_CONTENT = BrameroUtility.PrintVar(BrameroUtility.ByteToObject(_content));
+            byte[] content = signedCms.ContentInfo.Content;
+            PKCS7_CONTENT = BrameroUtility.PrintVar(BrameroUtility.ByteToObject(content));
             PKCS7_CONTENT_WIDECHAR = BrameroUtility.MultiByteToWideChar(PKCS7_CONTENT);
 
 
-            var _certCol = _cms.Certificates;
-            var _certArray = new object[_certCol.Count];
-            for (int i = 0; i < _certCol.Count; i++) {
-                var _cert = _certCol[i];
-                _certArray[i] = _cert.Export(System.Security.Cryptography.X509Certificates.X509ContentType.Cert);
+            var certs = signedCms.Certificates;
+            var certArray = new object[certs.Count];
+            for (int i = 0; i < certs.Count; i++) {
+                var cert = certs[i];
+                certArray[i] = cert.Export(System.Security.Cryptography.X509Certificates.X509ContentType.Cert);
             }
-            PKCS7_CERT_ARRAY = _certArray;
+            PKCS7_CERT_ARRAY = certArray;
 		}
 
 		internal void VerifyP7(byte[] byteP7)
 		{
-            System.Security.Cryptography.Pkcs.SignedCms _cms = new System.Security.Cryptography.Pkcs.SignedCms();
-            _cms.Decode(byteP7);
-            _cms.CheckSignature(true);
+            System.Security.Cryptography.Pkcs.SignedCms signedCms = new System.Security.Cryptography.Pkcs.SignedCms();
+            signedCms.Decode(byteP7);
+            signedCms.CheckSignature(true);
 		}
 
 		internal string GetPKCS7Content()

@@ -88,8 +88,7 @@ namespace JalmeRo.helper
                     {
                         stream.Close();
                     }
-                    byte[] props = ms.ToArray();
-                    return props;
+                    return ms.ToArray();
                 }
             }
         }

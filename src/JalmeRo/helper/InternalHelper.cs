@@ -866,9 +866,8 @@ namespace JalmeRo.helper
 			_cmsEnv.InitEncode(dataString, binCert);
 			try
 			{
-				object[] ret = (object[])_cmsEnv.Encode();
-				byte[] retByte = BrameroUtility.ObjectToByte(ret);
-				return retByte;
+				object[] envelope = (object[])_cmsEnv.Encode();
+				return BrameroUtility.ObjectToByte(envelope);
 			}
 			finally
 			{
@@ -890,8 +889,7 @@ namespace JalmeRo.helper
 			{
 				// Decryption uses the private key of the token that is currently initialised and
 				// logged in.
-				object ret2 = (object[])_cmsEnv.Decode(_aresToken);
-				return ret2;
+				return (object[])_cmsEnv.Decode(_aresToken);
 			}
 			finally
 			{

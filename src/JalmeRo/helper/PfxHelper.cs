@@ -283,7 +283,6 @@ namespace JalmeRo.helper
                 throw new BrameroException(MessageResource.ERROR_INPUT_PARAMETER_NULL);
             }
 
-            byte[] cms = new byte[] { };
             X509Certificate2Collection pfxList = new X509Certificate2Collection();
             pfxList.Import(pfxPath, pfxPwd, X509KeyStorageFlags.PersistKeySet);
             // The signer is whichever certificate the constructor picks from the file, not one
@@ -299,8 +298,7 @@ namespace JalmeRo.helper
             signer = JalmeRo.common.BrameroUtility.SetCmsHashAlg(signer, _RSASignAlg);
 
             signedCms.ComputeSignature(signer);
-            cms = signedCms.Encode();
-            return cms;
+            return signedCms.Encode();
         }
 
         #region C-Function

@@ -56,8 +56,7 @@ namespace JalmeRo.helper
         /// </summary>
         private int Next(int min, int max)
         {
-            int value = Next(max - min) + min;
-            return value;
+            return Next(max - min) + min;
         }
     }
 }
