@@ -39,8 +39,8 @@ namespace JalmeRo.helper
         /// <returns>Status 1:success else:nonsuccess</returns>
         internal int DecodeTSRespDataB64(string tsResponseDataB64)
         {
-            object objTSrequestData = tsResponseDataB64;
-            _brameroTimeStamp.SetTSRespDataB64(ref objTSrequestData);
+            object objTSResponseData = tsResponseDataB64;
+            _brameroTimeStamp.SetTSRespDataB64(ref objTSResponseData);
             return _brameroTimeStamp.VerifyTimeStampSHA1();
         }
 
@@ -54,8 +54,8 @@ namespace JalmeRo.helper
         {
             object objContentData = BrameroUtility.ByteToObject(sourceData);
             _brameroTimeStamp.SetContentData(ref objContentData);
-            object objTSrequestData = tsResponseDataB64;
-            _brameroTimeStamp.SetTSRespDataB64(ref objTSrequestData);
+            object objTSResponseData = tsResponseDataB64;
+            _brameroTimeStamp.SetTSRespDataB64(ref objTSResponseData);
             return _brameroTimeStamp.VerifyTimeStampSHA1();
         }
 
