@@ -270,11 +270,11 @@ namespace JalmeRo.helper
         private void closeComPortByRS232Reader()
         {
             int result = -1;
-            byte[] rc = new byte[10];
+            byte[] outBuf = new byte[10];
             // Finalize is sent before the port closes, and its return code is ignored. A close
             // failure still throws, and because this runs from a finally block it replaces any
             // exception already in flight.
-            BrameroHCAHelper.HCA_GNFuncCall(BrameroHCAHelper.HCA_F_Finalize, null, ref rc[0], 0, 0, 0, 0, 0);
+            BrameroHCAHelper.HCA_GNFuncCall(BrameroHCAHelper.HCA_F_Finalize, null, ref outBuf[0], 0, 0, 0, 0, 0);
             result = csCloseCom();
             if (result == -1)
             {
@@ -302,8 +302,7 @@ namespace JalmeRo.helper
 
         private int getHCACardKeySizeByRS232Reader()
         {
-            byte[] p = null;
-            return BrameroHCAHelper.HCA_GNFuncCall(BrameroHCAHelper.HCA_F_GetKeySize, p, ref byNull, 0, 0, 0, 0, 0);
+            return BrameroHCAHelper.HCA_GNFuncCall(BrameroHCAHelper.HCA_F_GetKeySize, null, ref byNull, 0, 0, 0, 0, 0);
         }
 
         /// <summary>
@@ -350,15 +349,15 @@ namespace JalmeRo.helper
         private string getHCACardSerialNumberByRS232Reader()
         {
             // Asks for 12 bytes into a 13-byte buffer and decodes the 12.
-            byte[] p = new byte[13];
-            int rc = BrameroHCAHelper.HCA_GNFuncCall(BrameroHCAHelper.HCA_F_GetCardSN, null, ref p[0], 0, 12, 0, 0, 0);
+            byte[] cardSN = new byte[13];
+            int rc = BrameroHCAHelper.HCA_GNFuncCall(BrameroHCAHelper.HCA_F_GetCardSN, null, ref cardSN[0], 0, 12, 0, 0, 0);
             if (rc != 0)
             {
                 throw new BrameroException("getCardSN error");
             }
             else
             {
-                return Encoding.ASCII.GetString(p, 0, 12);
+                return Encoding.ASCII.GetString(cardSN, 0, 12);
             }
         }
 
@@ -366,15 +365,15 @@ namespace JalmeRo.helper
         {
             // The card info comes back as three 7-character ASCII dates placed end to end: issue
             // at 0–6, begin at 7–13 and end at 14–20. 3 × 7 = 21 bytes.
-            byte[] p = new byte[21];
-            int rc = BrameroHCAHelper.HCA_GNFuncCall(BrameroHCAHelper.HCA_F_GetCardInfo, null, ref p[0], 0, 21, 0, 0, 0);
+            byte[] cardInfo = new byte[21];
+            int rc = BrameroHCAHelper.HCA_GNFuncCall(BrameroHCAHelper.HCA_F_GetCardInfo, null, ref cardInfo[0], 0, 21, 0, 0, 0);
             if (rc != 0)
             {
                 throw new BrameroException("getCardInfo error");
             }
-            Bramero_HCA_IssueDate = System.Text.ASCIIEncoding.ASCII.GetString(p, 0, 7);
-            Bramero_HCA_BeginDate = System.Text.ASCIIEncoding.ASCII.GetString(p, 7, 7);
-            Bramero_HCA_EndDate = System.Text.ASCIIEncoding.ASCII.GetString(p, 14, 7);
+            Bramero_HCA_IssueDate = System.Text.ASCIIEncoding.ASCII.GetString(cardInfo, 0, 7);
+            Bramero_HCA_BeginDate = System.Text.ASCIIEncoding.ASCII.GetString(cardInfo, 7, 7);
+            Bramero_HCA_EndDate = System.Text.ASCIIEncoding.ASCII.GetString(cardInfo, 14, 7);
         }
 
         /// <summary>
