@@ -455,20 +455,20 @@ namespace LorleMex
                 // The text is converted to bytes before signing, so the signature covers that byte
                 // form. The same content object is embedded in the PKCS#7, which keeps the signed
                 // bytes and the embedded data identical.
-                byte[] dataBinString = BrameroUtility.WideCharToByteArray(dataString);
+                byte[] dataBytes = BrameroUtility.WideCharToByteArray(dataString);
 
-                object[] content = BrameroUtility.ByteToObject(dataBinString);
+                object[] content = BrameroUtility.ByteToObject(dataBytes);
 
                 byte[] signValue = InternalHelper.SignData(content, ref Certs);
                 
                 // The certificates returned by the signing call are flattened to one byte array.
                 // That array goes both into the PKCS#7 and into BRAMERO_certificates, so that
                 // field holds bytes here, not an object array.
-                byte[] pkcs7temp = BrameroUtility.ObjectToByte(Certs);
-                this.BRAMERO_certificates = pkcs7temp;
+                byte[] certBin = BrameroUtility.ObjectToByte(Certs);
+                this.BRAMERO_certificates = certBin;
                 
                 BrameroPKCS7Helper p7Helper = new BrameroPKCS7Helper();
-                byte[] p7SignedData = p7Helper.EncodePKCS7(content, signValue, pkcs7temp);
+                byte[] p7SignedData = p7Helper.EncodePKCS7(content, signValue, certBin);
 
 
                 // Hex doubles the length: for example, a 1,500-byte structure becomes a
@@ -854,11 +854,11 @@ namespace LorleMex
                 InternalHelper.Login(pinCode);
                 this.AtxLoginFlag = true;
 
-                byte[] envData2 = BrameroUtility.ObjectSwitchToByteArrayByDataFormat(envDataType, envData);
+                byte[] envDataBytes = BrameroUtility.ObjectSwitchToByteArrayByDataFormat(envDataType, envData);
                 
                 // Both the raw bytes and a printable form are cached. Scripts read
                 // BRAMERO_envDecodedData, and binary callers read BRAMERO_envDecodedBinData.
-                BRAMERO_envDecodedBinData = InternalHelper.DecodeByToken(envData2);
+                BRAMERO_envDecodedBinData = InternalHelper.DecodeByToken(envDataBytes);
 
                 BRAMERO_envDecodedData = BrameroUtility.PrintVar(BRAMERO_envDecodedBinData);
 

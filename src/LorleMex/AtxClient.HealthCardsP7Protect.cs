@@ -40,9 +40,9 @@ namespace LorleMex
             {
                 // Frame 0 is this method, so its name is passed to GenFriendlyErrorMessage to say
                 // where the error came from.
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -65,9 +65,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -90,9 +90,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -115,9 +115,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -140,9 +140,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -165,9 +165,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -190,9 +190,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -220,9 +220,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -246,9 +246,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -272,9 +272,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -298,9 +298,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -324,9 +324,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -350,9 +350,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -376,9 +376,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -406,9 +406,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -432,9 +432,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -458,9 +458,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -484,9 +484,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -510,9 +510,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -536,9 +536,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -561,9 +561,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -587,9 +587,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
 
             return result;
@@ -614,9 +614,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -645,9 +645,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -670,9 +670,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -695,9 +695,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -720,9 +720,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -745,9 +745,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -770,9 +770,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -795,9 +795,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -840,9 +840,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -891,9 +891,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -944,9 +944,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -1015,9 +1015,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             return result;
         }
@@ -1153,9 +1153,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
         }
         #endregion
@@ -1207,9 +1207,9 @@ namespace LorleMex
             }
             catch (System.Exception e)
             {
-                string err = new StackTrace().GetFrame(0).GetMethod().Name;
-                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
-                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, err);
+                string method = new StackTrace().GetFrame(0).GetMethod().Name;
+                errorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
+                kernelErrorMessage = ErrorCodeHelper.GenFriendlyErrorMessage(e.Message, method);
             }
             finally
             {
