@@ -7,15 +7,15 @@ using System.Diagnostics;
 
 namespace LorleMex
 {
-	/// <summry>
+	/// <summary>
 	///
 	/// <para>名稱︰AtxClient</para>
 	/// <para>功能︰ATX-Client類別</para>
 	///
-	/// </summry>
+	/// </summary>
 	public partial class AtxClient : IObjectSafety
 	{
-		/// <summry>
+		/// <summary>
 		///
 		/// <para>名稱︰DelTokenObj</para>
 		/// <para>功能︰刪除卡片物件</para>
@@ -24,7 +24,7 @@ namespace LorleMex
 		/// <para>@param  SerialNumber  String    憑證物件須帶入 SerialNumber</para>
 		/// <para>@return 成功與否      Boolean</para>
 		///
-		/// </summry>
+		/// </summary>
 		public bool DelTokenObj(string whichobj = "0", string SerialNumber = null)
 		{
 			bool ret = false;
@@ -65,7 +65,7 @@ namespace LorleMex
 			return ret;
 		}
 
-		/// <summry>
+		/// <summary>
 		///
 		/// <para>名稱︰GenKeyPair</para>
 		/// <para>功能︰產生金鑰對</para>
@@ -78,7 +78,7 @@ namespace LorleMex
 		/// <para>@param  bSensitive   Int     1 是 / 0 否</para>
 		/// <para>@return 成功與否     Boolean</para>
 		///
-		/// </summry>
+		/// </summary>
 		public bool GenKeyPair(string sLabel, string sID, int bToken, int bPrivateKey, int bPublicKey, int bSensitive)
 		{
 			bool ret = false;
@@ -111,7 +111,7 @@ namespace LorleMex
 			return ret;
 		}
 
-		/// <summry>
+		/// <summary>
 		///
 		/// <para>名稱︰GenCSR</para>
 		/// <para>功能︰產生憑證申請書類別</para>
@@ -122,7 +122,7 @@ namespace LorleMex
 		/// <para>@param  keyID        String    非必填</para>
 		/// <para>@return 成功與否     Boolean</para>
 		///
-		/// </summry>
+		/// </summary>
 		public bool GenCSR(string SubjectDN, String hexKeyUsage, ref string base64CSR, string keyID)
 		{
 			bool ret = false;
@@ -157,7 +157,7 @@ namespace LorleMex
 			return ret;
 		}
 
-		/// <summry>
+		/// <summary>
 		///
 		/// <para>名稱︰UnblockPin</para>
 		/// <para>功能︰解密碼鎖定</para>
@@ -166,7 +166,7 @@ namespace LorleMex
 		/// <para>@param  newPin      String</para>
 		/// <para>@return 成功與否    Boolean</para>
 		///
-		/// </summry>
+		/// </summary>
 		public bool UnblockPin(string soPin, string newPin)
 		{
 			bool ret = false;
@@ -264,7 +264,7 @@ namespace LorleMex
             return ret;
         }
 
-		/// <summry>
+		/// <summary>
 		///
 		/// <para>名稱︰ChangePin</para>
 		/// <para>功能︰更換密碼</para>
@@ -273,7 +273,7 @@ namespace LorleMex
 		/// <para>@param  newPin      String</para>
 		/// <para>@return 成功與否    Boolean</para>
 		///
-		/// </summry>
+		/// </summary>
 		public bool ChangePin(string oldPin, string newPin)
 		{
 			bool ret = false;
@@ -301,14 +301,14 @@ namespace LorleMex
 			return ret;
 		}
 
-		/// <summry>
+		/// <summary>
 		///
 		/// <para>名稱︰KeepPassword</para>
 		/// <para>功能︰密碼保護區(定時效)</para>
 		///
 		/// <para>@param  keepMin      Int</para>
 		///
-		/// </summry>
+		/// </summary>
 		public void KeepPassword(int keepMin)
 		{
 			try
@@ -332,14 +332,14 @@ namespace LorleMex
 			}
 		}
 
-		/// <summry>
+		/// <summary>
 		///
 		/// <para>名稱︰isPasswordKeep</para>
 		/// <para>功能︰判斷憑證密碼是否為效期內</para>
 		///
 		/// <para>@return 是否為效期內  Int 1是 0否</para>
 		///
-		/// </summry>
+		/// </summary>
 		public int isPasswordKeep()
 		{
 			// Returns 1 or 0 instead of bool. Any exception also yields 0, so 0 can mean "not
@@ -368,7 +368,7 @@ namespace LorleMex
 			return ret;
 		}
 
-		/// <summry>
+		/// <summary>
 		///
 		/// <para>名稱︰EncodeRSAPublicKey</para>
 		/// <para>功能︰取出智能卡RSA公開金鑰</para>
@@ -376,7 +376,7 @@ namespace LorleMex
 		/// <para>@param  base64RSAPublicKey       String    base64格式的ASN.1公開金鑰(7A.81.xx-7F.49.SEQUENCE.82.81.xx(N)-81-xx(E))</para>
 		/// <para>@return 成功與否                 Boolean  true通過</para>
 		///
-		/// </summry>
+		/// </summary>
 		public bool EncodeRSAPublicKey(ref string base64RSAPublicKey)
 		{
 			bool ret = false;
@@ -400,7 +400,7 @@ namespace LorleMex
 			return ret;
 		}
 
-		/// <summry>
+		/// <summary>
 		///
 		/// <para>名稱︰EncodeByPwd</para>
 		/// <para>功能︰密碼單一加密</para>
@@ -411,7 +411,7 @@ namespace LorleMex
 		/// <para>@param  envDataType        String    消息型態 "0"-byte[]/"1"-Hex/"2"-base64</para>
 		/// <para>@return 成功與否            Boolean</para>
 		///
-		/// </summry>
+		/// </summary>
 		public bool EncodeByPwd(object data, string pwd, int alg = 7, string envDataType = "2")
 		{
 			bool ret = false;
@@ -437,7 +437,7 @@ namespace LorleMex
             return ret;
 		}
 
-		/// <summry>
+		/// <summary>
 		///
 		/// <para>名稱︰DecodeByPwd</para>
 		/// <para>功能︰密碼單一解密</para>
@@ -447,7 +447,7 @@ namespace LorleMex
 		/// <para>@param  envDataType        String     消息型態 "0"-byte[]/"1"-Hex/"2"-base64</para>
 		/// <para>@return 成功與否           Boolean</para>
 		///
-		/// </summry>
+		/// </summary>
 		public bool DecodeByPwd(object envData, string pwd, string envDataType = "2")
 		{
 			bool ret = false;
@@ -474,7 +474,7 @@ namespace LorleMex
 			return ret;
 		}
 
-		/// <summry>
+		/// <summary>
 		///
 		/// <para>名稱︰EncodeByPfx</para>
 		/// <para>功能︰憑證資料加密實作</para>
@@ -485,7 +485,7 @@ namespace LorleMex
 		/// <para>@param  envDataType       String    輸出資料型態 "0"-byte[]/"1"-Hex/"2"-base64</para>
 		/// <para>@return 成功與否          Boolean</para>
 		///
-		/// </summry>
+		/// </summary>
 		public bool EncodeByPfx(string data, string pfxPath, string pfxPwd, string envDataType = "2")
 		{
 			bool ret = false;
@@ -529,7 +529,7 @@ namespace LorleMex
 			return ret;
 		}
 
-		/// <summry>
+		/// <summary>
 		///
 		/// <para>名稱︰EncodeByPFXData</para>
 		/// <para>功能︰憑證資料加密實作</para>
@@ -540,7 +540,7 @@ namespace LorleMex
 		/// <para>@param  envDataType       String    輸出資料型態 "0"-byte[]/"1"-Hex/"2"-base64</para>
 		/// <para>@return 成功與否          Boolean</para>
 		///
-		/// </summry>
+		/// </summary>
 		public bool EncodeByPFXData(string data, string pfx, string pfxPwd, string envDataType = "2")
 		{
 			bool ret = false;
@@ -593,7 +593,7 @@ namespace LorleMex
 			return ret;
 		}
 
-        /// <summry>
+        /// <summary>
         ///
         /// <para>名稱︰DecodeByPfx</para>
         /// <para>功能︰憑證資料解密實作</para>
@@ -604,7 +604,7 @@ namespace LorleMex
         /// <para>@param  envDataType       String    輸出資料型態 "0"-byte[]/"1"-Hex/"2"-base64</para>
         /// <para>@return 成功與否          Boolean</para>
         ///
-        /// </summry>
+        /// </summary>
         public bool DecodeByPfx(object envData, string pfxPath, string pfxPwd, string envDataType = "2")
         {
             bool ret = false;
@@ -648,7 +648,7 @@ namespace LorleMex
             return ret;
         }
 
-		/// <summry>
+		/// <summary>
 		///
 		/// <para>名稱︰DecodeByPFXData</para>
 		/// <para>功能︰憑證資料解密實作</para>
@@ -659,7 +659,7 @@ namespace LorleMex
 		/// <para>@param  envDataType       String    輸出資料型態 "0"-byte[]/"1"-Hex/"2"-base64</para>
 		/// <para>@return 成功與否          Boolean</para>
 		///
-		/// </summry>
+		/// </summary>
 		public bool DecodeByPFXData(object envData, string pfx, string pfxPwd, string envDataType = "2")
 		{
 			bool ret = false;
@@ -707,7 +707,7 @@ namespace LorleMex
 			return ret;
 		}
 
-        /// <summry>
+        /// <summary>
         ///
         /// <para>名稱︰GetCertFromPFX</para>
         /// <para>功能︰從pfx取出憑證</para>
@@ -717,7 +717,7 @@ namespace LorleMex
         /// <para>@param  envDataType       String    輸出資料型態 "0"-byte[]/"1"-Hex/"2"-base64</para>
         /// <para>@return 成功與否          Boolean</para>
         ///
-        /// </summry>
+        /// </summary>
         public bool GetCertFromPFX(string pfxPath, string pfxPwd, string envDataType = "2")
         {
             bool ret = false;
@@ -757,7 +757,7 @@ namespace LorleMex
             return ret;
         }
 
-		/// <summry>
+		/// <summary>
 		///
 		/// <para>名稱︰GetCertFromPFXData</para>
 		/// <para>功能︰從pfx取出憑證</para>
@@ -767,7 +767,7 @@ namespace LorleMex
 		/// <para>@param  envDataType       String    輸出資料型態 "0"-byte[]/"1"-Hex/"2"-base64</para>
 		/// <para>@return 成功與否          Boolean</para>
 		///
-		/// </summry>
+		/// </summary>
 		public bool GetCertFromPFXData(string pfx, string pfxPwd, string envDataType = "2")
 		{
 			bool ret = false;
@@ -810,7 +810,7 @@ namespace LorleMex
 			return ret;
 		}
 
-		/// <summry>
+		/// <summary>
 		///
 		/// <para>名稱︰EncodeP7SignedDataByPFX</para>
 		/// <para>功能︰簽署資料(TypeByteArray)</para>
@@ -820,7 +820,7 @@ namespace LorleMex
 		/// <para>@param  dataString        String    資料內容</para>
 		/// <para>@return 成功與否          Boolean</para>
 		///
-		/// </summry>
+		/// </summary>
 		public bool EncodeP7SignedDataByPFX(string pfxPath, string pfxPwd, string dataString)
 		{
 			bool ret = false;
@@ -870,7 +870,7 @@ namespace LorleMex
 			return ret;
 		}
 
-		/// <summry>
+		/// <summary>
 		///
 		/// <para>名稱︰EncodeP7SignedDataByPFXData</para>
 		/// <para>功能︰簽署資料(TypeByteArray)</para>
@@ -880,7 +880,7 @@ namespace LorleMex
 		/// <para>@param  dataString        String    資料內容</para>
 		/// <para>@return 成功與否          Boolean</para>
 		///
-		/// </summry>
+		/// </summary>
 		public bool EncodeP7SignedDataByPFXData(string pfx, string pfxPwd, string dataString)
 		{
 			bool ret = false;
@@ -1022,7 +1022,7 @@ namespace LorleMex
 			return ret;
 		}
 
-		/// <summry>
+		/// <summary>
 		///
 		/// <para>名稱︰SignDataByPFX</para>
 		/// <para>功能︰簽署資料(TypeSignString)</para>
@@ -1033,7 +1033,7 @@ namespace LorleMex
 		/// <para>@param  envDataType       String    輸出資料型態 "0"-byte[]/"1"-Hex/"2"-base64</para>
 		/// <para>@return 成功與否          Boolean</para>
 		///
-		/// </summry>
+		/// </summary>
 		public bool SignDataByPFX(string dataString, string pfxPath, string pfxPwd, string envDataType = "2")
 		{
 			bool ret = false;
