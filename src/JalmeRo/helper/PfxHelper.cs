@@ -228,15 +228,15 @@ namespace JalmeRo.helper
             X509Certificate2Collection pfxList = new X509Certificate2Collection();
             // PersistKeySet keeps the imported private keys in the key store after this call.
             pfxList.Import(pfxPath, pfxPwd, X509KeyStorageFlags.PersistKeySet);
-            foreach (X509Certificate2 _cert in pfxList)
+            foreach (X509Certificate2 cert in pfxList)
             {
                 X509CertHelper certHelper = new X509CertHelper();
-                certHelper.DecodeExtension(_cert);
+                certHelper.DecodeExtension(cert);
                 if (certHelper.IsCaCert == false)
                 {
-                    if (_cert.HasPrivateKey)
+                    if (cert.HasPrivateKey)
                     {
-                        return _cert.Export(X509ContentType.Cert);
+                        return cert.Export(X509ContentType.Cert);
                     }
                 }
             }
